@@ -1,0 +1,6 @@
+namespace Commons.Utils
+{
+    public class FileUtils
+    {
+    }
+}

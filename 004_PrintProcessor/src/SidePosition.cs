@@ -1,0 +1,11 @@
+namespace PrintProcessor
+{
+    public enum SidePosition
+    {
+        Bottom,
+        Left,
+        Right,
+        Top,
+        None
+    }
+}
