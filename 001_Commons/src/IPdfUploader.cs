@@ -1,0 +1,8 @@
+namespace Commons
+{
+    /// <summary>The tray's PDF/raster processing queue, published over IPC as "PdfUploader".</summary>
+    public interface IPdfUploader
+    {
+        bool EnqueueTask(string taskId);
+    }
+}
