@@ -1,7 +1,7 @@
 namespace Commons
 {
     /// <summary>The tray's printed-data upload queue, published over IPC as "DataUploader".</summary>
-    public interface IDataUploader
+    public interface IDataUploader : IRemoteService
     {
         bool EnqueueTask(string taskId);
         int GetProcessingTasksCount();

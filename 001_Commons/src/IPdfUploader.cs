@@ -1,7 +1,7 @@
 namespace Commons
 {
     /// <summary>The tray's PDF/raster processing queue, published over IPC as "PdfUploader".</summary>
-    public interface IPdfUploader
+    public interface IPdfUploader : IRemoteService
     {
         bool EnqueueTask(string taskId);
     }
