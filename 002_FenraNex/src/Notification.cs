@@ -109,6 +109,18 @@ namespace FenraNex
             }
         }
 
+        public static class NotificationCode
+        {
+            public const int ShipmentStatusChange = 0;
+            public const int ShipmentOrder = 1;
+            public const int EndOfDaySystemCheck = 2;
+            public const int ShipmentComment = 3;
+            public const int CounterManualDecrement = 14;
+            public const int CounterManualIncrement = 15;
+            public const int CounterAutomaticDecrement = 16;
+            public const int LowInventoryAlert = 17;
+        }
+
         public class VerbInfo
         {
             public int Code;

@@ -102,19 +102,19 @@ namespace FenraNex
         {
           switch (info.Code)
           {
-            case Notification.NotificationCode.ShipmentStatusChange:
+            case FenraNex.Notification.NotificationCode.ShipmentStatusChange:
               m_IconPictureBox.Image = Resources.StatusIcon;
               break;
 
-            case Notification.NotificationCode.ShipmentOrder:
+            case FenraNex.Notification.NotificationCode.ShipmentOrder:
               m_IconPictureBox.Image = Resources.OrderIcon;
               break;
 
-            case Notification.NotificationCode.EndOfDaySystemCheck:
+            case FenraNex.Notification.NotificationCode.EndOfDaySystemCheck:
               m_IconPictureBox.Image = Resources.EndOfDayIcon;
               break;
 
-            case Notification.NotificationCode.ShipmentComment:
+            case FenraNex.Notification.NotificationCode.ShipmentComment:
               if (description.StartsWith("customer commented on"))
               {
                 m_IconPictureBox.Image = Resources.CustomerIcon;
@@ -126,16 +126,16 @@ namespace FenraNex
               }
               break;
 
-            case Notification.NotificationCode.CounterManualDecrement:
-            case Notification.NotificationCode.CounterManualIncrement:
-            case Notification.NotificationCode.CounterAutomaticDecrement:
+            case FenraNex.Notification.NotificationCode.CounterManualDecrement:
+            case FenraNex.Notification.NotificationCode.CounterManualIncrement:
+            case FenraNex.Notification.NotificationCode.CounterAutomaticDecrement:
               m_IconPictureBox.Image = Commons.ImageUtils.CreateRoundedImage(
                 Resources.ZenvoRioIcon,
                 m_IconPictureBox.Width,
                 m_IconPictureBox.Height);
               break;
 
-            case Notification.NotificationCode.LowInventoryAlert:
+            case FenraNex.Notification.NotificationCode.LowInventoryAlert:
               m_IconPictureBox.Image = Resources.AlertIcon;
               break;
 

@@ -1,11 +1,10 @@
 using Commons;
-using EventNotifier;
+using static FenraNex.EventNotifier;
 using log4net;
 using System;
 using System.Collections.Generic;
 using System.Net;
 using Newtonsoft.Json.Linq;
-using Transitions;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -669,7 +668,7 @@ namespace FenraNex
                   m_OriginalPictureForm.PictureClicked += onPictureClicked;
                   m_OriginalPictureForm.Opacity = 0.0;
                   m_OriginalPictureForm.SetPicture(picture, m_PictureForm.Location.X + m_PictureForm.Width, m_PictureForm.Location.Y + m_PictureForm.Height, true);
-                  m_PictureFormTransition = new Transition(new TransitionType_Linear(150));
+                  m_PictureFormTransition = new LinearTransition(150);
                   m_PictureFormTransition.add(m_OriginalPictureForm, "Opacity", 1.0);
                   m_PictureFormTransition.TransitionCompletedEvent += onPictureFormTransitionCompleted;
                   m_PictureFormTransition.run();
@@ -689,7 +688,7 @@ namespace FenraNex
       }
     }
 
-    private void onPictureFormTransitionCompleted(object sender, Transition.Args e)
+    private void onPictureFormTransitionCompleted(object sender, EventArgs e)
     {
       m_PictureFormTransition = null;
       if (m_OriginalPictureForm != null)
@@ -708,6 +707,6 @@ namespace FenraNex
     private Control m_PictureOwner;
     private String m_CurrentPictureId;
     private WebClient m_Client;
-    private Transition m_PictureFormTransition;
+    private LinearTransition m_PictureFormTransition;
   }
 }

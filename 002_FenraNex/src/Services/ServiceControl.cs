@@ -13,10 +13,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using FenraNex.Controls;
 using FenraNex.Forms;
-using FenraNex.Printer;
-using FenraNex.ServerDC;
 using log4net;
 
 namespace FenraNex.Services

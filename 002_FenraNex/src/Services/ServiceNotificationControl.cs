@@ -14,8 +14,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Timers;
 using Commons;
-using FenraNex.Database;
-using FenraNex.Integration.QuickBooksDesktop;
 
 namespace FenraNex.Services
 {
@@ -425,7 +423,7 @@ namespace FenraNex.Services
       System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ServiceNotificationControl));
       this.m_IconPictureBox = new System.Windows.Forms.PictureBox();
       this.m_CrossPictureBox = new System.Windows.Forms.PictureBox();
-      this.m_DescriptionLabel = new FenraNex.Services.NotificationLabel();
+      this.m_DescriptionLabel = new NotificationLabel();
       this.m_DateTimeLabel = new System.Windows.Forms.Label();
       this.m_PrintButton = new System.Windows.Forms.Button();
       this.m_ViewButton = new System.Windows.Forms.Button();
