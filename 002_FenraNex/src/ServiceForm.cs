@@ -472,11 +472,11 @@ namespace FenraNex
                 {
                     if (m_HotFolderProcessor.IsStarted())
                     {
-                        m_HotFolderProcessor.Reset();
+                        m_HotFolderProcessor.Stop();
                     }
                     else
                     {
-                        m_HotFolderProcessor.Stop();
+                        m_HotFolderProcessor.Start();
                     }
                 }
             }
