@@ -73,6 +73,7 @@ namespace FenraNex
                 {
                     m_Timer.Interval = secs;
                 }
+                m_Timer.Start();
             }
             else if (m_Timer != null)
             {
