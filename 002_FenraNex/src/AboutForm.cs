@@ -19,7 +19,7 @@ namespace FenraNex
         {
             m_Context = context;
 
-            var productLabel = new Label() { AutoSize = true, Location = new Point(12, 12), Font = new Font(Font, FontStyle.Bold), Text = context.GetProduct() };
+            var productLabel = new Label() { AutoSize = true, Location = new Point(12, 12), Font = new Font(Font, FontStyle.Bold), Text = context.GetCompany() + " " + context.GetProduct() };
             var versionLabel = new Label() { AutoSize = true, Location = new Point(12, 36), Text = "Version " + context.GetProductVersion() };
             var companyLink = new LinkLabel() { AutoSize = true, Location = new Point(12, 60), Text = context.GetCompanyUrl() ?? "" };
             var helpLink = new LinkLabel() { AutoSize = true, Location = new Point(12, 84), Text = context.GetHelpUrl() };
@@ -36,7 +36,7 @@ namespace FenraNex
             MinimizeBox = false;
             ShowIcon = false;
             StartPosition = FormStartPosition.CenterScreen;
-            Text = "About " + context.GetProduct();
+            Text = "About " + context.GetCompany() + " " + context.GetProduct();
         }
 
         private void onLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

@@ -162,7 +162,8 @@ namespace FenraNex
 					pageElem.SetAttribute( "xdpi", ((int)(raster.HorizontalResolution + 0.5)).ToString() );
 					pageElem.SetAttribute( "ydpi", ((int)(raster.VerticalResolution + 0.5)).ToString() );
 
-                    	raster.Save( string.Format(tempFile, i), System.Drawing.Imaging.ImageFormat.Png );
+                    	using (FileStream pageStream = File.Create( string.Format(tempFile, i) ))
+                    		raster.Save( pageStream, System.Drawing.Imaging.ImageFormat.Png );
 				}
 
 				inDoc.Save( tempFolder + "\\texts.xml" );
