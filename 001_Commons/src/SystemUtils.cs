@@ -35,7 +35,23 @@ namespace Commons
 
         public static Process GetProcessByName(string name)
         {
-            return Process.GetProcessesByName(name).FirstOrDefault(p => p.Id != Process.GetCurrentProcess().Id);
+            return Process.GetProcesses().FirstOrDefault(p => p.Id != Process.GetCurrentProcess().Id && (p.ProcessName == name || runsProgram(p, name)));
+        }
+
+        /// <summary>
+        /// Under Mono every program runs as the process "mono": the program is the .exe named on its command line.
+        /// </summary>
+        private static bool runsProgram(Process process, string name)
+        {
+            try
+            {
+                return File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0')
+                    .Any(a => a.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && Path.GetFileNameWithoutExtension(a.Replace('\\', '/')) == name);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public static void ShowProcessWindow(Process process)

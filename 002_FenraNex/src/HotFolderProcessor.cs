@@ -57,7 +57,7 @@ namespace FenraNex
                 string folderName = m_FileProcessor.Context.GetHotFolder();
                 if( string.IsNullOrWhiteSpace(folderName) )
                 {
-                    folderName = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\zenvorio\\";
+                    folderName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "zenvorio") + Path.DirectorySeparatorChar;
                     Directory.CreateDirectory(folderName);
                     m_FileProcessor.Context.SetHotFolder(folderName);
                 }
@@ -96,7 +96,7 @@ namespace FenraNex
                 if( string.IsNullOrWhiteSpace(folderName) )
                 {
                     // use default folder
-                    folderName = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\zenvorio\\";
+                    folderName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "zenvorio") + Path.DirectorySeparatorChar;
                     Directory.CreateDirectory(folderName);
                     m_FileProcessor.Context.SetHotFolder(folderName);
                 }
