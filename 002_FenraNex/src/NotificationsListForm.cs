@@ -2,7 +2,8 @@
  * The pop-up list that a left click on the tray icon opens above the icon. Signed out it shows
  * NonLoggedControl; signed in, one ServiceControl per enabled service and then either a row per
  * unprocessed notification (the notification's ControlType) or NoNotificationsLoggedControl.
- * It hides when it loses focus and raises Hidden then; RefreshList rebuilds the rows.
+ * It opens above the cursor (below it when the tray is at the top of the screen), hides when it
+ * loses focus and raises Hidden then; RefreshList rebuilds the rows.
  */
 using Commons;
 using FenraNex.Services;
@@ -22,6 +23,7 @@ namespace FenraNex
 
         private ServiceContext m_Context;
         private FlowLayoutPanel m_Panel;
+        private Point m_CursorPos;
         private ILog m_Logger = LogManager.GetLogger(typeof(NotificationsListForm));
 
         public NotificationsListForm(ServiceContext context, List<EventNotifier.EventNotification> notifications, Point cursorPos)
@@ -44,6 +46,7 @@ namespace FenraNex
             Text = context.GetProduct();
 
             fillList(notifications);
+            m_CursorPos = cursorPos;
             Location = getLocation(cursorPos);
         }
 
@@ -65,7 +68,7 @@ namespace FenraNex
                         list.Add(n);
                 }
                 fillList(list.Count > 0 && m_Context.IsLoggedIn() ? list : null);
-                Location = getLocation(new Point(Right, Bottom));
+                Location = getLocation(m_CursorPos);
             }
             catch (Exception ex)
             {
@@ -75,6 +78,7 @@ namespace FenraNex
 
         public void ShowForm(Point cursorPos)
         {
+            m_CursorPos = cursorPos;
             Location = getLocation(cursorPos);
             Show();
             Activate();
@@ -149,18 +153,25 @@ namespace FenraNex
 
         private void fitSize()
         {
-            int height = 0;
+            int height = 0, width = cContentWidth;
             foreach (Control c in m_Panel.Controls)
+            {
                 height += c.Height + c.Margin.Vertical;
+                width = Math.Max(width, c.Width + c.Margin.Horizontal);
+            }
             var area = Screen.FromPoint(Location).WorkingArea;
-            ClientSize = new Size(cContentWidth + SystemInformation.VerticalScrollBarWidth, Math.Min(height, area.Height));
+            if (height > area.Height)
+                width += SystemInformation.VerticalScrollBarWidth;
+            ClientSize = new Size(width, Math.Min(height, area.Height));
         }
 
         private Point getLocation(Point cursorPos)
         {
             var area = Screen.FromPoint(cursorPos).WorkingArea;
             int x = Math.Max(area.Left, Math.Min(cursorPos.X, area.Right) - Width);
-            int y = Math.Max(area.Top, Math.Min(cursorPos.Y, area.Bottom) - Height);
+            int y = Math.Min(cursorPos.Y, area.Bottom) - Height;
+            if (y < area.Top)
+                y = cursorPos.Y + SystemInformation.CursorSize.Height / 2;
             return new Point(x, y);
         }
     }
