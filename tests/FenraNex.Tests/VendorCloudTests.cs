@@ -88,21 +88,23 @@ namespace FenraNex.Tests
     /// The vendor-cloud jobs of the tray (notifications, software updates, PDF processing, printed-data uploads, pictures
     /// and avatars) through its own classes against an in-test server. Settings point at it; they are restored after each test.
     /// </summary>
-    [Collection("Registry")]
+    [Collection("Tray")]
     public class VendorCloudTests : IDisposable
     {
         private static readonly string[] cNames = { "ApiUrl", "NotificationsApiUrl", "SoftwareUpdatesApiUrl", "PdfUploadApiUrl",
             "PrintedImageDataUploadApiUrl", "PrintedPdfDataUploadApiUrl", "UserName", "AuthToken", "UserID", "TmpDir", "DataDir", "SentDir",
-            "InstallDir", "AppVersion", "LastAppVersion", "UpdateAvatarsPeriodSecs", "NotificationsPeriodSecs", "SoftwareUpdatesPeriodSecs" };
+            "AppVersion", "LastAppVersion", "UpdateAvatarsPeriodSecs", "NotificationsPeriodSecs", "SoftwareUpdatesPeriodSecs" };
         private readonly TAppContext m_Settings = new TAppContext("Tests");
         private readonly object[] m_Saved;
         private readonly TestServer m_Server = new TestServer();
         private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "vendor-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly TrayFixture m_Tray;
 
-        public VendorCloudTests()
+        public VendorCloudTests(TrayFixture tray)
         {
+            m_Tray = tray;
             m_Saved = Array.ConvertAll(cNames, n => m_Settings.ReadValue<object>(n));
-            foreach (string sub in new[] { "tmp", "data", "sent", "install" })
+            foreach (string sub in new[] { "tmp", "data", "sent" })
                 Directory.CreateDirectory(Path.Combine(m_Dir, sub));
             set("ApiUrl", m_Server.Url);
             set("NotificationsApiUrl", m_Server.Url + "api/1/notify/");
@@ -116,7 +118,6 @@ namespace FenraNex.Tests
             set("TmpDir", Path.Combine(m_Dir, "tmp"));
             set("DataDir", Path.Combine(m_Dir, "data") + "/");
             set("SentDir", Path.Combine(m_Dir, "sent") + "/");
-            set("InstallDir", Path.Combine(m_Dir, "install"));
             set("AppVersion", "1.0.0.0");
             set("LastAppVersion", null);
             set("UpdateAvatarsPeriodSecs", null);
@@ -329,6 +330,8 @@ namespace FenraNex.Tests
                 : r.Path.StartsWith("/pdftasks/t42/page") ? Tuple.Create(200, page)
                 : TestServer.Reply(404, "");
 
+            File.Delete(Path.Combine(m_Tray.InstallDir, "PrintProcessor.args"));
+
             runTask(new PdfUploadProcessor(newContext()), pdfPath);
 
             Assert.Equal(new[] { "POST /api/uploadedPDFProcessor", "GET /pdftasks/t42/texts.xml", "GET /pdftasks/t42/page0.png", "GET /pdftasks/t42/page1.png" }, m_Server.Lines());
@@ -340,6 +343,7 @@ namespace FenraNex.Tests
             Assert.Equal(texts, File.ReadAllText(Path.Combine(folder, "texts.xml")));
             Assert.Equal(page, File.ReadAllBytes(Path.Combine(folder, "page1.png")));
             Assert.Equal(pdf, File.ReadAllBytes(Path.Combine(folder, "output.pdf")));
+            Assert.True(waitFor(() => m_Tray.PrintProcessorArgs == "t42"));
         }
 
         [Theory]
