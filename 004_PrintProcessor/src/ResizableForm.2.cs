@@ -14,7 +14,6 @@ using System.Runtime.CompilerServices;
 using Commons;
 using PrintProcessor.Document;
 using System.Xml;
-using PrintProcessors.CustomFields;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Management;

@@ -3,8 +3,7 @@ using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PrintProcessor.Document;
-using PrintProcessor.Document.Resolver;
-using PrintProcessor.Helpers;
+using static PrintProcessor.Document.Resolver;
 using System;
 using System.Drawing.Imaging;
 using System.IO;
@@ -18,7 +17,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml.XPath;
 using Timer = System.Windows.Forms.Timer;
-using Utility = PrintProcessor.Document.Utility;
 
 namespace PrintProcessor
 {

@@ -5,15 +5,9 @@ using System.Net;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using System.Web;
-using PrintProcessor.Document.Resolver;
-using PrintProcessor.Labels;
 using System.Timers;
 using log4net.Appender;
-using PrintProcessor.Mail;
-using PrintProcessor.PrintLog;
 using PrintProcessor.Document;
-using PrintProcessor.Commands;
-using PrintProcessor.WPRNT;
 
 namespace PrintProcessor
 {

@@ -25,6 +25,7 @@ using log4net.Config;
 using log4net.Appender;
 
 using Commons;
+using RemoteQuickBooks = Commons.IInvoicesProcessor;
 
 namespace PrintProcessor
 {
@@ -714,6 +715,101 @@ namespace PrintProcessor
                 e.HasMorePages = false;
                 emitPrintingError(ex.ToString(), "printFile failed");
             }
+        }
+    
+        private void BarcodeSideButton_Click(object sender, EventArgs e)
+        {
+            // TODO #11
+        }
+
+        private void onBarcodePictureBoxMouseDown(object sender, MouseEventArgs e)
+        {
+            // TODO #11
+        }
+
+        private void onBarcodeLabelPlacementChanged(object sender, EventArgs e)
+        {
+            // TODO #11
+        }
+
+        private void onQRCodeTemplateChanged(object sender, EventArgs e)
+        {
+            // TODO #11
+        }
+
+        private void onDisableFirstDocumentBarcodeCheckBoxCheckedChanged(object sender, EventArgs e)
+        {
+            // TODO #11
+        }
+
+        private void onPreviewPictureBoxClick(object sender, EventArgs e)
+        {
+            // TODO #11
+        }
+
+        private void onPreviewPictureBoxMouseMove(object sender, MouseEventArgs e)
+        {
+            // TODO #11
+        }
+
+        private void onPreviewPictureBoxMouseUp(object sender, MouseEventArgs e)
+        {
+            // TODO #11
+        }
+
+        private void onFitToPrinterChanged(object sender, EventArgs e)
+        {
+            // TODO #11
+        }
+
+        private Bitmap createDocumentQRCodeBitmap(System.Collections.Generic.Dictionary<string, string> fields, float dpi, bool preview)
+        {
+            throw new NotImplementedException(); // TODO #11
+        }
+
+        private Bitmap createDocumentBarcodeBitmap(bool first, System.Collections.Generic.Dictionary<string, string> fields, float dpi)
+        {
+            throw new NotImplementedException(); // TODO #11
+        }
+
+        private void buildDocumentBarcodePreview()
+        {
+            // TODO #11
+        }
+
+        private void buildBarcodePrinterPreview()
+        {
+            // TODO #11
+        }
+
+        private void updateBarcodePreview()
+        {
+            // TODO #11
+        }
+
+        private void showDocumentBarcodes(bool value)
+        {
+            // TODO #11
+        }
+
+        private void updateBarcodeTemplateSelector()
+        {
+            // TODO #11
+        }
+
+        private void updateSharedLabelTemplateSelector()
+        {
+            // TODO #11
+        }
+
+        private void checkForLatestBarcodeTemplate()
+        {
+            // TODO #11
+        }
+
+        private void prepareFiles()
+        {
+            throw new NotImplementedException(); // TODO #11
         }
     }
 }

@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using PrintProcessor.Document;
 using System.Drawing.Printing;
-using com.google.zxing;
 
 namespace PrintProcessor
 {

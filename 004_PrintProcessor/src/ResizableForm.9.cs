@@ -10,6 +10,7 @@ using System.Xml;
 using System.Threading;
 
 using Commons;
+using RemoteQuickBooks = Commons.IInvoicesProcessor;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -17,20 +18,14 @@ using PrintProcessor.Document;
 
 using Barcode = BarcodeLib.Barcode;
 using PrintProcessor.Templates;
-using PrintProcessor.Barcode;
-using iTextSharp.text.pdf;
-using iTextSharp.text;
 using System.Security.Cryptography.X509Certificates;
 using System.Drawing.Drawing2D;
 
 using System.Collections.Concurrent;
 
-using PrintProcessor.Helpers.PdfServices;
 
 using log4net;
 using System.Management;
-using PrintProcessor.SaleChanel;
-using PrintProcessor.Helpers.Settings;
 
 namespace PrintProcessor
 {
@@ -361,5 +356,15 @@ namespace PrintProcessor
             return roundedRect;
         }
         #endregion
+    
+        private IDataUploader getRemoteDataUploader()
+        {
+            return null; // TODO #12
+        }
+
+        private RemoteQuickBooks getRemoteQuickBooks()
+        {
+            throw new NotImplementedException(); // TODO #12
+        }
     }
 }

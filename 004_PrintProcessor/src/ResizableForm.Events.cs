@@ -802,5 +802,30 @@ namespace PrintProcessor
         m_Logger.Error("onSelectionPictureBoxMouseDown() failed", ex);
       }
     }
+  
+    private void onAccessModeAutoChanged(object sender, EventArgs e)
+    {
+      // TODO #10
+    }
+
+    private void onDrawAccessModeComboItem(object sender, DrawItemEventArgs e)
+    {
+      // TODO #10
+    }
+
+    private void onSelectedAccessModeChanged(object sender, EventArgs e)
+    {
+      // TODO #10
+    }
+
+    private void mProducts_CellContentDoubleClick(object sender, DataGridViewCellEventArgs e)
+    {
+      // TODO #10
+    }
+
+    private void mProducts_SelectionChanged(object sender, EventArgs e)
+    {
+      // TODO #10
+    }
   }
 }

@@ -16,12 +16,11 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using Commons;
+using RemoteQuickBooks = Commons.IInvoicesProcessor;
 using BarcodeLib;
 using log4net;
-using Types;
 using System.Drawing.Printing;
 using System.Net;
-using SelectedFields;
 using System.Diagnostics;
 using System.IO;
 using PrintProcessor;
@@ -33,12 +32,257 @@ using System.Management;
 using Newtonsoft.Json;
 using System.Drawing.Drawing2D;
 using Microsoft.Win32;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Xml;
 
 namespace PrintProcessor
 {
 	//----------------------------------------------------------------------------------------------------------------------
 	public partial class ResizableForm : Form
 	{
+        private const float cBarcodeMaxRealWidth = 2.0f;
+
+        private ILog m_Logger = LogManager.GetLogger(typeof(ResizableForm));
+        private TAppContext m_Context;
+        private string m_FolderName;
+        private string m_BasePath;
+        private XmlDocument mXmlDocument;
+        private Document.Resolver m_Resolver;
+        private DocumentTemplatesManager mDocumentTemplatesManager;
+        private EventWaitHandle mTemplatesLoadedEvent;
+        private HttpWebRequest mCurrentRequest;
+        private JObject mUserData;
+        private bool mPreviewLoaded;
+        private bool m_ConfigurationMode;
+
+        private string m_PagePreviewFilePattern;
+        private string m_PagePrintFilePattern;
+        private int m_FilePagesCount;
+        private int m_ViewPageIdx;
+        private int m_PrintPageIdx;
+        private float m_FileDpi;
+        private int m_TextsDpi;
+        private Image mFilePreviewImage;
+        private Image mOriginalFilePreviewImage;
+        private List<PrintedText> mPrintedStrings;
+
+        private float m_PreviewDpi;
+        private float m_PreviewOffsetX;
+        private float m_PreviewOffsetY;
+        private float m_PreviewAnchorX;
+        private float m_PreviewAnchorY;
+        private Point m_PreviewAnchor;
+        private float m_PictureScale;
+        private Size m_PictureSize;
+        private float m_PictureWithScrollScale;
+        private Size m_PictureWithScrollSize;
+        private bool m_SizesDefined;
+        private int m_ZoomValue = 100;
+        private bool m_ZoomEnabled;
+        private bool m_ZoomInProgress;
+        private bool m_IgnoreChangeZoomEvent;
+        private System.Windows.Forms.Timer m_ZoomTimer;
+        private bool m_PanMode;
+        private bool m_Panning;
+        private Point m_PanAnchor;
+        private Cursor m_GrabCursor;
+        private Cursor m_GrabbingCursor;
+        private bool m_OcrRectSelecting;
+        private bool m_SelectionMouseDown;
+        private Point m_SelectionBegin;
+        private int m_SelectedStringIdx = -1;
+        private int m_HoveredStringIdx = -1;
+        private ComboBox m_DocumentTypeComboBox;
+
+        private string m_FilePrinterName;
+        private string m_BarcodePrinterName;
+        private string m_SharedLabelPrinterName;
+        private float mFilePrinterMarginX;
+        private float mFilePrinterMarginY;
+        private RectangleF mFilePrinterPrintableArea;
+        private PaperSize mBarcodePrinterPaperSize;
+        private RectangleF mBarcodePrinterPrintableArea;
+        private int mBarcodePrinterResolution;
+        private PaperSize mSharedLabelPrinterPaperSize;
+        private RectangleF mSharedLabelPrinterPrintableArea;
+        private int mSharedLabelPrinterResolution;
+        private bool mIsBarcodeTemplateRotated;
+        private bool mBarcodeTemplate_DrawSecondBarcode;
+        private Bitmap mBarcodePrinterBitmap;
+        private Bitmap mBarcodePreviewBitmap;
+        private Bitmap mSharedLabelPrinterBitmap;
+        private Bitmap mSharedLabelPreviewBitmap;
+        private bool m_BarcodesAddedToFiles;
+        private PointF mQRCodePosition;
+        private PointF mFirstDocumentBarcodePosition;
+        private PointF mSecondDocumentBarcodePosition;
+        private bool mFirstDocumentBarcodeEnabled;
+        private bool mSecondDocumentBarcodeEnabled;
+
+        private OnDataSuccessfullySent m_OnDataSuccessfullySent;
+        private bool mWasUploadSuccessfullyCompleted;
+        private bool mDoCloseOnUploadComplete;
+        private string m_ShipmentId;
+        private string m_EMail;
+        private string m_CommentEMail;
+        private int m_RequestCommentEMailAttemptsCount;
+        private string m_UserEMail;
+        private string m_UserFirstName;
+        private string m_UserLastName;
+        private Document.Resolver.Product m_ProductToUpload;
+        private int m_CurrentUploadingProductIdx;
+        private bool m_ProductsUploadingFailed;
+        private bool m_HaveVerifiedProductsSent;
+
+        /// <summary>
+        /// Set from the command line's third argument: the tray's auto-print starts the window to
+        /// resolve, apply and close unattended.
+        /// </summary>
+        public bool BackgroundMode { get; private set; }
+
+        private enum PrintDeviceCapabilities
+        {
+            PHYSICALOFFSETX = 112,
+            PHYSICALOFFSETY = 113
+        }
+
+        [DllImport("gdi32.dll")]
+        private static extern int GetDeviceCaps(IntPtr hdc, PrintDeviceCapabilities nIndex);
+
+        /// <summary>
+        /// project is the task folder under TmpDir (empty for the print options); autoOpenFlag
+        /// runs the window in background mode.
+        /// </summary>
+        public ResizableForm(TAppContext context, string project, bool autoOpenFlag)
+        {
+            m_Context = context;
+            m_FolderName = project;
+            BackgroundMode = autoOpenFlag;
+
+            InitializeComponent();
+
+            // The page scrolls inside m_PicturePanel; the selection layer and the barcode and QR
+            // overlays lie on the page and move with it.
+            mLeftPreviewPanel.Controls.Remove(m_PreviewPictureBox);
+            m_PicturePanel.Controls.Add(m_PreviewPictureBox);
+            m_PreviewPictureBox.Location = new Point(0, 0);
+            mLeftPreviewPanel.Controls.Remove(m_FieldsSelectionPictureBox);
+            m_PreviewPictureBox.Controls.Add(m_FieldsSelectionPictureBox);
+            m_FieldsSelectionPictureBox.Location = new Point(0, 0);
+            mLeftPreviewPanel.Controls.Remove(m_QRCodePictureBox);
+            mLeftPreviewPanel.Controls.Remove(m_BarcodePictureBox);
+            mLeftPreviewPanel.Controls.Remove(mSecondDocumentBarcodePictureBox);
+            m_FieldsSelectionPictureBox.Controls.Add(m_QRCodePictureBox);
+            m_FieldsSelectionPictureBox.Controls.Add(m_BarcodePictureBox);
+            m_FieldsSelectionPictureBox.Controls.Add(mSecondDocumentBarcodePictureBox);
+
+            mTemplatesLoadedEvent = new EventWaitHandle(false, EventResetMode.ManualReset);
+            mDocumentTemplatesManager = new DocumentTemplatesManager(m_Context);
+
+            mQRCodePosition = m_Context.GetQRCodePosition();
+            mFirstDocumentBarcodePosition = m_Context.GetLastBarcodePosition();
+            mSecondDocumentBarcodePosition = m_Context.GetSecondDocumentBarcodePosition();
+            mFirstDocumentBarcodeEnabled = !m_Context.GetDisableFirstDocumentBarcode();
+            mSecondDocumentBarcodeEnabled = !m_Context.GetDisableSecondDocumentBarcode();
+
+            m_FieldsSelectionPictureBox.MouseWheel += onMouseWheel;
+            m_PicturePanel.MouseWheel += onMouseWheel;
+
+            checkUserState();
+            initPrinters();
+            parsePrintedDocument();
+            resetZoom();
+
+            // A user-data reply that came before the preview was ready is applied now.
+            mPreviewLoaded = true;
+            if (mUserData != null)
+            {
+                setUserDataRequestCompleted(mUserData);
+            }
+        }
+
+        /// <summary>
+        /// Closes the form from any thread.
+        /// </summary>
+        public void SafeClose()
+        {
+            // TODO #12
+            FormUtils.InvokeIfRequired(this, f => f.Close());
+        }
+
+        /// <summary>
+        /// Aborts the pending web request, if any; the form may then close.
+        /// </summary>
+        private bool doCancelCurrentRequest()
+        {
+            // TODO #12
+            if (mCurrentRequest != null)
+            {
+                mCurrentRequest.Abort();
+                mCurrentRequest = null;
+            }
+            return true;
+        }
+
+        private void emitError(string message, string title)
+        {
+            // TODO #12
+            if (BackgroundMode)
+            {
+                m_Logger.Error(title + ": " + message);
+                return;
+            }
+            FormUtils.InvokeIfRequired(this, f => MessageBox.Show(f, message, title, MessageBoxButtons.OK, MessageBoxIcon.Error));
+        }
+
+        private void emitWarning(string message, string title)
+        {
+            // TODO #12
+            if (BackgroundMode)
+            {
+                m_Logger.Warn(title + ": " + message);
+                return;
+            }
+            FormUtils.InvokeIfRequired(this, f => MessageBox.Show(f, message, title, MessageBoxButtons.OK, MessageBoxIcon.Warning));
+        }
+
+        private void processException(string message, Exception ex)
+        {
+            m_Logger.Error(message, ex);
+            emitError(ex.ToString(), message);
+        }
+
+        private void showProgressLabel(string text)
+        {
+            FormUtils.InvokeIfRequired(mProgressLogLabel, l =>
+            {
+                l.Text = text;
+                l.Visible = true;
+            });
+        }
+
+        private void hideProgressLabel()
+        {
+            FormUtils.InvokeIfRequired(mProgressLogLabel, l => l.Visible = false);
+        }
+
+        private void unlockForm(bool value)
+        {
+            mRightLevel1TableLayoutPanel.Enabled = value;
+        }
+
+        private void unlockOKButtons(bool value)
+        {
+            m_OkButton.Enabled = value;
+            m_ApplyButton.Enabled = value;
+        }
+
+        private void unlockPreview(bool value)
+        {
+            mLeftTableLayoutPanel.Enabled = value;
+        }
+
 	    /// <summary>
 	    /// Renders the selected shared-label template into mSharedLabelPrinterBitmap at printer
 	    /// resolution. Outside background mode it also builds a panel-sized preview with rounded

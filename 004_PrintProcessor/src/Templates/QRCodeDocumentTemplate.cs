@@ -90,7 +90,7 @@ namespace PrintProcessor.Templates
                 }
 	            using (Graphics gBitmap = Graphics.FromImage(bitmap))
                 {
-                    IBarcodeWriter barcodeWriter;
+                    BarcodeWriter barcodeWriter;
                     Dictionary<EncodeHintType, object> hints = new Dictionary<EncodeHintType, object>();
                     hints.Add(EncodeHintType.MARGIN, 0);
                     barcodeWriter = new ZXing.BarcodeWriter
