@@ -233,7 +233,12 @@ namespace PrintProcessor
                 m_Logger.Error(title + ": " + message);
                 return;
             }
-            FormUtils.InvokeIfRequired(this, f => MessageBox.Show(f, message, title, MessageBoxButtons.OK, MessageBoxIcon.Error));
+            if (InvokeRequired)
+            {
+                Invoke((Action)(() => emitError(message, title)));
+                return;
+            }
+            MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         private void emitWarning(string message, string title)
@@ -244,7 +249,12 @@ namespace PrintProcessor
                 m_Logger.Warn(title + ": " + message);
                 return;
             }
-            FormUtils.InvokeIfRequired(this, f => MessageBox.Show(f, message, title, MessageBoxButtons.OK, MessageBoxIcon.Warning));
+            if (InvokeRequired)
+            {
+                Invoke((Action)(() => emitWarning(message, title)));
+                return;
+            }
+            MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         private void processException(string message, Exception ex)
@@ -255,16 +265,24 @@ namespace PrintProcessor
 
         private void showProgressLabel(string text)
         {
-            FormUtils.InvokeIfRequired(mProgressLogLabel, l =>
+            if (mProgressLogLabel.InvokeRequired)
             {
-                l.Text = text;
-                l.Visible = true;
-            });
+                SetStringCallback fn = showProgressLabel;
+                Invoke(fn, new object[] { text });
+                return;
+            }
+            mProgressLogLabel.Text = text;
+            mProgressLogLabel.Visible = true;
         }
 
         private void hideProgressLabel()
         {
-            FormUtils.InvokeIfRequired(mProgressLogLabel, l => l.Visible = false);
+            if (mProgressLogLabel.InvokeRequired)
+            {
+                Invoke((Action)hideProgressLabel);
+                return;
+            }
+            mProgressLogLabel.Visible = false;
         }
 
         private void unlockForm(bool value)
