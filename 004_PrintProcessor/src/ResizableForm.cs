@@ -186,8 +186,8 @@ namespace PrintProcessor
             mFirstDocumentBarcodeEnabled = !m_Context.GetDisableFirstDocumentBarcode();
             mSecondDocumentBarcodeEnabled = !m_Context.GetDisableSecondDocumentBarcode();
 
-            m_FieldsSelectionPictureBox.MouseWheel += onMouseWheel;
-            m_PicturePanel.MouseWheel += onMouseWheel;
+            // Wheel messages go to the focused control and pass up to the form unless handled.
+            MouseWheel += onMouseWheel;
 
             checkUserState();
             initPrinters();
