@@ -759,7 +759,43 @@ namespace PrintProcessor
 
         private void onFitToPrinterChanged(object sender, EventArgs e)
         {
-            // TODO #11
+            m_Context.SetFitImageToPrinter(m_FitToPrinterCheckBox.Checked);
+            if (m_FitToPrinterCheckBox.Checked)
+            {
+                if (null == mOriginalFilePreviewImage)
+                {
+                    mOriginalFilePreviewImage = mFilePreviewImage;
+                }
+                Image image = fitImageToPrinter(mOriginalFilePreviewImage);
+                if (null != image)
+                {
+                    mFilePreviewImage = image;
+                }
+                else
+                {
+                    mFilePreviewImage = mOriginalFilePreviewImage;
+                }
+            }
+            else
+            {
+                if (null != mOriginalFilePreviewImage)
+                {
+                    if (null != mFilePreviewImage && mFilePreviewImage != mOriginalFilePreviewImage)
+                    {
+                        mFilePreviewImage.Dispose();
+                    }
+                    mFilePreviewImage = mOriginalFilePreviewImage;
+                    mOriginalFilePreviewImage = null;
+                }
+            }
+            drawFilePagePreview(true);
+
+            if (null != m_Resolver && m_Resolver.GetDocumentType() != DocumentType.PurchaseOrder)
+            {
+                updateBarcodePreview();
+            }
+
+            updateFieldSelection(true);
         }
 
         private Bitmap createDocumentQRCodeBitmap(System.Collections.Generic.Dictionary<string, string> fields, float dpi, bool preview)
