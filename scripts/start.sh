@@ -6,6 +6,9 @@ set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 INSTALL_DIR=${INSTALL_DIR:-$(dirname "$here")/bin}
 export MONO_IOMAP=all
+# The programs start each other as "<InstallDir>\X.exe"; Mono takes the folder before the backslash for the
+# application base, so the install folder is named as an assembly path as well.
+export MONO_PATH="$INSTALL_DIR${MONO_PATH:+:$MONO_PATH}"
 export PATH="$(dirname "$here")/stubs/explorer:$PATH"
 prog=$1; shift
 if [ "$prog" != ExplorerContextMenuProcessor ] && [ -z "${DISPLAY:-}" ]; then

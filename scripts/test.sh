@@ -10,6 +10,7 @@ dotnet build CloudPrinter.sln -nologo -v q || { echo "0 passed, 1 failed"; exit 
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 export HOME=${TEST_HOME:-$(mktemp -d /tmp/zr-test-home.XXXXXX)}
 export MONO_IOMAP=all
+export MONO_PATH="$repo/bin"
 export TMPDIR=$HOME
 bash "$here/setup.sh" >/dev/null
 passed=0; failed=0; status=0
