@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts one of the programs as a user would: start.sh FenraNex | PrintProcessor [taskId [auto]] | ExplorerContextMenuProcessor <file>
 # Paths in the code are joined with backslashes: MONO_IOMAP=all maps them. GUI programs need an X display:
-# without DISPLAY, an Xvfb display :77 is started with a system tray (trayer) for FenraNex's icon.
+# without DISPLAY, an Xvfb display :77 is started with a system tray (trayer, top left: Mono opens the tray menu below and right of the click) for FenraNex's icon.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 INSTALL_DIR=${INSTALL_DIR:-$(dirname "$here")/bin}
@@ -16,7 +16,7 @@ if [ "$prog" != ExplorerContextMenuProcessor ] && [ -z "${DISPLAY:-}" ]; then
   if ! xdpyinfo -display :77 >/dev/null 2>&1; then
     Xvfb :77 -screen 0 1280x800x24 >/dev/null 2>&1 &
     sleep 1
-    trayer --edge bottom --align right >/dev/null 2>&1 &
+    trayer --edge top --align left >/dev/null 2>&1 &
     sleep 1
   fi
 fi
