@@ -145,6 +145,27 @@ namespace FenraNex
                             fitSize();
                         };
                     }
+
+                    // "Remove all" deletes the listed vendor notifications on the server.
+                    Notification last = null;
+                    foreach (var notification in notifications)
+                    {
+                        if (notification is Notification && (last == null || (notification as Notification).Id > last.Id))
+                            last = notification as Notification;
+                    }
+                    if (last != null)
+                    {
+                        var removeAllLink = new LinkLabel();
+                        removeAllLink.Name = "m_RemoveAllLink";
+                        removeAllLink.Text = "Remove all";
+                        removeAllLink.Width = cContentWidth;
+                        removeAllLink.LinkClicked += (s, e) =>
+                        {
+                            m_Context.EmitDismissAllNotifications(last);
+                            Hide();
+                        };
+                        m_Panel.Controls.Add(removeAllLink);
+                    }
                 }
             }
             m_Panel.ResumeLayout();
