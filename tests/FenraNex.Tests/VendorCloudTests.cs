@@ -204,6 +204,35 @@ namespace FenraNex.Tests
             Assert.All(m_Server.Requests, r => Assert.Equal("ApiKey anna@example.com:key1", r.Authorization));
         }
 
+        [Fact]
+        public void RemoveAllInTheListDismissesUpToTheNewestNotification()
+        {
+            ServiceContext context = newContext();
+            EventNotifier.EventNotification dismissed = null;
+            context.DismissAllNotifications += (s, e) => dismissed = e.Notification;
+            var newest = new Notification(35, "b", "1,101", DateTime.Now);
+            Exception error = null;
+            // The controls are built on the thread named "MainGUI", as Program names its thread.
+            var gui = new Thread(() =>
+            {
+                try
+                {
+                    var list = new NotificationsListForm(context, new List<EventNotifier.EventNotification> { new Notification(31, "a", "1,100", DateTime.Now), newest }, Point.Empty);
+                    var link = (LinkLabel)list.Controls.Find("m_RemoveAllLink", true)[0];
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+                    list.Dispose();
+                }
+                catch (Exception ex) { error = ex; }
+            }) { Name = "MainGUI" };
+            gui.SetApartmentState(ApartmentState.STA);
+            gui.Start();
+            gui.Join(10000);
+
+            Assert.Null(error);
+            Assert.Same(newest, dismissed);
+        }
+
         [Theory]
         [InlineData(401, "{\"error\":\"Unauthorized\"}")]
         [InlineData(200, "<html>maintenance</html>")]
