@@ -23,11 +23,14 @@ namespace PrintProcessor.Tests
     {
         private readonly TAppContext m_Context = new TAppContext("PrintProcessor", null);
         private ResizableForm m_Form;
+        private readonly System.Collections.Generic.List<string> m_Folders = new System.Collections.Generic.List<string>();
 
         public void Dispose()
         {
             if (m_Form != null && !m_Form.IsDisposed)
                 m_Form.Dispose();
+            foreach (string folder in m_Folders.Where(Directory.Exists))
+                Directory.Delete(folder, true);
         }
 
         private static T get<T>(object form, string name)
@@ -46,6 +49,7 @@ namespace PrintProcessor.Tests
             string id = Guid.NewGuid().ToString();
             string folder = Path.Combine(m_Context.GetTempFolder(), id);
             Directory.CreateDirectory(folder);
+            m_Folders.Add(folder);
             string xml = "<Document appName=\"Tests\">";
             for (int i = 0; i < pages; i++)
             {
