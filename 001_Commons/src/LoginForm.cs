@@ -1,7 +1,15 @@
+using System;
 using System.Windows.Forms;
 
 namespace Commons
 {
-    // TODO #4
-    public class LoginForm : Form { public LoginForm(TAppContext context) { } public bool LoggedIn { get; private set; } }
+    public class LoginForm : Form
+    {
+        public LoginForm(TAppContext context)
+        {
+            throw new NotImplementedException(); // TODO #4
+        }
+
+        public bool LoggedIn { get; private set; } // TODO #4
+    }
 }
