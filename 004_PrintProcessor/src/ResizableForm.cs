@@ -41,7 +41,7 @@ namespace PrintProcessor
 	//----------------------------------------------------------------------------------------------------------------------
 	public partial class ResizableForm : Form
 	{
-        private const float cBarcodeMaxRealWidth = 2.0f;
+        private const float cBarcodeMaxRealWidth = 2.5f;
 
         private ILog m_Logger = LogManager.GetLogger(typeof(ResizableForm));
         private TAppContext m_Context;
