@@ -35,17 +35,18 @@ namespace Commons
 
         public static Process GetProcessByName(string name)
         {
-            return Process.GetProcesses().FirstOrDefault(p => p.Id != Process.GetCurrentProcess().Id && (p.ProcessName == name || runsProgram(p, name)));
+            return Process.GetProcesses().FirstOrDefault(p => p.Id != Process.GetCurrentProcess().Id && runsProgram(p, name));
         }
 
         /// <summary>
         /// Under Mono every program runs as the process "mono": the program is the .exe named on its command line.
+        /// A process that ends while the list is read runs nothing.
         /// </summary>
         private static bool runsProgram(Process process, string name)
         {
             try
             {
-                return File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0')
+                return process.ProcessName == name || File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0')
                     .Any(a => a.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) && Path.GetFileNameWithoutExtension(a.Replace('\\', '/')) == name);
             }
             catch (Exception)
