@@ -805,27 +805,108 @@ namespace PrintProcessor
   
     private void onAccessModeAutoChanged(object sender, EventArgs e)
     {
-      // TODO #10
+      // Auto is stored per document type; it disables the combo box and picks Internal Use
+      // when the value field is empty, Restricted otherwise. Back to manual, the stored choice
+      // of the document type is shown.
+      try
+      {
+        string documentTypeId = m_Resolver != null && m_Resolver.GetDocumentType() != null ? m_Resolver.GetDocumentType().Id : null;
+
+        m_Context.SetAccessModeAuto(documentTypeId, m_AutoAccessModeCheckBox.Checked);
+        m_AccessModeComboBox.Enabled = !m_AutoAccessModeCheckBox.Checked;
+
+        if(m_AutoAccessModeCheckBox.Checked)
+        {
+          for(int r = 1; r < mExtractedDataFields.Rows.Count; r++)
+          {
+            if((string)mExtractedDataFields.Rows[r].Cells[0].Tag == "value")
+            {
+              if(string.IsNullOrEmpty((string)mExtractedDataFields.Rows[r].Cells[1].Value))
+                m_AccessModeComboBox.SelectedIndex = 1;
+              else
+                m_AccessModeComboBox.SelectedIndex = 2;
+              break;
+            }
+          }
+        }
+        else
+          m_AccessModeComboBox.SelectedIndex = m_Context.GetSelectedAccessMode(documentTypeId);
+      }
+      catch(Exception ex)
+      {
+        m_Logger.Error("onAccessModeAutoChanged() failed", ex);
+      }
     }
 
     private void onDrawAccessModeComboItem(object sender, DrawItemEventArgs e)
     {
-      // TODO #10
+      try
+      {
+        ComboBox cmb = (ComboBox)sender;
+        e.DrawBackground();
+        if(e.Index >= 0)
+        {
+          using(Brush brush = new SolidBrush(e.ForeColor))
+          {
+            e.Graphics.DrawString(cmb.Items[e.Index].ToString(), cmb.Font, brush, e.Bounds.X, e.Bounds.Y);
+          }
+        }
+        e.DrawFocusRectangle();
+      }
+      catch(Exception ex)
+      {
+        m_Logger.Error("onDrawAccessModeComboItem() failed", ex);
+      }
     }
 
     private void onSelectedAccessModeChanged(object sender, EventArgs e)
     {
-      // TODO #10
+      // Only a manual choice is stored, per document type.
+      try
+      {
+        if(!m_AutoAccessModeCheckBox.Checked && m_AccessModeComboBox.SelectedIndex >= 0)
+        {
+          string documentTypeId = m_Resolver != null && m_Resolver.GetDocumentType() != null ? m_Resolver.GetDocumentType().Id : null;
+          m_Context.SetSelectedAccessMode(documentTypeId, m_AccessModeComboBox.SelectedIndex);
+        }
+      }
+      catch(Exception ex)
+      {
+        m_Logger.Error("onSelectedAccessModeChanged() failed", ex);
+      }
     }
 
     private void mProducts_CellContentDoubleClick(object sender, DataGridViewCellEventArgs e)
     {
-      // TODO #10
+      try
+      {
+        if(e.RowIndex >= 0 && !mProducts.Columns[e.ColumnIndex].ReadOnly)
+        {
+          bool beginEditres = mProducts.BeginEdit(true);
+          m_Logger.Info("mProducts_CellContentDoubleClick " + beginEditres.ToString());
+        }
+      }
+      catch(Exception ex)
+      {
+        m_Logger.Error("mProducts_CellContentDoubleClick() failed", ex);
+      }
     }
 
     private void mProducts_SelectionChanged(object sender, EventArgs e)
     {
-      // TODO #10
+      // A selected product cell ends picking a field on the page.
+      try
+      {
+        if(mProducts.SelectedCells.Count > 0 && mExtractedDataFields.SelectedRows.Count > 0)
+        {
+          mExtractedDataFields.ClearSelection();
+          updateFieldSelection(false);
+        }
+      }
+      catch(Exception ex)
+      {
+        m_Logger.Error("mProducts_SelectionChanged() failed", ex);
+      }
     }
   }
 }
