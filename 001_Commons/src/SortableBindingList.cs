@@ -172,7 +172,7 @@ namespace Commons
 		private object filterCompareValue;
 		public object FilterCompare { get { return filterCompareValue; } }
 
-		private string filterValue = "";
+		private string filterValue = null;
 		public string Filter
 		{
 			//[propname] = 'value'
