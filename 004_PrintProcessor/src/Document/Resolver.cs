@@ -208,23 +208,29 @@ namespace PrintProcessor.Document
             return m_DocumentType != null && (m_DocumentTypeItem.HasCustomValueOcrDefined(m_DocumentType) || GetDocumentItems().Any(i => i.HasCustomValueOcrDefined(m_DocumentType)));
         }
 
-        /// <summary>
-        /// A document made by the tray from a service (texts.xml with a Fields element). The root
-        /// element carries documentId and documentType ("invoice" / "purchase_order"); the form
-        /// passes the parts below it:
-        ///   &lt;TrackingNumber&gt;1Z999&lt;/TrackingNumber&gt;  (element or root attribute; "" when absent)
-        ///   &lt;CarrierCode&gt;2&lt;/CarrierCode&gt;             (element or root attribute, int; -1 when absent)
-        ///   &lt;Fields&gt;                 one element per field, named by the field's Id in resolver.xml,
-        ///     &lt;invoice&gt;1001&lt;/invoice&gt;  holding its value: invoice, purchase_order, value, freight,
-        ///     &lt;value&gt;120.50&lt;/value&gt;    email, company, item_name; a field left out stays empty.
-        ///   &lt;/Fields&gt;
-        ///   &lt;Products&gt;               optional; one &lt;Product&gt; per line as FenraNex's Product.Serialize
-        ///     &lt;Product&gt;&lt;Pos&gt;1&lt;/Pos&gt;&lt;Qty&gt;2&lt;/Qty&gt;&lt;Name/&gt;&lt;Sku/&gt;&lt;Upc/&gt;&lt;Logo/&gt;&lt;/Product&gt;
-        ///   &lt;/Products&gt;             writes it (Qty with '.' as decimal separator)
-        ///   &lt;Customer&gt;               optional; as FenraNex's Customer.Serialize writes it:
-        ///     &lt;StreetAddr1/&gt;&lt;StreetAddr2/&gt;&lt;City/&gt;&lt;State/&gt;&lt;PostalCode/&gt;&lt;Country/&gt; (ISO 2)&lt;Phone/&gt;&lt;ContactPerson/&gt;
-        ///   &lt;/Customer&gt;
-        /// </summary>
+        // A document made by the tray from a service: texts.xml holds a Fields element (any depth;
+        // the form then skips recognition). The format, shared with FenraNex's PrintInvoice:
+        //
+        //   <Document appName="QUICKBOOKS ONLINE" documentId="qbo-1042" documentType="invoice">
+        //     <Page width="1275" height="1650" xdpi="150" ydpi="150"/>     one per page image
+        //     <TrackingNumber>1Z999AA10123456784</TrackingNumber>          optional ("" when absent)
+        //     <CarrierCode>2</CarrierCode>                                 optional int (-1 when absent)
+        //     <Fields>                     one child per field, named by its Id in resolver.xml:
+        //       <invoice>1042</invoice>    invoice, purchase_order, value, freight, email, company,
+        //       <value>1500.25</value>     item_name; a field left out stays empty. Each value goes
+        //     </Fields>                    through the field's value patterns and rules (value and
+        //                                  freight keep digits and one '.', invoice is upper-cased).
+        //     <Products>                   optional; a Product each, as FenraNex's Product.Serialize
+        //       <Product><Pos>1</Pos><Qty>2</Qty><Name>..</Name><Sku>..</Sku><Upc>..</Upc><Logo>url</Logo></Product>
+        //     </Products>                  writes it (Qty with '.' as decimal separator; 0 = not shown)
+        //     <Customer>                   optional; as FenraNex's Customer.Serialize writes it:
+        //       <StreetAddr1/><StreetAddr2/><City/><State/><PostalCode/><Country>US</Country><Phone/><ContactPerson/>
+        //     </Customer>
+        //   </Document>
+        //
+        // documentId is handed back to the tray (SetInvoiceSent/Printed/SendingError); documentType is
+        // "invoice" or "purchase_order" (anything else: invoice). The document type and the fields are
+        // then fixed (HasPredefinedValues).
         public void LoadResolvedFields(string documentId, string documentType, string trackingNumber, int carrierCode, XmlElement fields, XmlElement products, XmlElement customer)
         {
             m_HasPredefinedValues = true;
