@@ -165,7 +165,10 @@ namespace PrintProcessor.Tests
             Assert.Equal("ST-1", products[0].Sku);
             Assert.Equal("036000291452", products[0].Upc);
             Assert.Equal("http://127.0.0.1/l.png", products[0].Logo);
-            Assert.Single(products.FindAll(p => p.Qty > 0));
+            // the products grid binds them as the form does
+            System.Windows.Forms.BindingSource bindingSource = new System.Windows.Forms.BindingSource();
+            bindingSource.DataSource = new SortableBindingList<Resolver.Product>(products.FindAll(p => p.Qty > 0));
+            Assert.Equal(1, bindingSource.Count);
 
             Resolver.Customer customer = resolver.GetCustomer();
             Assert.Equal("1 Main St", customer.StreetAddress1);
