@@ -293,7 +293,12 @@ namespace Stubs.FreshBooks
 
         static int nextId(string list, string idName)
         {
-            return root[list].ChildNodes.OfType<XmlElement>().Select(e => int.Parse(val(e, idName))).DefaultIfEmpty(100000).Max() + 1;
+            // Ids are never given twice, also after a delete.
+            string key = "last_" + idName;
+            int last = root[list].ChildNodes.OfType<XmlElement>().Select(e => int.Parse(val(e, idName))).DefaultIfEmpty(100000).Max();
+            last = Math.Max(last, root.HasAttribute(key) ? int.Parse(root.GetAttribute(key)) : 0) + 1;
+            root.SetAttribute(key, last.ToString());
+            return last;
         }
 
         static void api(XmlElement req, Reply r)

@@ -290,8 +290,12 @@ namespace Stubs.Shopify
 
         static long nextId(string list)
         {
-            var ids = ((JArray)s_Data[list]).Select(o => (long)o["id"]);
-            return ids.Any() ? ids.Max() + 1 : 1000001;
+            // Ids are never given twice, also after a delete.
+            string key = "last_" + list + "_id";
+            long last = ((JArray)s_Data[list]).Select(o => (long)o["id"]).DefaultIfEmpty(1000000).Max();
+            last = Math.Max(last, (long?)s_Data[key] ?? 0) + 1;
+            s_Data[key] = last;
+            return last;
         }
 
         static string newSecret(int bytes)

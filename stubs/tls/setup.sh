@@ -53,6 +53,8 @@ http {
 	ssl_certificate_key $DIR/server.key;
 	proxy_http_version 1.1;
 	proxy_redirect off;
+	# A POST without a body (oauth access_token) still names its length, which HttpListener requires.
+	map \$content_length \$stub_content_length { "" 0; default \$content_length; }
 	server {
 		listen 127.0.0.1:443 ssl;
 		server_name .myshopify.com;
@@ -60,6 +62,7 @@ http {
 			proxy_pass http://127.0.0.1:8704;
 			proxy_set_header Host 127.0.0.1:8704;
 			proxy_set_header X-Forwarded-Host \$host;
+			proxy_set_header Content-Length \$stub_content_length;
 		}
 	}
 	server {
@@ -69,6 +72,7 @@ http {
 			proxy_pass http://127.0.0.1:8705;
 			proxy_set_header Host 127.0.0.1:8705;
 			proxy_set_header X-Forwarded-Host \$host;
+			proxy_set_header Content-Length \$stub_content_length;
 		}
 	}
 }
