@@ -73,6 +73,10 @@ namespace FenraNex.QuickBooksOnline
                 {
                     var order = (XmlElement)purchaseList.Item(i);
                     var invoice = (XmlElement)xmlInvoices.AppendChild(xml.CreateElement("Invoice"));
+                    if (order.HasAttribute("status"))
+                    {
+                        invoice.SetAttribute("status", order.GetAttribute("status"));
+                    }
 
                     XmlUtils.SetElementValue(invoice, "Id", XmlUtils.GetElementValue(order, "Id"));
                     XmlUtils.SetElementValue(invoice, "DocType", "purchase_order");
