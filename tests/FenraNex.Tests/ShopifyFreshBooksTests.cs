@@ -29,6 +29,9 @@ namespace FenraNex.Tests
     {
         private readonly List<Process> m_Started = new List<Process>();
 
+        /// <summary>Working folder of this run: the stand-ins' data when started here, and the hub's document lists.</summary>
+        public string Folder { get; private set; }
+
         public ServiceStandIns()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -36,6 +39,7 @@ namespace FenraNex.Tests
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             string tmp = Path.Combine(Path.GetTempPath(), "zr-shop-tests-" + Process.GetCurrentProcess().Id);
             Directory.CreateDirectory(tmp);
+            Folder = tmp + "/";
             ensure(dir, 8704, "Shopify", "SHOPIFY_STUB_DATA=" + Path.Combine(tmp, "shopify.json"), tmp);
             ensure(dir, 8705, "FreshBooks", "FRESHBOOKS_STUB_DATA=" + Path.Combine(tmp, "freshbooks.xml"), tmp);
             ensure(dir, 443, "tls", "", tmp);
@@ -79,21 +83,31 @@ namespace FenraNex.Tests
         }
     }
 
-    public class ShopifyFreshBooksTests : IClassFixture<ServiceStandIns>
+    public class ShopifyFreshBooksTests : IClassFixture<ServiceStandIns>, IDisposable
     {
         private const string ShopifyShop = "demo-shop";
         private const string FBShop = "demo-books";
 
         private readonly ServiceContext m_Context;
         private readonly string m_UserId = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly string m_BaseFolder;
 
         public ShopifyFreshBooksTests(ServiceStandIns standIns)
         {
+            // The hub keeps its document lists beside this run's stand-in data.
+            var setup = new ServiceContext(null, false);
+            m_BaseFolder = setup.ReadValue<string>("InvoicesBaseFolder", null);
+            setup.WriteValue("InvoicesBaseFolder", standIns.Folder);
             m_Context = new ServiceContext(null, false);
             m_Context.SetAuthToken("session-" + m_UserId);
             m_Context.SetUserID(m_UserId);
             m_Context.WriteValue("ShopifyUserShop", ShopifyShop);
             m_Context.WriteValue("FBUserShop", FBShop);
+        }
+
+        public void Dispose()
+        {
+            m_Context.WriteValue("InvoicesBaseFolder", m_BaseFolder);
         }
 
         // ---------- HTTP to the stand-ins, as the vendor's own tools would ----------
@@ -132,6 +146,16 @@ namespace FenraNex.Tests
                 new NameValueCollection { { "X-Shopify-Access-Token", token }, { "Content-Type", "application/json" } }, out status, out location);
         }
 
+        private static string newShopifyOrder(string token, string title)
+        {
+            int status;
+            var order = JObject.Parse(shopify("POST", "/orders.json", token,
+                "{\"order\":{\"email\":\"ben.okafor@example.com\",\"customer\":{\"id\":7002},\"line_items\":[{\"title\":\"" + title
+                + "\",\"quantity\":2,\"price\":\"20.00\",\"product_id\":8002,\"variant_id\":9003}]}}", out status));
+            Assert.Equal(201, status);
+            return (string)order["order"]["id"];
+        }
+
         private static JArray shopifyWebhooks(string token)
         {
             int status;
@@ -155,6 +179,13 @@ namespace FenraNex.Tests
             doc.LoadXml(xml);
             Assert.Equal("ok", doc.DocumentElement.GetAttribute("status"));
             return doc.DocumentElement;
+        }
+
+        private string newFBInvoice(string name)
+        {
+            return XmlUtils.GetElementValue(fb("invoice.create",
+                "<invoice><client_id>301</client_id><lines><line><name>" + name + "</name><description>" + name
+                + " work</description><unit_cost>50</unit_cost><quantity>2</quantity><tax1_percent>0</tax1_percent></line></lines></invoice>"), "invoice_id");
         }
 
         private List<XmlElement> fbCallbacks()
@@ -223,9 +254,9 @@ namespace FenraNex.Tests
 
         // ---------- Connect, as the auth forms do once their page comes back ----------
 
-        private ShopifyInvoicesProcessor connectShopify()
+        private ShopifyInvoicesProcessor connectShopify(ShopifyInvoicesProcessor processor = null)
         {
-            var processor = new ShopifyInvoicesProcessor(m_Context);
+            processor = processor ?? new ShopifyInvoicesProcessor(m_Context);
             var ctx = processor.ServiceContext;
             string state = Guid.NewGuid().ToString("N");
             int status;
@@ -242,9 +273,9 @@ namespace FenraNex.Tests
             return processor;
         }
 
-        private FBInvoicesProcessor connectFreshBooks()
+        private FBInvoicesProcessor connectFreshBooks(FBInvoicesProcessor processor = null)
         {
-            var processor = new FBInvoicesProcessor(m_Context);
+            processor = processor ?? new FBInvoicesProcessor(m_Context);
             string url = processor.GetAuthorizeUrl();
             Assert.StartsWith("https://" + FBShop + ".freshbooks.com/oauth/oauth_authorize.php?oauth_token=", url);
             int status;
@@ -323,33 +354,6 @@ namespace FenraNex.Tests
         }
 
         [Fact]
-        public void Shopify_NewOrders_FoundAtStartAndOnRefresh()
-        {
-            var processor = connectShopify();
-            string token = processor.ServiceContext.AccessToken;
-            int status;
-            Func<string, string> newOrder = title => (string)JObject.Parse(shopify("POST", "/orders.json", token,
-                "{\"order\":{\"email\":\"ben.okafor@example.com\",\"customer\":{\"id\":7002},\"line_items\":[{\"title\":\"" + title
-                + "\",\"quantity\":2,\"price\":\"20.00\",\"product_id\":8002,\"variant_id\":9003}]}}", out status))["order"]["id"];
-
-            string first = newOrder("Bottle A");
-            Thread.Sleep(1100);
-            var atStart = processor.QueryChangedInvoices(null).GetElementsByTagName("Invoice").OfType<XmlElement>().ToList();
-            string second = newOrder("Bottle B");
-            var onRefresh = processor.QueryChangedInvoices(null).GetElementsByTagName("Invoice").OfType<XmlElement>().ToList();
-
-            Assert.Contains(atStart, e => XmlUtils.GetElementValue(e, "Id") == first);
-            Assert.DoesNotContain(onRefresh, e => XmlUtils.GetElementValue(e, "Id") == first);
-            var inv = new Invoice { Source = ServiceType.Shopify };
-            inv.DeserializeFromOrigin(onRefresh.Single(e => XmlUtils.GetElementValue(e, "Id") == second));
-            Assert.Equal("Shopify" + second, inv.Id);
-            Assert.Equal("Ben Okafor", inv.CompanyName);
-            Assert.Equal("Bottle B", inv.ItemName);
-            Assert.Equal("40.00", inv.Value);
-            Assert.Equal(DateTime.Today, inv.Date);
-        }
-
-        [Fact]
         public void Shopify_OrderMapping_NormalizedInvoiceAndPrintData()
         {
             var processor = connectShopify();
@@ -376,23 +380,6 @@ namespace FenraNex.Tests
             Assert.Equal("400 Pine Street", ds.CustomerAddr.Split('\n')[0].Trim());
             Assert.Equal(new[] { "Trail Backpack 30L - Green", "Steel Water Bottle" }, ds.Lines.Select(l => l.Description).ToArray());
             Assert.Equal(110m, ds.Lines[0].Amount);
-        }
-
-        [Fact]
-        public void Shopify_Disconnect_DeletesWebhooksAndRevokesToken()
-        {
-            var processor = connectShopify();
-            string token = processor.ServiceContext.AccessToken;
-            var ids = new[] { processor.ServiceContext.CreateWebHookId, processor.ServiceContext.UpdatedWebHookId };
-
-            processor.Disconnect();
-
-            Assert.False(processor.HasAccessKey());
-            int status;
-            shopify("GET", "/shop.json", token, null, out status);
-            Assert.Equal(401, status);
-            var fresh = connectShopify().ServiceContext.AccessToken;
-            Assert.DoesNotContain(shopifyWebhooks(fresh), h => ids.Contains((string)h["id"]));
         }
 
         [Fact]
@@ -426,13 +413,12 @@ namespace FenraNex.Tests
         }
 
         [Fact]
-        public void FreshBooks_CallbackVerify_ThroughProcessNotification_ThenInitializeRules()
+        public void FreshBooks_Hub_CallbackVerifyAndInvoiceNotification_ThenInitializeRules()
         {
             // The relay's part: receive what FreshBooks posts to the callback address.
-            int port;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
@@ -458,39 +444,106 @@ namespace FenraNex.Tests
             receiving.IsBackground = true;
             receiving.Start();
             string oldHook = m_Context.ReadValue<string>("FBHookUrl", null);
+            var hub = m_Context.GetInvoicesProcessor();
             try
             {
                 m_Context.WriteValue("FBHookUrl", "http://127.0.0.1:" + port + "/hooks/freshbooks");
-                var processor = connectFreshBooks();
+                hub.StartUp();
+                hub.EnableServiceProcessor(ServiceType.FreshBooks);
+                connectFreshBooks((FBInvoicesProcessor)hub.GetServiceProcessor(ServiceType.FreshBooks));
 
                 for (int i = 0; i < 100 && deliveries.Count < 3; i++)
                     Thread.Sleep(100);
                 Assert.Equal(3, deliveries.Count);
                 Assert.All(fbCallbacks(), c => Assert.Equal("0", XmlUtils.GetElementValue(c, "verified")));
 
+                // Each delivery, handed on as the relay's notification, is verified with FreshBooks.
                 foreach (var data in deliveries)
-                    Assert.False(processor.ProcessNotification(data));
-                Assert.True(processor.ProcessNotification("name=invoice.create&object_id=100001&system=x&user_id=1"));
+                    m_Context.EmitServiceNotificationEvent(ServiceType.FreshBooks, data);
                 for (int i = 0; i < 100 && fbCallbacks().Any(c => XmlUtils.GetElementValue(c, "verified") != "1"); i++)
                     Thread.Sleep(100);
                 Assert.All(fbCallbacks(), c => Assert.Equal("1", XmlUtils.GetElementValue(c, "verified")));
 
-                // Verified hooks at this address: the key stays.
-                processor = new FBInvoicesProcessor(m_Context);
-                processor.Initialize();
-                Assert.True(processor.HasAccessKey());
+                // Any other notification makes the hub check for invoices: the new one is listed and notified.
+                hub.CheckForInvoices(ServiceType.FreshBooks, true);
+                var changed = new List<InvoicesProcessor.InvoicesListChangedEventArgs>();
+                hub.InvoicesListChanged += (o, e) => { lock (changed) changed.Add(e); };
+                Thread.Sleep(1100);
+                string id = newFBInvoice("Review");
+                m_Context.EmitServiceNotificationEvent(ServiceType.FreshBooks, "name=invoice.create&object_id=" + id + "&system=x&user_id=1");
+                for (int i = 0; i < 100 && changed.Count == 0; i++)
+                    Thread.Sleep(100);
+                Assert.Equal(ServiceType.FreshBooks, changed.Single().Source);
+                Assert.Equal(1, changed.Single().NewInvoicesCount);
+                Assert.Equal("FB" + id, changed.Single().Invoices.Single().Id);
+                Assert.False(hub.GetInvoice("FB" + id).IsSeen);
 
-                // An unverified update hook: the key is cleared and the user is asked to connect again.
+                // Verified hooks at this address: enabling again keeps the key.
+                hub.DisableServiceProcessor(ServiceType.FreshBooks);
+                hub.EnableServiceProcessor(ServiceType.FreshBooks);
+                Assert.True(hub.HasAccessKey(ServiceType.FreshBooks));
+
+                // An unverified update hook: the key is cleared and Unauthorized asks the user to connect again.
+                var processor = (FBInvoicesProcessor)hub.GetServiceProcessor(ServiceType.FreshBooks);
                 fb("callback.delete", "<callback_id>" + processor.ServiceContext.UpdatedWebHookId + "</callback_id>");
                 fb("callback.create", "<callback><event>invoice.update</event><uri>" + SecurityEscape(processor.ServiceContext.HookUrl + "?clientid=" + m_UserId) + "</uri></callback>");
-                Assert.Throws<UnauthorizedException>(() => processor.Initialize());
-                Assert.False(processor.HasAccessKey());
+                var unauthorized = new List<ServiceType>();
+                hub.Unauthorized += (o, e) => unauthorized.Add(e.Source);
+                hub.DisableServiceProcessor(ServiceType.FreshBooks);
+                hub.EnableServiceProcessor(ServiceType.FreshBooks);
+                Assert.Equal(new[] { ServiceType.FreshBooks }, unauthorized.ToArray());
+                Assert.False(hub.HasAccessKey(ServiceType.FreshBooks));
             }
             finally
             {
+                hub.ShutDown();
                 m_Context.WriteValue("FBHookUrl", oldHook);
                 listener.Close();
             }
+        }
+
+        [Fact]
+        public void Shopify_Hub_InitializeCheckNotifyDisconnect()
+        {
+            var hub = m_Context.GetInvoicesProcessor();
+            hub.EnableServiceProcessor(ServiceType.Shopify);
+            var processor = connectShopify((ShopifyInvoicesProcessor)hub.GetServiceProcessor(ServiceType.Shopify));
+            string token = processor.ServiceContext.AccessToken;
+
+            // Start: webhooks verified, then the single check at start.
+            hub.DisableServiceProcessor(ServiceType.Shopify);
+            hub.EnableServiceProcessor(ServiceType.Shopify);
+            Assert.True(hub.HasAccessKey(ServiceType.Shopify));
+            hub.CheckForInvoices(ServiceType.Shopify, true);
+
+            // Refresh: the new order is listed, unseen, and notified.
+            var changed = new List<InvoicesProcessor.InvoicesListChangedEventArgs>();
+            hub.InvoicesListChanged += (o, e) => changed.Add(e);
+            Thread.Sleep(1100);
+            string id = newShopifyOrder(token, "Bottle C");
+            hub.CheckForInvoices(ServiceType.Shopify, true);
+            Assert.Equal(1, changed.Single().NewInvoicesCount);
+            var listed = changed.Single().Invoices.Single();
+            Assert.Equal("Shopify" + id, listed.Id);
+            Assert.Equal("Ben Okafor", listed.CompanyName);
+            Assert.Equal("Bottle C", listed.ItemName);
+            Assert.Equal("40.00", listed.Value);
+            Assert.Equal(DateTime.Today, listed.Date);
+            int newInvoices, updatedInvoices, newPOs, updatedPOs;
+            hub.GetAllUnseenDocumentsCounts(ServiceType.Shopify, out newInvoices, out updatedInvoices, out newPOs, out updatedPOs);
+            Assert.True(newInvoices >= 1);
+
+            // Disconnect: webhooks deleted and the token revoked on the shop, the key cleared.
+            var hookIds = new[] { processor.ServiceContext.CreateWebHookId, processor.ServiceContext.UpdatedWebHookId };
+            bool disconnected = false;
+            hub.Disconnected += (o, e) => disconnected = e.Source == ServiceType.Shopify;
+            hub.Disconnect(ServiceType.Shopify);
+            Assert.True(disconnected);
+            Assert.False(hub.HasAccessKey(ServiceType.Shopify));
+            int status;
+            shopify("GET", "/shop.json", token, null, out status);
+            Assert.Equal(401, status);
+            Assert.DoesNotContain(shopifyWebhooks("shpat_demo0000000000000000000000001"), h => hookIds.Contains((string)h["id"]));
         }
 
         private static string SecurityEscape(string s)
@@ -502,9 +555,7 @@ namespace FenraNex.Tests
         public void FreshBooks_ChangedInvoices_FoundAtStartAndOnRefresh()
         {
             var processor = connectFreshBooks();
-            Func<string, string> newInvoice = name => XmlUtils.GetElementValue(fb("invoice.create",
-                "<invoice><client_id>301</client_id><lines><line><name>" + name + "</name><description>" + name
-                + " work</description><unit_cost>50</unit_cost><quantity>2</quantity><tax1_percent>0</tax1_percent></line></lines></invoice>"), "invoice_id");
+            Func<string, string> newInvoice = newFBInvoice;
 
             string first = newInvoice("Survey");
             var atStart = processor.QueryChangedInvoices(null).GetElementsByTagName("Invoice").OfType<XmlElement>().ToList();
