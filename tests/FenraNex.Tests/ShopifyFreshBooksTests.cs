@@ -83,6 +83,8 @@ namespace FenraNex.Tests
         }
     }
 
+    // One collection with the other tests that write the user's settings (sign-in state), so they never run at once.
+    [Collection("Tray")]
     public class ShopifyFreshBooksTests : IClassFixture<ServiceStandIns>, IDisposable
     {
         private const string ShopifyShop = "demo-shop";
