@@ -217,7 +217,8 @@ namespace FenraNex
 
         /// <summary>
         /// Without a key: the service's sign-in form, modal over owner on the UI thread (or Connect() where the
-        /// service has none). Then the company name is read to prove the key; callback gets the result on the UI thread.
+        /// service has none), and Authorized once it is got. Then the company name is read to prove the key; callback
+        /// gets the result on the UI thread.
         /// </summary>
         public void AsyncCheckAccessKey(ServiceType serviceType, Form owner, CheckServiceConnectedCallback callback)
         {
@@ -226,12 +227,13 @@ namespace FenraNex
                 m_ConnectionInProgress.Add(serviceType);
             }
             ServiceProcessor processor = getProcessor(serviceType);
+            bool hadKey = processor.HasAccessKey();
             m_ServiceContext.submitAction(() =>
             {
                 bool hasForm = false;
                 try
                 {
-                    if (!processor.HasAccessKey())
+                    if (!hadKey)
                     {
                         using (Form authForm = processor.CreateAuthForm())
                         {
@@ -281,7 +283,7 @@ namespace FenraNex
                         }
                     }
                     m_Logger.Info("Access key of " + serviceType.Id + " checked: " + ok);
-                    if (ok)
+                    if (ok && !hadKey)
                     {
                         Authorized(this, new ServiceEventArgs() { Source = serviceType });
                     }
