@@ -112,7 +112,7 @@ namespace FenraNex.Tests
             m_Context.WriteValue("InvoicesBaseFolder", m_BaseFolder);
         }
 
-        // ---------- HTTP to the stand-ins, as the vendor's own tools would ----------
+        // ---------- HTTP to the stand-ins: calls of the services' own API, outside the code under test ----------
 
         private static string call(string method, string url, string body, NameValueCollection headers, out int status, out string location)
         {
