@@ -1,13 +1,15 @@
 /*
  * Document barcodes and QR code on the page, the label template selectors and the printer label
  * preview. Positions on the page are kept in inches from the page's top-left corner (sendPdf
- * multiplies them by 72), the overlay picture boxes show the stamps at the preview DPI, and
+ * multiplies them by 72), the overlay picture boxes (children of the selection layer, which lies
+ * on the page at (0, 0)) show the stamps at the preview DPI, and
  * prepareFiles stamps them into output_page<N>.png at the page's own DPI.
  */
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Drawing.Printing;
 using System.IO;
 using System.Windows.Forms;
 
@@ -18,6 +20,38 @@ namespace PrintProcessor
 {
     public partial class ResizableForm : Form
     {
+        /// <summary>
+        /// Shows the stored document barcode options, loads the local document templates and,
+        /// when labels are printed, the label templates; the overlays appear once a document is
+        /// resolved.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+
+            string qrCodeTemplateId = m_Context.GetQRCodeTemplateId() ?? (string)m_SmallQRCodeRadioButton.Tag;
+            foreach (RadioButton radioButton in new RadioButton[] { m_SmallQRCodeRadioButton, m_MediumQRCodeRadioButton, m_LargeQRCodeRadioButton })
+            {
+                radioButton.Checked = (string)radioButton.Tag == qrCodeTemplateId;
+            }
+
+            string textPosition = ((SidePosition)m_Context.GetFirstDocumentBarcodeSidePosition()).ToString().ToLower();
+            foreach (RadioButton radioButton in new RadioButton[] { mBarcodeLabelPlacementLeftRadioButton, mBarcodeLabelPlacementTopRadioButton,
+                mBarcodeLabelPlacementRightRadioButton, mBarcodeLabelPlacementBottomRadioButton, mBarcodeLabelNoneRadioButton })
+            {
+                radioButton.Checked = (string)radioButton.Tag == textPosition;
+            }
+
+            mDisableFirstBarcodeCheckBox.Checked = !mFirstDocumentBarcodeEnabled;
+            showDocumentBarcodes(false);
+
+            mDocumentTemplatesManager.LoadLocalTemplates();
+            if (m_PrintBarcodeToCheckBox.Checked || m_PrintSharedLabelToCheckBox.Checked)
+            {
+                checkForLatestBarcodeTemplate();
+            }
+        }
+
         protected Bitmap createDocumentQRCodeBitmap(Dictionary<string, string> fields, float dpi, bool preview)
         {
             List<QRCodeDocumentTemplate> templates = mDocumentTemplatesManager.GetQRCodeDocumentTemplates();
@@ -79,19 +113,12 @@ namespace PrintProcessor
 
             if (bitmap != null)
             {
-                Point origin = getPreviewPageOrigin(box);
                 box.SizeMode = PictureBoxSizeMode.StretchImage;
                 box.Width = (int)(bitmap.Width * m_PreviewDpi / m_FileDpi + 0.5f);
                 box.Height = (int)(bitmap.Height * m_PreviewDpi / m_FileDpi + 0.5f);
-                box.Left = origin.X + (int)(position.X * m_PreviewDpi + 0.5f);
-                box.Top = origin.Y + (int)(position.Y * m_PreviewDpi + 0.5f);
+                box.Left = (int)(position.X * m_PreviewDpi + 0.5f);
+                box.Top = (int)(position.Y * m_PreviewDpi + 0.5f);
             }
-        }
-
-        // top-left corner of the previewed page in the coordinates of the overlay's parent
-        private Point getPreviewPageOrigin(Control overlay)
-        {
-            return overlay.Parent.PointToClient(m_PreviewPictureBox.PointToScreen(Point.Empty));
         }
 
         protected void updateBarcodePreview()
@@ -187,8 +214,7 @@ namespace PrintProcessor
                 box.MouseMove -= onMove;
                 box.MouseUp -= onUp;
 
-                Point origin = getPreviewPageOrigin(box);
-                PointF position = new PointF((box.Left - origin.X) / m_PreviewDpi, (box.Top - origin.Y) / m_PreviewDpi);
+                PointF position = new PointF(box.Left / m_PreviewDpi, box.Top / m_PreviewDpi);
                 m_Logger.Info((string)box.Tag + " moved to " + position);
 
                 switch ((string)box.Tag)
