@@ -53,7 +53,7 @@ namespace PrintProcessor
             else
             {
                 mBarcodePrinterPaperSize = barcodePS.DefaultPageSettings.PaperSize;
-                mBarcodePrinterPrintableArea = barcodePS.DefaultPageSettings.PrintableArea;
+                mBarcodePrinterPrintableArea = getPrintableArea(barcodePS.DefaultPageSettings);
                 mBarcodePrinterResolution = Math.Max(barcodePS.DefaultPageSettings.PrinterResolution.X, barcodePS.DefaultPageSettings.PrinterResolution.Y);
             }
 
@@ -65,7 +65,7 @@ namespace PrintProcessor
             else
             {
                 mSharedLabelPrinterPaperSize = sharedLabelPS.DefaultPageSettings.PaperSize;
-                mSharedLabelPrinterPrintableArea = sharedLabelPS.DefaultPageSettings.PrintableArea;
+                mSharedLabelPrinterPrintableArea = getPrintableArea(sharedLabelPS.DefaultPageSettings);
                 mSharedLabelPrinterResolution = Math.Max(sharedLabelPS.DefaultPageSettings.PrinterResolution.X, sharedLabelPS.DefaultPageSettings.PrinterResolution.Y);
             }
 
@@ -299,7 +299,7 @@ namespace PrintProcessor
                         else
                         {
                             mBarcodePrinterPaperSize = printer.DefaultPageSettings.PaperSize;
-                            mBarcodePrinterPrintableArea = printer.DefaultPageSettings.PrintableArea;
+                            mBarcodePrinterPrintableArea = getPrintableArea(printer.DefaultPageSettings);
                             if (barcodeTemplateHasChangedInAutoMode)
                             {
                                 mIsBarcodeTemplateRotated = mBarcodePrinterPaperSize.Width < mBarcodePrinterPaperSize.Height;
@@ -351,7 +351,7 @@ namespace PrintProcessor
                         else
                         {
                             mSharedLabelPrinterPaperSize = printer.DefaultPageSettings.PaperSize;
-                            mSharedLabelPrinterPrintableArea = printer.DefaultPageSettings.PrintableArea;
+                            mSharedLabelPrinterPrintableArea = getPrintableArea(printer.DefaultPageSettings);
                         }
 
                         m_Logger.Info("onCheckBoxCheckedChanged m_SharedLabelPrinterName [" + m_SharedLabelPrinterName + "] selected in combo " + (string)m_SharedLabelPrintersComboBox.Items[m_SharedLabelPrintersComboBox.SelectedIndex]);
@@ -489,7 +489,7 @@ namespace PrintProcessor
                 else
                 {
                     mBarcodePrinterPaperSize = printer.DefaultPageSettings.PaperSize;
-                    mBarcodePrinterPrintableArea = printer.DefaultPageSettings.PrintableArea;
+                    mBarcodePrinterPrintableArea = getPrintableArea(printer.DefaultPageSettings);
                     mBarcodePrinterResolution = Math.Max(printer.DefaultPageSettings.PrinterResolution.X, printer.DefaultPageSettings.PrinterResolution.Y);
                     mIsBarcodeTemplateRotated = mBarcodePrinterPaperSize.Width < mBarcodePrinterPaperSize.Height;
                     m_Context.SetSelectedBarCodeRotate(mIsBarcodeTemplateRotated);
@@ -512,7 +512,7 @@ namespace PrintProcessor
                 else
                 {
                     mSharedLabelPrinterPaperSize = printer.DefaultPageSettings.PaperSize;
-                    mSharedLabelPrinterPrintableArea = printer.DefaultPageSettings.PrintableArea;
+                    mSharedLabelPrinterPrintableArea = getPrintableArea(printer.DefaultPageSettings);
                     mSharedLabelPrinterResolution = Math.Max(printer.DefaultPageSettings.PrinterResolution.X, printer.DefaultPageSettings.PrinterResolution.Y);
                 }
                 

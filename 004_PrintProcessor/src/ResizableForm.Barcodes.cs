@@ -350,7 +350,7 @@ namespace PrintProcessor
                         int width = Math.Max(3, (int)(mBarcodePrinterBitmap.Width * scale + 0.5f));
                         int height = Math.Max(3, (int)(mBarcodePrinterBitmap.Height * scale + 0.5f));
 
-                        mBarcodePreviewBitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+                        mBarcodePreviewBitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
                         using (Graphics previewGraphics = Graphics.FromImage(mBarcodePreviewBitmap))
                         {
                             previewGraphics.Clear(Color.White);
@@ -366,6 +366,16 @@ namespace PrintProcessor
             {
                 m_Logger.Error("buildBarcodePrinterPreview() failed.", ex);
             }
+        }
+
+        // Mono leaves PageSettings.PrintableArea empty; the paper less the hard margins is that area.
+        private static RectangleF getPrintableArea(PageSettings settings)
+        {
+            if (settings.PrintableArea.IsEmpty)
+            {
+                return new RectangleF(settings.HardMarginX, settings.HardMarginY, settings.PaperSize.Width - 2 * settings.HardMarginX, settings.PaperSize.Height - 2 * settings.HardMarginY);
+            }
+            return settings.PrintableArea;
         }
 
         /// <summary>
@@ -486,14 +496,11 @@ namespace PrintProcessor
 
         private void onTemplatesLoadingCompleted(object sender, DocumentTemplatesManager.TemplatesLoadingCompletedEventArgs e)
         {
-            if (!e.IsUpToDate)
+            FormUtils.InvokeIfRequired(this, f =>
             {
-                FormUtils.InvokeIfRequired(this, f =>
-                {
-                    updateBarcodeTemplateSelector();
-                    updateSharedLabelTemplateSelector();
-                });
-            }
+                updateBarcodeTemplateSelector();
+                updateSharedLabelTemplateSelector();
+            });
             mTemplatesLoadedEvent.Set();
         }
 

@@ -440,9 +440,10 @@ namespace PrintProcessor
 
 						    m_Logger.Info("buildSharedLabelPrinterPreview dstRect #2 " + dstRect);
 
-                            // The preview is a fresh 24-bit RGB bitmap filled white, so anything
-                            // outside the drawn label stays white.
-                            mSharedLabelPreviewBitmap = new Bitmap(graphicsWidth, graphicsHeight, PixelFormat.Format24bppRgb);
+                            // The preview is a fresh 32-bit bitmap filled white, so anything
+                            // outside the drawn label stays white (Mono's picture box shows no
+                            // 24-bit bitmap).
+                            mSharedLabelPreviewBitmap = new Bitmap(graphicsWidth, graphicsHeight, PixelFormat.Format32bppArgb);
 
                             using (Graphics previewGraphics = Graphics.FromImage(mSharedLabelPreviewBitmap)) 
                             {
