@@ -139,7 +139,7 @@ namespace PrintProcessor.Templates
                     
                     using (Graphics gBitmap = Graphics.FromImage(bitmap2))
                     {
-                            gBitmap.DrawImage(bitmap, 0, 0, new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
+                            gBitmap.DrawImage(bitmap, new Rectangle(0, 0, bitmapWidth, bitmapHeight), new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
                     }
 
                     bitmap.Dispose();
