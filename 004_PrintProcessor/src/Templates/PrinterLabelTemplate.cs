@@ -89,7 +89,9 @@ namespace PrintProcessor.Templates
                 Barcode barcode = new Barcode();
                 barcode.IncludeLabel = false;
 
-                Bitmap result = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+                // 32-bit: printing turns the label with RotateFlip, which crashes libgdiplus on a
+                // drawn-on 24-bit bitmap
+                Bitmap result = new Bitmap(width, height, PixelFormat.Format32bppArgb);
                 result.SetResolution(dpi, dpi);
 
                 using (Graphics grp = Graphics.FromImage(result)) {
