@@ -716,5 +716,46 @@ namespace PrintProcessor
                 emitPrintingError(ex.ToString(), "printFile failed");
             }
         }
+
+        private void onFitToPrinterChanged(object sender, EventArgs e)
+        {
+            m_Context.SetFitImageToPrinter(m_FitToPrinterCheckBox.Checked);
+            if (m_FitToPrinterCheckBox.Checked)
+            {
+                if (null == mOriginalFilePreviewImage)
+                {
+                    mOriginalFilePreviewImage = mFilePreviewImage;
+                }
+                Image image = fitImageToPrinter(mOriginalFilePreviewImage);
+                if (null != image)
+                {
+                    mFilePreviewImage = image;
+                }
+                else
+                {
+                    mFilePreviewImage = mOriginalFilePreviewImage;
+                }
+            }
+            else
+            {
+                if (null != mOriginalFilePreviewImage)
+                {
+                    if (null != mFilePreviewImage && mFilePreviewImage != mOriginalFilePreviewImage)
+                    {
+                        mFilePreviewImage.Dispose();
+                    }
+                    mFilePreviewImage = mOriginalFilePreviewImage;
+                    mOriginalFilePreviewImage = null;
+                }
+            }
+            drawFilePagePreview(true);
+
+            if (null != m_Resolver && m_Resolver.GetDocumentType() != DocumentType.PurchaseOrder)
+            {
+                updateBarcodePreview();
+            }
+
+            updateFieldSelection(true);
+        }
     }
 }

@@ -264,38 +264,6 @@ namespace PrintProcessor
             showDocumentBarcodes(m_QRCodePictureBox.Visible);
         }
 
-        private void onFitToPrinterChanged(object sender, EventArgs e)
-        {
-            m_Context.SetFitImageToPrinter(m_FitToPrinterCheckBox.Checked);
-
-            unlockForm(false);
-            if (m_Context.GetFitImageToPrinter())
-            {
-                if (null == mOriginalFilePreviewImage)
-                {
-                    mOriginalFilePreviewImage = mFilePreviewImage;
-                }
-                mFilePreviewImage = fitImageToPrinter(mOriginalFilePreviewImage) ?? mOriginalFilePreviewImage;
-            }
-            else
-            {
-                if (null != mOriginalFilePreviewImage)
-                {
-                    if (null != mFilePreviewImage && mFilePreviewImage != mOriginalFilePreviewImage)
-                    {
-                        mFilePreviewImage.Dispose();
-                    }
-                    mFilePreviewImage = mOriginalFilePreviewImage;
-                    mOriginalFilePreviewImage = null;
-                }
-            }
-
-            drawFilePagePreview(true);
-            updateBarcodePreview();
-            updateFieldSelection(true);
-            unlockForm(true);
-        }
-
         // The selection layer covers the preview box and handles the mouse (onSelectionPictureBox*).
         private void onPreviewPictureBoxClick(object sender, EventArgs e)
         {

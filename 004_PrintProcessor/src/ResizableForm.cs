@@ -41,7 +41,7 @@ namespace PrintProcessor
 	//----------------------------------------------------------------------------------------------------------------------
 	public partial class ResizableForm : Form
 	{
-        private const float cBarcodeMaxRealWidth = 2.0f;
+        private const float cBarcodeMaxRealWidth = 2.5f;
 
         private ILog m_Logger = LogManager.GetLogger(typeof(ResizableForm));
         private TAppContext m_Context;
@@ -186,8 +186,8 @@ namespace PrintProcessor
             mFirstDocumentBarcodeEnabled = !m_Context.GetDisableFirstDocumentBarcode();
             mSecondDocumentBarcodeEnabled = !m_Context.GetDisableSecondDocumentBarcode();
 
-            m_FieldsSelectionPictureBox.MouseWheel += onMouseWheel;
-            m_PicturePanel.MouseWheel += onMouseWheel;
+            // Wheel messages go to the focused control and pass up to the form unless handled.
+            MouseWheel += onMouseWheel;
 
             checkUserState();
             initPrinters();
