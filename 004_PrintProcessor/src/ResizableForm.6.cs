@@ -53,7 +53,7 @@ namespace PrintProcessor
             else
             {
                 mBarcodePrinterPaperSize = barcodePS.DefaultPageSettings.PaperSize;
-                mBarcodePrinterPrintableArea = barcodePS.DefaultPageSettings.PrintableArea;
+                mBarcodePrinterPrintableArea = getPrintableArea(barcodePS.DefaultPageSettings);
                 mBarcodePrinterResolution = Math.Max(barcodePS.DefaultPageSettings.PrinterResolution.X, barcodePS.DefaultPageSettings.PrinterResolution.Y);
             }
 
@@ -65,7 +65,7 @@ namespace PrintProcessor
             else
             {
                 mSharedLabelPrinterPaperSize = sharedLabelPS.DefaultPageSettings.PaperSize;
-                mSharedLabelPrinterPrintableArea = sharedLabelPS.DefaultPageSettings.PrintableArea;
+                mSharedLabelPrinterPrintableArea = getPrintableArea(sharedLabelPS.DefaultPageSettings);
                 mSharedLabelPrinterResolution = Math.Max(sharedLabelPS.DefaultPageSettings.PrinterResolution.X, sharedLabelPS.DefaultPageSettings.PrinterResolution.Y);
             }
 
@@ -299,7 +299,7 @@ namespace PrintProcessor
                         else
                         {
                             mBarcodePrinterPaperSize = printer.DefaultPageSettings.PaperSize;
-                            mBarcodePrinterPrintableArea = printer.DefaultPageSettings.PrintableArea;
+                            mBarcodePrinterPrintableArea = getPrintableArea(printer.DefaultPageSettings);
                             if (barcodeTemplateHasChangedInAutoMode)
                             {
                                 mIsBarcodeTemplateRotated = mBarcodePrinterPaperSize.Width < mBarcodePrinterPaperSize.Height;
@@ -351,7 +351,7 @@ namespace PrintProcessor
                         else
                         {
                             mSharedLabelPrinterPaperSize = printer.DefaultPageSettings.PaperSize;
-                            mSharedLabelPrinterPrintableArea = printer.DefaultPageSettings.PrintableArea;
+                            mSharedLabelPrinterPrintableArea = getPrintableArea(printer.DefaultPageSettings);
                         }
 
                         m_Logger.Info("onCheckBoxCheckedChanged m_SharedLabelPrinterName [" + m_SharedLabelPrinterName + "] selected in combo " + (string)m_SharedLabelPrintersComboBox.Items[m_SharedLabelPrintersComboBox.SelectedIndex]);
@@ -489,7 +489,7 @@ namespace PrintProcessor
                 else
                 {
                     mBarcodePrinterPaperSize = printer.DefaultPageSettings.PaperSize;
-                    mBarcodePrinterPrintableArea = printer.DefaultPageSettings.PrintableArea;
+                    mBarcodePrinterPrintableArea = getPrintableArea(printer.DefaultPageSettings);
                     mBarcodePrinterResolution = Math.Max(printer.DefaultPageSettings.PrinterResolution.X, printer.DefaultPageSettings.PrinterResolution.Y);
                     mIsBarcodeTemplateRotated = mBarcodePrinterPaperSize.Width < mBarcodePrinterPaperSize.Height;
                     m_Context.SetSelectedBarCodeRotate(mIsBarcodeTemplateRotated);
@@ -512,7 +512,7 @@ namespace PrintProcessor
                 else
                 {
                     mSharedLabelPrinterPaperSize = printer.DefaultPageSettings.PaperSize;
-                    mSharedLabelPrinterPrintableArea = printer.DefaultPageSettings.PrintableArea;
+                    mSharedLabelPrinterPrintableArea = getPrintableArea(printer.DefaultPageSettings);
                     mSharedLabelPrinterResolution = Math.Max(printer.DefaultPageSettings.PrinterResolution.X, printer.DefaultPageSettings.PrinterResolution.Y);
                 }
                 
@@ -716,46 +716,6 @@ namespace PrintProcessor
                 emitPrintingError(ex.ToString(), "printFile failed");
             }
         }
-    
-        private void BarcodeSideButton_Click(object sender, EventArgs e)
-        {
-            // TODO #11
-        }
-
-        private void onBarcodePictureBoxMouseDown(object sender, MouseEventArgs e)
-        {
-            // TODO #11
-        }
-
-        private void onBarcodeLabelPlacementChanged(object sender, EventArgs e)
-        {
-            // TODO #11
-        }
-
-        private void onQRCodeTemplateChanged(object sender, EventArgs e)
-        {
-            // TODO #11
-        }
-
-        private void onDisableFirstDocumentBarcodeCheckBoxCheckedChanged(object sender, EventArgs e)
-        {
-            // TODO #11
-        }
-
-        private void onPreviewPictureBoxClick(object sender, EventArgs e)
-        {
-            // TODO #11
-        }
-
-        private void onPreviewPictureBoxMouseMove(object sender, MouseEventArgs e)
-        {
-            // TODO #11
-        }
-
-        private void onPreviewPictureBoxMouseUp(object sender, MouseEventArgs e)
-        {
-            // TODO #11
-        }
 
         private void onFitToPrinterChanged(object sender, EventArgs e)
         {
@@ -796,56 +756,6 @@ namespace PrintProcessor
             }
 
             updateFieldSelection(true);
-        }
-
-        private Bitmap createDocumentQRCodeBitmap(System.Collections.Generic.Dictionary<string, string> fields, float dpi, bool preview)
-        {
-            throw new NotImplementedException(); // TODO #11
-        }
-
-        private Bitmap createDocumentBarcodeBitmap(bool first, System.Collections.Generic.Dictionary<string, string> fields, float dpi)
-        {
-            throw new NotImplementedException(); // TODO #11
-        }
-
-        private void buildDocumentBarcodePreview()
-        {
-            // TODO #11
-        }
-
-        private void buildBarcodePrinterPreview()
-        {
-            // TODO #11
-        }
-
-        private void updateBarcodePreview()
-        {
-            // TODO #11
-        }
-
-        private void showDocumentBarcodes(bool value)
-        {
-            // TODO #11
-        }
-
-        private void updateBarcodeTemplateSelector()
-        {
-            // TODO #11
-        }
-
-        private void updateSharedLabelTemplateSelector()
-        {
-            // TODO #11
-        }
-
-        private void checkForLatestBarcodeTemplate()
-        {
-            // TODO #11
-        }
-
-        private void prepareFiles()
-        {
-            throw new NotImplementedException(); // TODO #11
         }
     }
 }
