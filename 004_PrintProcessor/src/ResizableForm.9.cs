@@ -357,14 +357,27 @@ namespace PrintProcessor
         }
         #endregion
     
+        /// <summary>
+        /// The tray's printed-data upload queue over IPC; null when the tray is not running.
+        /// </summary>
         private IDataUploader getRemoteDataUploader()
         {
-            return null; // TODO #12
+            string portName = "zenvorio_" + m_Context.GetSystemUserName().Replace('\\', '_') + ":9092";
+            if (!SystemUtils.RemoteServiceExists(portName))
+            {
+                m_Logger.Warn(portName + " not found");
+                return null;
+            }
+            return (IDataUploader)Activator.GetObject(typeof(IDataUploader), "ipc://" + portName + "/DataUploader");
         }
 
+        /// <summary>
+        /// The tray's invoices hub over IPC (a proxy: calls fail when the tray is not running).
+        /// </summary>
         private RemoteQuickBooks getRemoteQuickBooks()
         {
-            throw new NotImplementedException(); // TODO #12
+            string portName = "zenvorio_" + m_Context.GetSystemUserName().Replace('\\', '_') + ":9092";
+            return (RemoteQuickBooks)Activator.GetObject(typeof(RemoteQuickBooks), "ipc://" + portName + "/InvoicesProcessor");
         }
     }
 }

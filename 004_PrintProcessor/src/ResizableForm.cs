@@ -207,7 +207,6 @@ namespace PrintProcessor
         /// </summary>
         public void SafeClose()
         {
-            // TODO #12
             FormUtils.InvokeIfRequired(this, f => f.Close());
         }
 
@@ -216,7 +215,6 @@ namespace PrintProcessor
         /// </summary>
         private bool doCancelCurrentRequest()
         {
-            // TODO #12
             if (mCurrentRequest != null)
             {
                 mCurrentRequest.Abort();
@@ -225,12 +223,16 @@ namespace PrintProcessor
             return true;
         }
 
+        /// <summary>
+        /// Shows the error on the UI thread; in background mode nobody sees the window, so the
+        /// error goes to the tray's invoice list instead (SetInvoiceSendingError).
+        /// </summary>
         private void emitError(string message, string title)
         {
-            // TODO #12
             if (BackgroundMode)
             {
                 m_Logger.Error(title + ": " + message);
+                emitPrintingError(message, title);
                 return;
             }
             if (InvokeRequired)
@@ -243,7 +245,6 @@ namespace PrintProcessor
 
         private void emitWarning(string message, string title)
         {
-            // TODO #12
             if (BackgroundMode)
             {
                 m_Logger.Warn(title + ": " + message);
