@@ -617,7 +617,7 @@ namespace PrintProcessor
 
                 Bitmap bitmap = null;
 
-                using (Image image = Image.FromFile(string.Format(m_PagePrintFilePattern, 0)))
+                using (Image image = Image.FromStream(System.IO.File.OpenRead(string.Format(m_PagePrintFilePattern, 0))))
                 {
                     Rectangle dest = new Rectangle(0, 0, 600, 600); // The size we want to resize
                     Rectangle source; // Source file
@@ -637,7 +637,7 @@ namespace PrintProcessor
                     {
                         graphicStage.DrawImage(image, dest, source, GraphicsUnit.Pixel);
 
-                        using (Image image2 = Image.FromFile(m_Context.GetAppFolder() + "\\pdf_logo.png"))
+                        using (Image image2 = Image.FromStream(System.IO.File.OpenRead(m_Context.GetAppFolder() + "\\pdf_logo.png")))
                         {
                             graphicStage.DrawImage(image2, new Rectangle(dest.Width - 110, dest.Height - 110, 100, 100), new Rectangle(0, 0, image2.Width, image2.Height), GraphicsUnit.Pixel);
                         }
@@ -745,7 +745,7 @@ namespace PrintProcessor
                 int resizeDpi = 200;
                 string folderName = m_FolderName;
 
-                using (Image image = Image.FromFile(string.Format(m_PagePrintFilePattern, 0)))
+                using (Image image = Image.FromStream(System.IO.File.OpenRead(string.Format(m_PagePrintFilePattern, 0))))
                 {
                     m_Logger.Info("Image file loaded");
 
