@@ -625,7 +625,14 @@ namespace PrintProcessor
                 int approxMemoryAllocate = (int)Math.Max(1, 1.1 * (image.Width * image.Height * (Image.GetPixelFormatSize(image.PixelFormat) >> 3) >> 20));
                 GC.AddMemoryPressure(approxMemoryAllocate << 20);
                 GC.Collect();
-                new MemoryFailPoint(approxMemoryAllocate);
+                try
+                {
+                    new MemoryFailPoint(approxMemoryAllocate);
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono has no MemoryFailPoint: the page is drawn without the memory check.
+                }
                 grp.DrawImage(image, new PointF(x, y));
             }
             catch (System.Exception ex)
@@ -666,6 +673,11 @@ namespace PrintProcessor
                     x = GetDeviceCaps(hdc, PrintDeviceCapabilities.PHYSICALOFFSETX);
                     y = GetDeviceCaps(hdc, PrintDeviceCapabilities.PHYSICALOFFSETY);
                     m_Logger.Info("HardMargins (GDC)        = " + x / dpi * 100.0f + " " + y / dpi * 100.0f);
+                }
+                catch (EntryPointNotFoundException ex)
+                {
+                    // gdi32's GetDeviceCaps does not exist under Mono; the offsets are only logged.
+                    m_Logger.Warn("GetDeviceCaps unavailable", ex);
                 }
                 finally
                 {
