@@ -207,6 +207,11 @@ namespace PrintProcessor
         /// </summary>
         public void SafeClose()
         {
+            // The upload and print continuations may both ask to close; the second finds the form gone.
+            if (IsDisposed)
+            {
+                return;
+            }
             FormUtils.InvokeIfRequired(this, f => f.Close());
         }
 
