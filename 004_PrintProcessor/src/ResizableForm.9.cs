@@ -208,7 +208,7 @@ namespace PrintProcessor
         {
             m_Logger.Info("SetUploadCompleted " + value);
 
-            if (mProgressLogLabel.InvokeRequired)
+            if (InvokeRequired)
             {
                 SetBoolCallback callback = new SetBoolCallback(SetUploadCompleted);
                 Invoke(callback, new object[] { value });

@@ -194,12 +194,17 @@ namespace PrintProcessor
             parsePrintedDocument();
             resetZoom();
 
-            // A user-data reply that came before the preview was ready is applied now.
-            mPreviewLoaded = true;
-            if (mUserData != null)
+            // A user-data reply is applied once the window is up: before its handle exists,
+            // applyUserData cannot marshal to the UI thread and would build the department
+            // controls on the reply's thread (under Mono they then paint black and take no clicks).
+            Load += (sender, e) =>
             {
-                setUserDataRequestCompleted(mUserData);
-            }
+                mPreviewLoaded = true;
+                if (mUserData != null)
+                {
+                    setUserDataRequestCompleted(mUserData);
+                }
+            };
         }
 
         /// <summary>
@@ -271,7 +276,7 @@ namespace PrintProcessor
 
         private void showProgressLabel(string text)
         {
-            if (mProgressLogLabel.InvokeRequired)
+            if (InvokeRequired)
             {
                 SetStringCallback fn = showProgressLabel;
                 Invoke(fn, new object[] { text });
@@ -283,7 +288,7 @@ namespace PrintProcessor
 
         private void hideProgressLabel()
         {
-            if (mProgressLogLabel.InvokeRequired)
+            if (InvokeRequired)
             {
                 Invoke((Action)hideProgressLabel);
                 return;
@@ -957,7 +962,7 @@ namespace PrintProcessor
         {
             try
             {
-                if (mLoggedUser.InvokeRequired)
+                if (InvokeRequired)
                 {
                     SetStringCallback fn = setUserDataRequestFailed;
                     Invoke(fn, new object[] { value });
@@ -990,7 +995,7 @@ namespace PrintProcessor
             try
             {
                 m_Logger.Info("applyUserData()");
-                if (mLoggedUser.InvokeRequired)
+                if (InvokeRequired)
                 {
                     m_Logger.Info("applyUserData(): invoke required");
                     
