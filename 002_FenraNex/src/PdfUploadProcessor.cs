@@ -99,7 +99,7 @@ namespace FenraNex
 
                     using (var p = new Process())
                     {
-                        p.StartInfo.FileName = Path.Combine(Context.GetAppFolder(), "PrintProcessor.exe");
+                        p.StartInfo.FileName = Context.GetAppFolder() + "\\PrintProcessor.exe";
                         p.StartInfo.UseShellExecute = false;
                         p.StartInfo.Arguments = "\"" + resultID + "\"";
                         p.Start();
