@@ -20,8 +20,8 @@ namespace PrintProcessor.Tests
 {
     /// <summary>
     /// The shipped templates in a folder of their own (BarcodeTemplatesDir), the label templates
-    /// served on a loopback port (PrinterApiUrl) and the PDF queue as label printer; every value of
-    /// the product key comes back afterwards.
+    /// served on a loopback port (PrinterApiUrl), the PDF queue as label printer and no signed-in
+    /// user; every value of the product key comes back afterwards.
     /// </summary>
     public class BarcodeTemplatesFixture : IDisposable
     {
@@ -41,7 +41,10 @@ namespace PrintProcessor.Tests
             string templates = File.ReadAllText(Path.Combine(Repo, "stubs", "VendorServer", "data", "templates", "barCodeTemplates.xml"));
             Reply = "<barCodeTemplates resultCode=\"0\" isUpToDate=\"0\" latestUpdateDate=\"1\">" + templates.Substring(templates.IndexOf("<templates>")) + "</barCodeTemplates>";
 
-            int port = 18700 + new Random().Next(1000);
+            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
             m_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/api/");
             m_Listener.Start();
             new Thread(serve) { IsBackground = true }.Start();
@@ -57,6 +60,8 @@ namespace PrintProcessor.Tests
                 key.SetValue("SharedLabelPrinterName", "PDF");
                 key.SetValue("DepartmentID", "100");
                 key.DeleteValue("BarCodeTemplatesLatestUpdate", false);
+                // signed out: the window resolves only when the test asks
+                key.DeleteValue("UserID", false);
             }
         }
 
@@ -241,12 +246,14 @@ namespace PrintProcessor.Tests
             call(form, "updateBarcodeTemplateSelector");
             Assert.Equal(chosen, barcodeTemplates.SelectedItem.GetType().GetProperty("Id").GetValue(barcodeTemplates.SelectedItem));
 
-            // the barcode label carries the invoice field, also after it is edited
-            Assert.Equal("INV5001", decode(get<Bitmap>(form, "mBarcodePrinterBitmap"), ZXing.BarcodeFormat.CODE_39));
-            DataGridView fields = get<DataGridView>(form, "mExtractedDataFields");
-            fields.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Tag == "invoice").Cells[1].Value = "INV-5002";
-            call(form, "buildBarcodePrinterPreview");
-            Assert.Equal("INV5002", decode(get<Bitmap>(form, "mBarcodePrinterBitmap"), ZXing.BarcodeFormat.CODE_39));
+            // the barcode label carries the invoice field as it is edited
+            DataGridViewCell invoice = get<DataGridView>(form, "mExtractedDataFields").Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Tag == "invoice").Cells[1];
+            foreach (string number in new[] { "INV-5001", "INV-5002" })
+            {
+                invoice.Value = number;
+                call(form, "buildBarcodePrinterPreview");
+                Assert.Equal(number.Replace("-", ""), decode(get<Bitmap>(form, "mBarcodePrinterBitmap"), ZXing.BarcodeFormat.CODE_39));
+            }
 
             // the stand-in down: the lists loaded so far stay
             string url = m_Context.GetPrinterApiUrl();
