@@ -19,6 +19,7 @@ hklm_ndp="${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine/software/micros
   echo "InstallDir=$INSTALL_DIR"
   echo "LogDir=${ZR_DATA%/}/Log/"
   echo "TmpDir=${ZR_DATA%/}/Tmp"
+  echo "InvoicesBaseFolder=${ZR_DATA%/}/"
   echo "AppVersion=1.0.0.0"
   cat "$here"/registry.d/*.txt 2>/dev/null || true
 } | grep -v '^\s*#' | grep '=' | python3 "$here/regset.py" "$hkcu"
