@@ -10,6 +10,8 @@ repo=$(dirname "$here")
 INSTALL_DIR=${INSTALL_DIR:-$repo/bin}
 ZR_DATA=${ZR_DATA:-$HOME/.local/share/ZenvoRio/}
 mkdir -p "$ZR_DATA/Log" "$ZR_DATA/Tmp" "$ZR_DATA/toUpload" "$ZR_DATA/sent"
+# PrintProcessor's document barcode and QR templates: BarcodeTemplatesDir is LogDir's parent folder.
+cp "$repo"/004_PrintProcessor/templates/* "$ZR_DATA"
 
 hkcu="$HOME/.mono/registry/CurrentUser/software/zenvorio/cloudprinter"
 hklm_ndp="${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine/software/microsoft/net framework setup/ndp/v4/client/1033"

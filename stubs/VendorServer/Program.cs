@@ -5,7 +5,7 @@
 // report definitions, the help page, the shipments page a notification click opens).
 // It listens on 127.0.0.1 only (default port 8701), starts from the small data folder
 // (data/vendor.json: users with password and API key, groups, departments, products, shipments,
-// pictures, notifications, offered software version; data/barCodeTemplates.xml; data/media;
+// pictures, notifications, offered software version; data/barCodeTemplates.xml (label templates); data/media;
 // data/reports), keeps what is posted in memory and writes posted files to its store folder.
 // PDF rendering is handed on to poppler-utils (pdftoppm, pdftotext -bbox).
 // Usage: mono VendorServer.exe [dataDir] [storeDir] [port]
