@@ -38,7 +38,7 @@ namespace PrintProcessor.Tests
             foreach (string file in Directory.GetFiles(Path.Combine(Repo, "004_PrintProcessor", "templates")))
                 File.Copy(file, TemplatesDir + Path.GetFileName(file));
 
-            string templates = File.ReadAllText(Path.Combine(Repo, "stubs", "VendorServer", "data", "templates", "barCodeTemplates.xml"));
+            string templates = File.ReadAllText(Path.Combine(Repo, "stubs", "VendorServer", "data", "barCodeTemplates.xml"));
             Reply = "<barCodeTemplates resultCode=\"0\" isUpToDate=\"0\" latestUpdateDate=\"1\">" + templates.Substring(templates.IndexOf("<templates>")) + "</barCodeTemplates>";
 
             System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
