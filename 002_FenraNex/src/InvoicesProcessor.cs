@@ -2,16 +2,23 @@ using Commons;
 using FenraNex.FreshBooks;
 using FenraNex.QuickBooksDesktop;
 using FenraNex.QuickBooksOnline;
+using FenraNex.Services;
 using FenraNex.ShipStation;
 using FenraNex.Shopify;
 using log4net;
+using ReportRenderer;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
+using TestReport.QuickBooks.Reports;
 
 namespace FenraNex
 {
@@ -91,12 +98,16 @@ namespace FenraNex
         private Dictionary<ServiceType, List<Invoice>> m_Invoices = new Dictionary<ServiceType, List<Invoice>>();
         private CancelToken m_CancelToken = new CancelToken();
         private InvoiceAutoPrintProcessor m_AutoPrintProcessor;
+        private ReportsManager m_ReportsManager;
+        // resolution of the rendered pages
+        private const float cPageDpi = 150;
 
         public InvoicesProcessor(ServiceContext context) : base(context)
         {
             m_ServiceContext = context;
             m_Logger = LogManager.GetLogger(typeof(InvoicesProcessor));
             m_AutoPrintProcessor = new InvoiceAutoPrintProcessor(this);
+            m_ReportsManager = new ReportsManager(context);
         }
 
         public override void StartUp()
@@ -520,8 +531,121 @@ namespace FenraNex
             }
         }
 
-        public ReportsManager GetReportsManager() { throw new NotImplementedException(); } // TODO #6
-        public bool PrintInvoice(string id, Report report, IOperationProgressUI ui, bool isAuto) { throw new NotImplementedException(); } // TODO #6
+        public ReportsManager GetReportsManager()
+        {
+            return m_ReportsManager;
+        }
+
+        /// <summary>
+        /// Gets the document from its service, renders it with the report into the task folder TmpDir\&lt;id&gt;
+        /// (page&lt;N&gt;.png and a texts.xml that carries the fields the service knows) and starts PrintProcessor on it,
+        /// in background mode for auto-print. The service's errors (UnauthorizedException, ObjectDeletedException
+        /// when it has no such document, ...) reach the caller after PrintingFailed is recorded.
+        /// </summary>
+        public bool PrintInvoice(string id, Report report, IOperationProgressUI ui, bool isAuto)
+        {
+            Invoice invoice = GetInvoice(id);
+            string docType = invoice.OfType("purchase_order") ? "purchase_order" : "invoice";
+            string docTypeName = invoice.OfType("purchase_order") ? "Purchase Order" : "Invoice";
+            m_Logger.Info("Print " + id + " with report " + report.FileName + (isAuto ? " (auto)" : ""));
+            try
+            {
+                ServiceProcessor processor = getProcessor(invoice.Source);
+                CancelToken cancelToken = new CancelToken();
+                m_CancelToken = cancelToken;
+                XmlDocument data = processor.QueryInvoiceData(invoice, cancelToken);
+                if (cancelToken.IsCancelled)
+                    return false;
+                if (data == null)
+                    throw new ObjectDeletedException(invoice.Source, invoice.OwnId, docType);
+
+                Dictionary<string, string> customFields = new Dictionary<string, string>();
+                processor.LoadCustomFields(data, customFields);
+                XmlUtils.SetElementValue(data.DocumentElement, "ShowSecondItemLine", m_ServiceContext.GetServicePrintSecondItemLine(invoice.Source.RegId, docType) ? "true" : "false");
+                XmlUtils.SetElementValue(data.DocumentElement, "ShowLineNumbers", m_ServiceContext.GetServicePrintLineNumbers(invoice.Source.RegId, docType) ? "true" : "false");
+                InvoiceDS ds = new InvoiceDS();
+                ds.Deserialize(data.DocumentElement);
+
+                if (ui != null)
+                    ui.ShowState("Preparing the " + docTypeName + " pages ...", false);
+                string folder = m_ServiceContext.GetTempFolder() + "\\" + id;
+                Directory.CreateDirectory(folder);
+                XmlDocument texts = new XmlDocument();
+                XmlElement root = (XmlElement)texts.AppendChild(texts.CreateElement("Document"));
+                root.SetAttribute("documentId", id);
+                root.SetAttribute("documentType", docType);
+                List<Bitmap> pages = new ReportDocument(report.FilePath).Render(ds, cPageDpi);
+                for (int i = 0; i < pages.Count; i++)
+                {
+                    XmlElement pageElem = (XmlElement)root.AppendChild(texts.CreateElement("Page"));
+                    pageElem.SetAttribute("width", pages[i].Width.ToString());
+                    pageElem.SetAttribute("height", pages[i].Height.ToString());
+                    pageElem.SetAttribute("xdpi", ((int)cPageDpi).ToString());
+                    pageElem.SetAttribute("ydpi", ((int)cPageDpi).ToString());
+                    using (FileStream pageStream = File.Create(folder + "\\page" + i + ".png"))
+                        pages[i].Save(pageStream, ImageFormat.Png);
+                    pages[i].Dispose();
+                }
+
+                // the fields as PrintProcessor's resolver names them; an empty one is left out
+                XmlElement fields = (XmlElement)root.AppendChild(texts.CreateElement("Fields"));
+                string poNumber;
+                if (!customFields.TryGetValue("purchase_order", out poNumber))
+                    poNumber = ds.PONumber;
+                setField(fields, "invoice", docType == "invoice" ? ds.Number : null);
+                setField(fields, "purchase_order", docType == "invoice" ? poNumber : ds.Number);
+                setField(fields, "value", ds.Total.ToString("0.00", CultureInfo.InvariantCulture));
+                setField(fields, "freight", ds.ShippingCost != 0 ? ds.ShippingCost.ToString("0.00", CultureInfo.InvariantCulture) : null);
+                setField(fields, "email", ds.CustomerEMail);
+                setField(fields, "company", ds.CustomerName);
+                setField(fields, "item_name", invoice.ItemName);
+
+                XmlElement products = (XmlElement)root.AppendChild(texts.CreateElement("Products"));
+                foreach (InvoiceDS.Line line in ds.Lines.Where(l => l.No > 0))
+                {
+                    Product product = new Product() { Pos = line.No, Qty = line.Qty };
+                    product.ParseDescription(line.Description);
+                    if (!string.IsNullOrEmpty(line.Name))
+                        product.Name = line.Name;
+                    if (!string.IsNullOrEmpty(line.Sku))
+                        product.Sku = line.Sku;
+                    if (!string.IsNullOrEmpty(line.Upc))
+                        product.Upc = line.Upc;
+                    product.Serialize((XmlElement)products.AppendChild(texts.CreateElement("Product")));
+                }
+
+                XmlElement customerElem = XmlUtils.GetFirstElement(data.DocumentElement, "Customer");
+                if (customerElem != null)
+                {
+                    Customer customer = new Customer();
+                    customer.Deserialize(customerElem);
+                    customer.Serialize((XmlElement)root.AppendChild(texts.CreateElement("Customer")));
+                }
+                setField(root, "TrackingNumber", XmlUtils.GetElementValue(data.DocumentElement, "TrackingNum", ""));
+                setField(root, "CarrierCode", XmlUtils.GetElementValue(data.DocumentElement, "CarrierCode", (int)CarrierCode.None).ToString());
+                texts.Save(folder + "\\texts.xml");
+
+                if (ui != null)
+                    ui.ShowState("Opening the " + docTypeName + " ...", false);
+                using (Process printProcess = new Process())
+                {
+                    printProcess.StartInfo.FileName = m_ServiceContext.GetAppFolder() + "\\PrintProcessor.exe";
+                    printProcess.StartInfo.UseShellExecute = false;
+                    printProcess.StartInfo.Arguments = "\"" + id + "\"" + (isAuto ? " auto" : "");
+                    printProcess.Start();
+                }
+            }
+            catch (Exception ex)
+            {
+                m_Logger.Error("PrintInvoice() failed.", ex);
+                updateInvoice(id, i => i.PrintingFailed = true);
+                throw;
+            }
+
+            invoice = updateInvoice(id, i => { i.PrintDate = DateTime.Now; i.PrintingFailed = false; i.IsSeen = true; });
+            InvoicesProcessed(this, new InvoicesProcessedEventArgs() { Invoices = new List<Invoice>() { invoice } });
+            return true;
+        }
 
         #endregion
 
@@ -573,6 +697,12 @@ namespace FenraNex
                 }
                 return processor;
             }
+        }
+
+        private static void setField(XmlElement parent, string name, string value)
+        {
+            if (!string.IsNullOrEmpty(value))
+                XmlUtils.SetElementValue(parent, name, value);
         }
 
         private void onServiceNotification(object sender, ServiceContext.ServiceNotificationEventArgs e)
