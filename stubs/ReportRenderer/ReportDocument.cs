@@ -133,7 +133,8 @@ namespace ReportRenderer
             m_Pages.Add(page);
             m_Graphics = Graphics.FromImage(page);
             m_Graphics.Clear(Color.White);
-            m_Graphics.PageUnit = GraphicsUnit.Point;
+            // drawing in points: a font's size in world units is then its size in points
+            m_Graphics.ScaleTransform(m_Dpi / 72, m_Dpi / 72);
             m_Graphics.TextRenderingHint = TextRenderingHint.AntiAlias;
         }
 
@@ -156,7 +157,7 @@ namespace ReportRenderer
             StringFormat format = new StringFormat();
             string align = elem.GetAttribute("align");
             format.Alignment = align == "right" ? StringAlignment.Far : align == "center" ? StringAlignment.Center : StringAlignment.Near;
-            using (Font font = new Font(FontFamily.GenericSansSerif, number(elem, "size", 10), elem.GetAttribute("bold") == "1" ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Point))
+            using (Font font = new Font(FontFamily.GenericSansSerif, number(elem, "size", 10), elem.GetAttribute("bold") == "1" ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.World))
                 m_Graphics.DrawString(text, font, Brushes.Black, new RectangleF(x, y, number(elem, "width", m_Width - x), m_Height - y), format);
         }
 
