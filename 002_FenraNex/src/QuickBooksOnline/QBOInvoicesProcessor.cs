@@ -158,7 +158,7 @@ namespace FenraNex.QuickBooksOnline
             if (!string.IsNullOrWhiteSpace(poName))
             {
                 XmlNode node = null;
-                foreach (XmlNode field in dataXml.SelectNodes("x:CustomField", nsmgr))
+                foreach (XmlNode field in dataXml.DocumentElement.SelectNodes("x:CustomField", nsmgr))
                 {
                     var nameNode = field.SelectSingleNode("x:Name", nsmgr);
                     if (nameNode != null && nameNode.InnerText == poName)
