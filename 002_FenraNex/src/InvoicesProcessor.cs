@@ -561,6 +561,9 @@ namespace FenraNex
 
                 Dictionary<string, string> customFields = new Dictionary<string, string>();
                 processor.LoadCustomFields(data, customFields);
+                string poNumber;
+                if (customFields.TryGetValue("purchase_order", out poNumber))
+                    XmlUtils.SetElementValue(data.DocumentElement, "PONumber", poNumber);
                 XmlUtils.SetElementValue(data.DocumentElement, "ShowSecondItemLine", m_ServiceContext.GetServicePrintSecondItemLine(invoice.Source.RegId, docType) ? "true" : "false");
                 XmlUtils.SetElementValue(data.DocumentElement, "ShowLineNumbers", m_ServiceContext.GetServicePrintLineNumbers(invoice.Source.RegId, docType) ? "true" : "false");
                 InvoiceDS ds = new InvoiceDS();
@@ -589,11 +592,8 @@ namespace FenraNex
 
                 // the fields as PrintProcessor's resolver names them; an empty one is left out
                 XmlElement fields = (XmlElement)root.AppendChild(texts.CreateElement("Fields"));
-                string poNumber;
-                if (!customFields.TryGetValue("purchase_order", out poNumber))
-                    poNumber = ds.PONumber;
                 setField(fields, "invoice", docType == "invoice" ? ds.Number : null);
-                setField(fields, "purchase_order", docType == "invoice" ? poNumber : ds.Number);
+                setField(fields, "purchase_order", docType == "invoice" ? ds.PONumber : ds.Number);
                 setField(fields, "value", ds.Total.ToString("0.00", CultureInfo.InvariantCulture));
                 setField(fields, "freight", ds.ShippingCost != 0 ? ds.ShippingCost.ToString("0.00", CultureInfo.InvariantCulture) : null);
                 setField(fields, "email", ds.CustomerEMail);
