@@ -1,7 +1,7 @@
 // Stands in for a report engine: none is named in the tree and none can be had. It reads a plain report
 // definition file and lays the properties of a data object out on page images. Units are points (1/72 inch).
 //
-// <Report name="Invoice" type="Invoice" width="612" height="792">
+// <Report type="Invoice" width="612" height="792">
 //   <Text x="40" y="40" width="200" size="10" bold="1" align="left|center|right" if="Prop|!Prop">{Prop} or {Prop:format}</Text>
 //   <Rule x="40" y="100" width="532"/>                      a horizontal line
 //   <Lines source="Lines" y="250" bottom="700" continueY="60" rowHeight="13">
@@ -42,13 +42,11 @@ namespace ReportRenderer
             XmlDocument doc = new XmlDocument();
             doc.Load(fileName);
             m_Root = doc.DocumentElement;
-            Name = m_Root.GetAttribute("name");
             Type = m_Root.GetAttribute("type");
             m_Width = number(m_Root, "width", 612);
             m_Height = number(m_Root, "height", 792);
         }
 
-        public string Name { get; private set; }
         public string Type { get; private set; }
 
         /// <summary>The pages at dpi dots per inch; the caller disposes them.</summary>
@@ -96,12 +94,8 @@ namespace ReportRenderer
         private float renderLines(XmlElement elem, object data, float cursor, float bottom, float continueY)
         {
             float rowHeight = number(elem, "rowHeight", 12);
-            IEnumerable rows = value(data, null, elem.GetAttribute("source")) as IEnumerable;
-            if (rows == null)
-                return cursor;
-
             List<XmlElement> columns = elem.ChildNodes.OfType<XmlElement>().Where(c => isShown(c, data, null)).ToList();
-            foreach (object row in rows)
+            foreach (object row in (IEnumerable)value(data, null, elem.GetAttribute("source")))
             {
                 float first = rowHeight * lineCount(columns, "1", data, row);
                 float height = first + rowHeight * lineCount(columns, "2", data, row);
