@@ -192,6 +192,14 @@ namespace PrintProcessor
             m_ShipmentId = null;
 
             IDataUploader dataUploader = getRemoteDataUploader();
+            if (dataUploader == null)
+            {
+                // The tray is not running: nothing takes the payload (callers that catch the
+                // failure as a product upload failure would otherwise send the files again and again).
+                emitError("Upload to ZenvoRio server has failed.", "ZenvoRio: Error");
+                SetUploadCompleted(false);
+                return;
+            }
             m_Logger.Info("Enqueue image data " + m_FolderName);
             bool dataEnqueueSuccesfully = dataUploader.EnqueueTask(m_FolderName);
             m_Logger.Info("Image data enqueued to send " + dataEnqueueSuccesfully);

@@ -258,7 +258,7 @@ class Program {
         }
 
         /// <summary>A task folder as a service makes it: fields, products, customer, tracking number in texts.xml.</summary>
-        private string makeTask(string documentId, string fields)
+        private string makeTask(string documentId, string fields, bool withShipmentData = true)
         {
             string id = Guid.NewGuid().ToString("N");
             string folder = Path.Combine(m_Context.GetTempFolder(), id);
@@ -276,10 +276,10 @@ class Program {
             }
             File.WriteAllText(Path.Combine(folder, "texts.xml"),
                 "<Document appName=\"QBO\" documentId=\"" + documentId + "\" documentType=\"invoice\"><Page width=\"850\" height=\"1100\" xdpi=\"100\" ydpi=\"100\"/>" +
-                "<TrackingNumber>1Z999AA10123456784</TrackingNumber><CarrierCode>1</CarrierCode><Fields>" + fields + "</Fields>" +
+                "<Fields>" + fields + "</Fields>" + (!withShipmentData ? "" : "<TrackingNumber>1Z999AA10123456784</TrackingNumber><CarrierCode>1</CarrierCode>" +
                 "<Products><Product><Pos>1</Pos><Qty>4</Qty><Name>Hex bolt M10</Name><Sku>HS-BOLT-10</Sku><Upc>012345678905</Upc></Product>" +
                 "<Product><Pos>2</Pos><Qty>2</Qty><Name>Blue widget " + id + "</Name><Sku>BW-" + id + "</Sku><Logo>" + m_Fixture.ApiUrl + "media/product/502.png</Logo></Product></Products>" +
-                "<Customer><StreetAddr1>1 Main St</StreetAddr1><City>Austin</City><Country>US</Country></Customer></Document>");
+                "<Customer><StreetAddr1>1 Main St</StreetAddr1><City>Austin</City><Country>US</Country></Customer>") + "</Document>");
             return id;
         }
 
@@ -414,15 +414,21 @@ class Program {
         [Fact]
         public void WithTheTrayNotRunningTheUploadIsRefused()
         {
-            string task = makeInvoiceTask("QBO1042");
-            ResizableForm form = openResolved(task);
-            m_Fixture.StopTray();
+            // with and without the shipment data sent before the files (e-mail, address, products, tracking number)
+            foreach (string task in new[] { makeInvoiceTask("QBO1042"), makeTask("QBO1047", "<invoice>INV-1047</invoice><value>12.00</value>", false) })
+            {
+                ResizableForm form = openResolved(task);
+                m_Fixture.StopTray();
+                m_Dialogs.Clear();
 
-            get<Button>(form, "m_ApplyButton").PerformClick();
-            Assert.True(pump(applied), "apply did not finish");
-            Assert.Equal("Data upload failed", progress());
-            Assert.Contains("ZenvoRio: Error: Upload to ZenvoRio server has failed.", m_Dialogs);
-            Assert.False(get<bool>(form, "mWasUploadSuccessfullyCompleted"));
+                get<Button>(form, "m_ApplyButton").PerformClick();
+                Assert.True(pump(applied), "apply did not finish");
+                Assert.Equal("Data upload failed", progress());
+                Assert.Equal(new[] { "ZenvoRio: Error: Upload to ZenvoRio server has failed." }, m_Dialogs);
+                Assert.False(get<bool>(form, "mWasUploadSuccessfullyCompleted"));
+                m_DialogCloser.Dispose();
+                form.Dispose();
+            }
         }
 
         [Fact]
