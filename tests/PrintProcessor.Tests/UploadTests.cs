@@ -48,13 +48,11 @@ namespace PrintProcessor.Tests
 
             int port = FreePort();
             ApiUrl = "http://127.0.0.1:" + port + "/";
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Repo, "stubs", "VendorServer", "bin", "VendorServer.exe") + "\" \"" +
-                Path.Combine(Repo, "stubs", "VendorServer", "data") + "\" \"" + Path.Combine(Temp, "store") + "\" " + port);
+            // its request log goes nowhere: no pipe stays open into the test process
+            var info = new ProcessStartInfo("sh", "-c 'exec mono \"" + Path.Combine(Repo, "stubs", "VendorServer", "bin", "VendorServer.exe") + "\" \"" +
+                Path.Combine(Repo, "stubs", "VendorServer", "data") + "\" \"" + Path.Combine(Temp, "store") + "\" " + port + " >/dev/null'");
             info.UseShellExecute = false;
-            info.RedirectStandardOutput = true;
             m_Vendor = Process.Start(info);
-            m_Vendor.OutputDataReceived += (s, e) => { };
-            m_Vendor.BeginOutputReadLine();
             Assert.True(wait(() => Get("printer/help") != null, 20000), "vendor stand-in did not start");
 
             var result = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters(
@@ -129,7 +127,6 @@ namespace PrintProcessor.Tests
             string port = "zenvorio_" + new TAppContext("Tests").GetSystemUserName().Replace('\\', '_') + ":9092";
             var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RecordingTray.exe") + "\" \"" + port + "\" \"" + TrayLog + "\"");
             info.UseShellExecute = false;
-            info.RedirectStandardInput = true;
             m_Tray = Process.Start(info);
             Assert.True(wait(() => TrayCalls.Contains("ready"), 20000), "recording tray did not start");
         }
@@ -211,7 +208,6 @@ class Program {
         RemotingServices.Marshal(new Invoices(), ""InvoicesProcessor"", typeof(IInvoicesProcessor));
         RemotingServices.Marshal(new PdfUploader(), ""PdfUploader"", typeof(IRemoteService));
         File.AppendAllText(Rec.Log, ""ready\n"");
-        Console.In.ReadLine();
         System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
     }
 }";
@@ -243,6 +239,9 @@ class Program {
 
         public void Dispose()
         {
+            // the window's pending replies and hops to the UI thread end before it goes
+            if (m_Form != null && !m_Form.IsDisposed)
+                pump(() => false, 500);
             if (m_DialogCloser != null)
                 m_DialogCloser.Dispose();
             if (m_Form != null && !m_Form.IsDisposed)
@@ -498,7 +497,7 @@ class Program {
             }
             finally
             {
-                listener.Stop();
+                listener.Close();
             }
         }
 
