@@ -1,4 +1,6 @@
+using Microsoft.Win32;
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 
 namespace FenraNex.QuickBooksDesktop
@@ -47,14 +49,25 @@ namespace FenraNex.QuickBooksDesktop
 
     class COMHelper
     {
+        /// <summary>
+        /// Turns the class Regasm registered in process into a local server: HKCR\CLSID\{clsid} loses its
+        /// InprocServer32 key and gets LocalServer32 = this program's path.
+        /// </summary>
         public static void RegasmRegisterLocalServer(Type t)
         {
-            throw new NotImplementedException(); // TODO #7
+            using (RegistryKey keyCLSID = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + t.GUID.ToString("B"), true))
+            {
+                keyCLSID.DeleteSubKeyTree("InprocServer32", false);
+                using (RegistryKey subkey = keyCLSID.CreateSubKey("LocalServer32"))
+                {
+                    subkey.SetValue("", Assembly.GetExecutingAssembly().Location, RegistryValueKind.String);
+                }
+            }
         }
 
         public static void RegasmUnregisterLocalServer(Type t)
         {
-            throw new NotImplementedException(); // TODO #7
+            Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\" + t.GUID.ToString("B"), false);
         }
     }
 }

@@ -1138,7 +1138,7 @@ namespace FenraNex.QuickBooksDesktop
             const uint NoQBPermission = 0x8004041A;
             public QBDSession(QBDContext context)
             {
-                RequestProcessor = (QBXMLRP2Lib.RequestProcessor2)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("45F5708E-3B43-4FA8-BE7E-A5F1849214CB")));
+                RequestProcessor = new QBXMLRP2Lib.RequestProcessor2();
                 RequestProcessor.OpenConnection2(context.AppId, context.AppName, QBXMLRP2Lib.QBXMLRPConnectionType.localQBD);
                 SessionTicket = null;
             }
