@@ -112,6 +112,13 @@ namespace FenraNex
                                                                          m_IconPictureBox.Height);
                   m_DescriptionLabel.Text = string.Format(descriptionLabelText, "FreshBooks");
                }
+               else if(source == ServiceType.ShipStation)
+               {
+                  m_IconPictureBox.Image = ImageUtils.CreateRoundedImage(FenraNex.Properties.Resources.ShipstationLogo,
+                                                                         m_IconPictureBox.Width,
+                                                                         m_IconPictureBox.Height);
+                  m_DescriptionLabel.Text = string.Format(descriptionLabelText, "ShipStation");
+               }
 
                Height = m_ConnectButton.Bottom + 3;
                if(ParentForm is Services.ServiceNotificationForm)
