@@ -697,6 +697,7 @@ namespace FenraNex.QuickBooksDesktop
             {
                 if (mIsConnectionAvaliable)
                 {
+                    mUnavailableTime = DateTime.Now;
                     mIsConnectionAvaliable = false;
                     throw;
                 }
