@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -30,6 +31,12 @@ namespace FenraNex.Tests
         public readonly ServiceContext Context;
         public readonly InvoicesProcessor Hub;
         private readonly Process mSst;
+        private const string SettingsKey = @"SOFTWARE\ZenvoRio\CloudPrinter";
+        // the user's settings these tests write, put back afterwards
+        private readonly string[] mSettings = { "InvoicesBaseFolder", "ShipstationApiUrl", "QBDIntegrationEnabled", "QBDConnected",
+            "QBDCheckInvoicesDateTime", "QBDCheckPurchaseOrdersDateTime", "SSTCheckInvoicesDateTime", "SSTIntegrationEnabled",
+            "ShipstationAccessToken", "ShipstationApiKey", "ShipstationApiSecret" };
+        private readonly Dictionary<string, object> mSaved = new Dictionary<string, object>();
 
         public QbdSstFixture()
         {
@@ -52,19 +59,20 @@ namespace FenraNex.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             });
+            mSst.OutputDataReceived += (o, e) => { };
+            mSst.BeginOutputReadLine();
             waitForPort(18703);
 
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\ZenvoRio\CloudPrinter"))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
             {
+                foreach (string name in mSettings)
+                    mSaved[name] = key.GetValue(name);
                 key.SetValue("InvoicesBaseFolder", Dir + Path.DirectorySeparatorChar);
                 key.SetValue("ShipstationApiUrl", "http://127.0.0.1:18703");
                 key.SetValue("QBDIntegrationEnabled", "1");
                 key.SetValue("QBDConnected", "False");
-                key.SetValue("SSTIntegrationEnabled", "0");
-                key.DeleteValue("QBDCheckInvoicesDateTime", false);
-                key.DeleteValue("QBDCheckPurchaseOrdersDateTime", false);
-                key.DeleteValue("SSTCheckInvoicesDateTime", false);
-                key.DeleteValue("ShipstationAccessToken", false);
+                foreach (string name in mSettings.Skip(4))
+                    key.DeleteValue(name, false);
             }
             Context = new ServiceContext(new Form(), false);
             Hub = Context.GetInvoicesProcessor();
@@ -120,9 +128,22 @@ namespace FenraNex.Tests
             if (!mSst.HasExited)
                 mSst.Kill();
             Environment.SetEnvironmentVariable("QBD_COMPANY_FILE", null);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
+            {
+                foreach (var saved in mSaved)
+                {
+                    if (saved.Value == null)
+                        key.DeleteValue(saved.Key, false);
+                    else
+                        key.SetValue(saved.Key, saved.Value);
+                }
+            }
+            Directory.Delete(Dir, true);
         }
     }
 
+    // In the collection of the other tests that write the user's settings, so they never run at once.
+    [Collection("Tray")]
     public class QuickBooksDesktopShipStationTests : IClassFixture<QbdSstFixture>
     {
         private readonly QbdSstFixture f;
