@@ -1,6 +1,7 @@
 /*
  * Stands in for the QuickBooks Desktop program behind the SDK: holds a company data file (qbXML 5.0 "...Ret"
- * records under one root; path from QBD_COMPANY_FILE, default QBDCompany.xml next to this assembly) and answers
+ * records under one root; path from QBD_COMPANY_FILE, default ~/.qbd-stub/QBDCompany.xml, seeded on first use from
+ * the QBDCompany.xml next to this assembly) and answers
  * the qbXML query requests (InvoiceQueryRq, PurchaseOrderQueryRq, CustomerQueryRq, VendorQueryRq, EntityQueryRq,
  * ItemQueryRq, TermsQueryRq, CompanyQueryRq; filters TxnID, ListID, FullName, RefNumber, ModifiedDateRangeFilter,
  * IncludeLineItems, IncludeRetElement) and the data-event subscription requests (DataEventSubscriptionAddRq,
@@ -40,7 +41,15 @@ namespace QuickBooksDesktopSdk
         {
             CompanyFile = Environment.GetEnvironmentVariable("QBD_COMPANY_FILE");
             if (string.IsNullOrEmpty(CompanyFile))
-                CompanyFile = Path.Combine(Path.GetDirectoryName(typeof(QBDHost).Assembly.Location), "QBDCompany.xml");
+            {
+                string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".qbd-stub");
+                CompanyFile = Path.Combine(dir, "QBDCompany.xml");
+                if (!Directory.Exists(dir))
+                {
+                    Directory.CreateDirectory(dir);
+                    File.Copy(Path.Combine(Path.GetDirectoryName(typeof(QBDHost).Assembly.Location), "QBDCompany.xml"), CompanyFile);
+                }
+            }
             mKnownTxns = File.Exists(CompanyFile) ? readTxns(loadCompany()) : null;
             mFileTime = fileTime();
             mWatcher = new Timer(o => CheckForChanges(), null, 1000, 1000);
