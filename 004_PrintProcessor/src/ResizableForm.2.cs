@@ -616,7 +616,7 @@ namespace PrintProcessor {
 						mFilePreviewImage.Dispose();
 						mFilePreviewImage = null;
 					}
-					mFilePreviewImage = Image.FromStream(System.IO.File.OpenRead(pageFileName));
+					mFilePreviewImage = Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(pageFileName)));
 					m_FileDpi = Math.Max(mFilePreviewImage.HorizontalResolution, mFilePreviewImage.VerticalResolution);
 					m_Context.SetLastPrintedDpi(m_FileDpi);
 					// When fitting to the printer is on and a margin exists, the adjusted copy

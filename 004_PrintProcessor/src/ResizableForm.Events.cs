@@ -170,7 +170,7 @@ namespace PrintProcessor
               {
                 //we have to detect by OCR
                 if(mFilePreviewImage == null)
-                  mFilePreviewImage = Image.FromStream(System.IO.File.OpenRead(string.Format(m_PagePreviewFilePattern, 0)));
+                  mFilePreviewImage = Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(string.Format(m_PagePreviewFilePattern, 0))));
 
                 m_Resolver.ProcessDocumentTypeOcr(mFilePreviewImage);
 
@@ -191,7 +191,7 @@ namespace PrintProcessor
             if(!isDocumentResolved || m_Resolver.HasCustomValuesOcrDefined())
             {
               if(mFilePreviewImage == null)
-                mFilePreviewImage = Image.FromStream(System.IO.File.OpenRead(string.Format(m_PagePreviewFilePattern, 0)));
+                mFilePreviewImage = Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(string.Format(m_PagePreviewFilePattern, 0))));
 
               m_Resolver.ProcessOcr(mFilePreviewImage);
 

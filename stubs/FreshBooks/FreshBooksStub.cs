@@ -36,7 +36,7 @@ namespace Stubs.FreshBooks
         static void Main(string[] args)
         {
             s_File = Path.GetFullPath(args.Length > 0 ? args[0] : "data.xml");
-            string prefix = args.Length > 1 ? args[1] : "http://127.0.0.1:8705/";
+            string prefix = "http://127.0.0.1:" + (args.Length > 1 ? args[1] : "8705") + "/";
             load();
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);

@@ -6,4 +6,4 @@ cd "$(dirname "$0")"
 DATA="${FRESHBOOKS_STUB_DATA:-/tmp/freshbooks-stub.xml}"
 [ -f bin/FreshBooksStub.exe ] || dotnet build FreshBooksStub.csproj -v q -nologo >/dev/null
 [ -f "$DATA" ] || cp data.xml "$DATA"
-exec mono bin/FreshBooksStub.exe "$DATA" "http://127.0.0.1:8705/"
+exec mono bin/FreshBooksStub.exe "$DATA" 8705

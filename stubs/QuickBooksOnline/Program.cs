@@ -30,7 +30,7 @@ namespace QuickBooksOnlineStub
         public static void Main(string[] args)
         {
             s_DataFile = Path.GetFullPath(args[0]);
-            string prefix = args.Length > 1 ? args[1] : "http://127.0.0.1:8702/";
+            string prefix = "http://127.0.0.1:" + (args.Length > 1 ? args[1] : "8702") + "/";
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();

@@ -8,4 +8,4 @@ DATA="${QBO_STUB_DATA:-$HOME/.qbo-stub/company.xml}"
 mkdir -p "$(dirname "$DATA")"
 [ -f "$DATA" ] || cp company.xml "$DATA"
 dotnet build -v q -nologo QuickBooksOnline.csproj >/dev/null || exit 1
-exec mono bin/QuickBooksOnline.exe "$DATA" "${QBO_STUB_PREFIX:-http://127.0.0.1:8702/}"
+exec mono bin/QuickBooksOnline.exe "$DATA" "${QBO_STUB_PORT:-8702}"

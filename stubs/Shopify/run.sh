@@ -6,4 +6,4 @@ cd "$(dirname "$0")"
 DATA="${SHOPIFY_STUB_DATA:-/tmp/shopify-stub.json}"
 [ -f bin/ShopifyStub.exe ] || dotnet build ShopifyStub.csproj -v q -nologo >/dev/null
 [ -f "$DATA" ] || cp data.json "$DATA"
-exec mono bin/ShopifyStub.exe "$DATA" "http://127.0.0.1:8704/"
+exec mono bin/ShopifyStub.exe "$DATA" 8704

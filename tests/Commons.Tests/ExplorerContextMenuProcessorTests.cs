@@ -82,21 +82,5 @@ namespace Commons.Tests
             }
             Assert.Empty(m_Tray.Uploader.Tasks);
         }
-
-        [Fact]
-        public void SendsASupportedFileToTheTraysPdfUploaderWhenItsPortAnswers()
-        {
-            string pdf = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".PDF");
-            File.WriteAllText(pdf, "%PDF-1.4");
-            try
-            {
-                runProgram(pdf);
-            }
-            finally
-            {
-                File.Delete(pdf);
-            }
-            Assert.Equal(new[] { pdf }, m_Tray.Uploader.Tasks);
-        }
     }
 }

@@ -42,7 +42,7 @@ namespace FenraNex.Tests
                 File.Copy(file, Path.Combine(ServedReports, Path.GetFileName(file)));
 
             QboUrl = "http://127.0.0.1:" + freePort() + "/";
-            m_Qbo = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(repo, "stubs", "QuickBooksOnline", "bin", "QuickBooksOnline.exe") + "\" \"" + CompanyFile + "\" " + QboUrl)
+            m_Qbo = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(repo, "stubs", "QuickBooksOnline", "bin", "QuickBooksOnline.exe") + "\" \"" + CompanyFile + "\" " + new Uri(QboUrl).Port)
             { UseShellExecute = false, RedirectStandardOutput = true });
             m_Qbo.OutputDataReceived += (s, e) => { };
             m_Qbo.BeginOutputReadLine();

@@ -112,7 +112,7 @@ namespace FenraNex.Tests
 
         private void startStandIn()
         {
-            m_StandIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(m_Repo, "stubs", "QuickBooksOnline", "bin", "QuickBooksOnline.exe") + "\" \"" + m_DataFile + "\" " + m_Url)
+            m_StandIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(m_Repo, "stubs", "QuickBooksOnline", "bin", "QuickBooksOnline.exe") + "\" \"" + m_DataFile + "\" " + new Uri(m_Url).Port)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true

@@ -224,7 +224,7 @@ namespace FenraNex.Tests
             });
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
-            t.Join();
+            Assert.True(t.Join(60000), "form thread hangs");
             if (error != null)
                 throw new Exception("form creation failed", error);
             return type;

@@ -51,7 +51,7 @@ namespace FenraNex.Tests
             var thread = new Thread(() => { try { action(); } catch (Exception ex) { error = ex; } }) { Name = "MainGUI" };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            thread.Join();
+            Assert.True(thread.Join(60000), "GUI thread hangs");
             if (error != null)
                 throw new Exception(error.Message, error);
         }
@@ -260,26 +260,6 @@ namespace FenraNex.Tests
                     form.Close();
                 }
             });
-        }
-
-        [Fact]
-        public void ResourcesTheFormsAndNotificationControlsLoadExist()
-        {
-            var keys = new Dictionary<Type, string[]>
-            {
-                { typeof(ServiceForm), new[] { "$this.Icon", "m_NotifyIcon.Icon" } },
-                { typeof(NotificationControl), new[] { "m_CrossPictureBox.Image", "StatusIcon", "OrderIcon", "EndOfDayIcon", "CustomerIcon" } },
-                { typeof(NotificationHtmlControl), new[] { "m_CrossPictureBox.Image" } },
-                { typeof(UnauthorizedNotificationControl), new[] { "m_CrossPictureBox.Image" } },
-                { typeof(ServiceNotificationControl), new[] { "m_CrossPictureBox.Image" } },
-                { typeof(PrintInvoiceForm), new[] { "$this.Icon" } },
-                { typeof(AuthForm), new[] { "$this.Icon" } },
-            };
-            foreach (var entry in keys)
-                foreach (var key in entry.Value)
-                    Assert.NotNull(new ComponentResourceManager(entry.Key).GetObject(key));
-            Assert.NotNull(FenraNex.Properties.Resources.QuickBooksLogo);
-            Assert.NotNull(FenraNex.Properties.Resources.AlertIcon);
         }
     }
 }

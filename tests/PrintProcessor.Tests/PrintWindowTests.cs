@@ -204,14 +204,19 @@ namespace PrintProcessor.Tests
                 try
                 {
                     // The window is found on the display, then its Cancel button (bottom right) clicked.
+                    // The window may still be laid out when first mapped: the geometry is read again before each try.
                     string window = xdotool("search --sync --name \"^ZenvoRio Printer$\"").Split('\n')[0];
-                    string[] geometry = xdotool("getwindowgeometry --shell " + window).Split('\n');
-                    int x = int.Parse(geometry.First(l => l.StartsWith("X=")).Substring(2));
-                    int y = int.Parse(geometry.First(l => l.StartsWith("Y=")).Substring(2));
-                    int w = int.Parse(geometry.First(l => l.StartsWith("WIDTH=")).Substring(6));
-                    int h = int.Parse(geometry.First(l => l.StartsWith("HEIGHT=")).Substring(7));
-                    xdotool("mousemove " + (x + w - 266) + " " + (y + h - 23) + " click 1");
-                    Assert.True(process.WaitForExit(30000));
+                    for (int attempt = 0; attempt < 3 && !process.HasExited; attempt++)
+                    {
+                        string[] geometry = xdotool("getwindowgeometry --shell " + window).Split('\n');
+                        int x = int.Parse(geometry.First(l => l.StartsWith("X=")).Substring(2));
+                        int y = int.Parse(geometry.First(l => l.StartsWith("Y=")).Substring(2));
+                        int w = int.Parse(geometry.First(l => l.StartsWith("WIDTH=")).Substring(6));
+                        int h = int.Parse(geometry.First(l => l.StartsWith("HEIGHT=")).Substring(7));
+                        xdotool("mousemove " + (x + w - 266) + " " + (y + h - 23) + " click 1");
+                        process.WaitForExit(10000);
+                    }
+                    Assert.True(process.HasExited);
                 }
                 finally
                 {
