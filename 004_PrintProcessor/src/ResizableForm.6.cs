@@ -625,14 +625,7 @@ namespace PrintProcessor
                 int approxMemoryAllocate = (int)Math.Max(1, 1.1 * (image.Width * image.Height * (Image.GetPixelFormatSize(image.PixelFormat) >> 3) >> 20));
                 GC.AddMemoryPressure(approxMemoryAllocate << 20);
                 GC.Collect();
-                try
-                {
-                    new MemoryFailPoint(approxMemoryAllocate);
-                }
-                catch (NotImplementedException)
-                {
-                    // Mono has no MemoryFailPoint: the page is drawn without the memory check.
-                }
+                new MemoryFailPoint(approxMemoryAllocate);
                 grp.DrawImage(image, new PointF(x, y));
             }
             catch (System.Exception ex)
