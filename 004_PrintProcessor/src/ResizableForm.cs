@@ -16,7 +16,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using Commons;
-using RemoteQuickBooks = Commons.IInvoicesProcessor;
 using BarcodeLib;
 using log4net;
 using System.Drawing.Printing;
