@@ -84,18 +84,10 @@ namespace Stubs.FreshBooks
         static string account() { return root.GetAttribute("consumer_key"); }
         static string consumerSecret() { return root.GetAttribute("consumer_secret"); }
 
-        class Reply
-        {
-            public int Status = 200;
-            public string Body = "";
-            public string Type = "application/xml; charset=utf-8";
-            public string Location;
-        }
-
         static void handle(HttpListenerContext ctx)
         {
             var req = ctx.Request;
-            var reply = new Reply();
+            var reply = new Reply("", "application/xml; charset=utf-8");
             string body;
             using (var reader = new StreamReader(req.InputStream, Encoding.UTF8))
                 body = reader.ReadToEnd();
@@ -115,22 +107,7 @@ namespace Stubs.FreshBooks
                 Console.WriteLine(e);
             }
             Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + req.HttpMethod + " " + req.Url.PathAndQuery + " " + methodOf(body) + " -> " + reply.Status);
-            try
-            {
-                var resp = ctx.Response;
-                resp.StatusCode = reply.Status;
-                resp.ContentType = reply.Type;
-                if (reply.Location != null)
-                    resp.RedirectLocation = reply.Location;
-                var bytes = Encoding.UTF8.GetBytes(reply.Body);
-                resp.ContentLength64 = bytes.Length;
-                resp.OutputStream.Write(bytes, 0, bytes.Length);
-                resp.Close();
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine(e.Message);
-            }
+            reply.Send(ctx);
         }
 
         static string methodOf(string body)

@@ -96,18 +96,10 @@ namespace Stubs.Shopify
             return (string)s_Data["shop"]["myshopify_domain"];
         }
 
-        class Reply
-        {
-            public int Status = 200;
-            public string Body = "{}";
-            public string Type = "application/json; charset=utf-8";
-            public string Location;
-        }
-
         static void handle(HttpListenerContext ctx)
         {
             var req = ctx.Request;
-            var reply = new Reply();
+            var reply = new Reply("{}", "application/json; charset=utf-8");
             string body;
             using (var reader = new StreamReader(req.InputStream, Encoding.UTF8))
                 body = reader.ReadToEnd();
@@ -127,22 +119,7 @@ namespace Stubs.Shopify
                 Console.WriteLine(e);
             }
             Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + req.HttpMethod + " " + req.Url.PathAndQuery + " -> " + reply.Status);
-            try
-            {
-                var resp = ctx.Response;
-                resp.StatusCode = reply.Status;
-                resp.ContentType = reply.Type;
-                if (reply.Location != null)
-                    resp.RedirectLocation = reply.Location;
-                var bytes = Encoding.UTF8.GetBytes(reply.Body);
-                resp.ContentLength64 = bytes.Length;
-                resp.OutputStream.Write(bytes, 0, bytes.Length);
-                resp.Close();
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine(e.Message);
-            }
+            reply.Send(ctx);
         }
 
         static void error(Reply r, int status, string message)
