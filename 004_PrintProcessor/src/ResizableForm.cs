@@ -193,10 +193,11 @@ namespace PrintProcessor
             parsePrintedDocument();
             resetZoom();
 
-            // A user-data reply is applied once the window is up: before its handle exists,
-            // applyUserData cannot marshal to the UI thread and would build the department
-            // controls on the reply's thread (under Mono they then paint black and take no clicks).
-            Load += (sender, e) =>
+            // A user-data reply is applied once the window is shown: until its handle is made,
+            // applyUserData and processDocument cannot marshal to the UI thread and would build the
+            // department controls on the reply's thread (under Mono they then paint black and take
+            // no clicks). Under Mono, Load comes while the handle is still being made.
+            Shown += (sender, e) =>
             {
                 mPreviewLoaded = true;
                 if (mUserData != null)

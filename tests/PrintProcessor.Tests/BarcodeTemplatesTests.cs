@@ -69,9 +69,11 @@ namespace PrintProcessor.Tests
         {
             while (m_Listener.IsListening)
             {
+                HttpListenerContext ctx;
+                // closed: Mono's IsListening stays true after Close
+                try { ctx = m_Listener.GetContext(); } catch (Exception) { return; }
                 try
                 {
-                    HttpListenerContext ctx = m_Listener.GetContext();
                     byte[] body = Encoding.UTF8.GetBytes(Reply);
                     ctx.Response.ContentType = "text/xml";
                     ctx.Response.OutputStream.Write(body, 0, body.Length);
