@@ -233,34 +233,7 @@ namespace PrintProcessor
                         m_FilePrintersComboBox.SelectedIndexChanged -= onPrinterComboSelectionChanged;
                     }
                     unlockForm(false);
-                    if (m_Context.GetFitImageToPrinter())
-                    {
-                        if (null == mOriginalFilePreviewImage)
-                        {
-                            mOriginalFilePreviewImage = mFilePreviewImage;
-                        }
-                        Image image = fitImageToPrinter(mOriginalFilePreviewImage);
-                        if (null != image)
-                        {
-                            mFilePreviewImage = image;
-                        }
-                        else
-                        {
-                            mFilePreviewImage = mOriginalFilePreviewImage;
-                        }
-                    }
-                    else
-                    {
-                        if (null != mOriginalFilePreviewImage)
-                        {
-                            if (null != mFilePreviewImage && mFilePreviewImage != mOriginalFilePreviewImage)
-                            {
-                                mFilePreviewImage.Dispose();
-                            }
-                            mFilePreviewImage = mOriginalFilePreviewImage;
-                            mOriginalFilePreviewImage = null;
-                        }
-                    }
+                    fitPreviewToPrinter(m_Context.GetFitImageToPrinter());
 
                     m_FilePrintersComboBox.Enabled = m_PrintFileToCheckBox.Checked;
                     mFilePrinterCountNumericUpDown.Enabled = m_PrintFileToCheckBox.Checked;
@@ -722,10 +695,13 @@ namespace PrintProcessor
             }
         }
 
-        private void onFitToPrinterChanged(object sender, EventArgs e)
+        /// <summary>
+        /// Fitting keeps the page image as it came in mOriginalFilePreviewImage and shows it scaled
+        /// to the printer's printable area; unfitting brings the kept image back.
+        /// </summary>
+        private void fitPreviewToPrinter(bool fit)
         {
-            m_Context.SetFitImageToPrinter(m_FitToPrinterCheckBox.Checked);
-            if (m_FitToPrinterCheckBox.Checked)
+            if (fit)
             {
                 if (null == mOriginalFilePreviewImage)
                 {
@@ -753,6 +729,12 @@ namespace PrintProcessor
                     mOriginalFilePreviewImage = null;
                 }
             }
+        }
+
+        private void onFitToPrinterChanged(object sender, EventArgs e)
+        {
+            m_Context.SetFitImageToPrinter(m_FitToPrinterCheckBox.Checked);
+            fitPreviewToPrinter(m_FitToPrinterCheckBox.Checked);
             drawFilePagePreview(true);
 
             if (null != m_Resolver && m_Resolver.GetDocumentType() != DocumentType.PurchaseOrder)
