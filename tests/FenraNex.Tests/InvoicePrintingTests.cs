@@ -5,7 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
@@ -41,13 +40,13 @@ namespace FenraNex.Tests
             foreach (string file in Directory.GetFiles(Path.Combine(repo, "stubs", "VendorServer", "data", "reports")))
                 File.Copy(file, Path.Combine(ServedReports, Path.GetFileName(file)));
 
-            QboUrl = "http://127.0.0.1:" + freePort() + "/";
+            QboUrl = "http://127.0.0.1:" + TestServer.FreePort() + "/";
             m_Qbo = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(repo, "stubs", "QuickBooksOnline", "bin", "QuickBooksOnline.exe") + "\" \"" + CompanyFile + "\" " + new Uri(QboUrl).Port)
             { UseShellExecute = false, RedirectStandardOutput = true });
             m_Qbo.OutputDataReceived += (s, e) => { };
             m_Qbo.BeginOutputReadLine();
 
-            ReportsUrl = "http://127.0.0.1:" + freePort() + "/reports/";
+            ReportsUrl = "http://127.0.0.1:" + TestServer.FreePort() + "/reports/";
             m_Reports.Prefixes.Add(ReportsUrl);
             m_Reports.Start();
             new Thread(serveReports) { IsBackground = true }.Start();
@@ -96,15 +95,6 @@ namespace FenraNex.Tests
         {
             try { using (var client = new WebClient()) client.DownloadString(url); return true; }
             catch (WebException) { return false; }
-        }
-
-        private static int freePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public void Dispose()
@@ -169,14 +159,7 @@ namespace FenraNex.Tests
 
         private static bool waitFor(Func<bool> condition, int ms = 30000)
         {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > ms)
-                    return false;
-                Thread.Sleep(100);
-            }
-            return true;
+            return TestServer.WaitFor(condition, ms);
         }
 
         private XElement texts(string id)

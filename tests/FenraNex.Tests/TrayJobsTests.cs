@@ -34,14 +34,7 @@ namespace FenraNex.Tests
 
         private static bool waitFor(Func<bool> condition, int ms = 20000)
         {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > ms)
-                    return false;
-                Thread.Sleep(100);
-            }
-            return true;
+            return TestServer.WaitFor(condition, ms);
         }
 
         /// <summary>The forms check that they are built on the thread named "MainGUI", as Program names its thread.</summary>

@@ -46,6 +46,15 @@ namespace FenraNex.Tests
             return port;
         }
 
+        /// <summary>Polls the condition until it holds or ms pass.</summary>
+        public static bool WaitFor(Func<bool> condition, int ms)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < ms)
+                Thread.Sleep(50);
+            return condition();
+        }
+
         public static Tuple<int, byte[]> Reply(int status, string body)
         {
             return Tuple.Create(status, Encoding.UTF8.GetBytes(body));
@@ -145,10 +154,7 @@ namespace FenraNex.Tests
 
         private static bool waitFor(Func<bool> condition, int ms = 10000)
         {
-            var until = DateTime.Now.AddMilliseconds(ms);
-            while (!condition() && DateTime.Now < until)
-                Thread.Sleep(50);
-            return condition();
+            return TestServer.WaitFor(condition, ms);
         }
 
         private static byte[] png()
