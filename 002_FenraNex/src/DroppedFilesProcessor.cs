@@ -92,7 +92,8 @@ namespace FenraNex
 
 					try 
 					{
-						raster.Save( Context.GetLogFolder() + "\\screenshot.png" );
+						using (FileStream shotStream = File.Create( Context.GetLogFolder() + "\\screenshot.png" ))
+							raster.Save( shotStream, System.Drawing.Imaging.ImageFormat.Png );
 					}catch(Exception)
 					{
 						// Ignore Exception

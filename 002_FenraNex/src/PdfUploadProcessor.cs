@@ -144,7 +144,8 @@ namespace FenraNex
                         pageElem.SetAttribute("height", imgSource.Height.ToString());
                         pageElem.SetAttribute("xdpi", ((int)(imgSource.HorizontalResolution + 0.5f)).ToString());
                         pageElem.SetAttribute("ydpi", ((int)(imgSource.VerticalResolution + 0.5f)).ToString());
-                        imgSource.Save(string.Format(pageName, frame), ImageFormat.Png);
+                        using (FileStream pageStream = File.Create(string.Format(pageName, frame)))
+                            imgSource.Save(pageStream, ImageFormat.Png);
                     }
                 }
 
