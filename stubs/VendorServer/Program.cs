@@ -52,6 +52,8 @@ namespace VendorServer
         private readonly object m_Lock = new object();
         private readonly JObject m_Db;
         private readonly Dictionary<string, string> m_Sessions = new Dictionary<string, string>();
+        // The last id given per table: a removed record's id is never given again.
+        private readonly Dictionary<string, int> m_LastIds = new Dictionary<string, int>();
 
         public Server(string dataDir, string storeDir, int port)
         {
@@ -544,7 +546,10 @@ namespace VendorServer
             lock (m_Lock)
             {
                 var arr = (JArray)m_Db[table];
-                int id = arr.Select(x => (int)x["id"]).DefaultIfEmpty(0).Max() + 1;
+                int last;
+                m_LastIds.TryGetValue(table, out last);
+                int id = Math.Max(last, arr.Select(x => (int)x["id"]).DefaultIfEmpty(0).Max()) + 1;
+                m_LastIds[table] = id;
                 obj["id"] = id;
                 arr.Add(obj);
                 return obj;
