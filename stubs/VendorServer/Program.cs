@@ -7,7 +7,7 @@
 // (data/vendor.json: users with password and API key, groups, departments, products, shipments,
 // pictures, notifications, offered software version; data/barCodeTemplates.xml (label templates); data/media;
 // data/reports), keeps what is posted in memory and writes posted files to its store folder.
-// PDF rendering is handed on to poppler-utils (pdftoppm, pdftotext -bbox).
+// PDF rendering is handed on to poppler-utils (pdftoppm, pdftotext -bbox-layout).
 // Usage: mono VendorServer.exe [dataDir] [storeDir] [port]
 using System;
 using System.Collections.Generic;
@@ -403,7 +403,7 @@ namespace VendorServer
             }
         }
 
-        /// <summary>uploadedPDFProcessor: renders the posted PDF's pages and writes texts.xml from its words.</summary>
+        /// <summary>uploadedPDFProcessor: renders the posted PDF's pages and writes texts.xml from its lines as printed.</summary>
         private int processPdf(HttpListenerContext ctx)
         {
             Multipart.Part pdf = Multipart.Parse(ctx.Request).FirstOrDefault(p => p.Name == "pdfFile");
@@ -416,7 +416,7 @@ namespace VendorServer
             int start = Multipart.IndexOf(pdf.Data, Encoding.ASCII.GetBytes("%PDF"), 0);
             File.WriteAllBytes(Path.Combine(dir, "input.pdf"), pdf.Data.Skip(Math.Max(start, 0)).ToArray());
             const int dpi = 150;
-            string error = run("pdftoppm", "-r " + dpi + " -png input.pdf page", dir) ?? run("pdftotext", "-bbox input.pdf words.html", dir);
+            string error = run("pdftoppm", "-r " + dpi + " -png input.pdf page", dir) ?? run("pdftotext", "-bbox-layout input.pdf words.html", dir);
             var pages = Directory.GetFiles(dir, "page-*.png")
                 .OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(5))).ToList();
             if (error != null || pages.Count == 0)
@@ -446,14 +446,14 @@ namespace VendorServer
                 p.SetAttribute("height", px(page, "height"));
                 p.SetAttribute("xdpi", dpi.ToString());
                 p.SetAttribute("ydpi", dpi.ToString());
-                foreach (XmlElement word in page.GetElementsByTagName("word"))
+                foreach (XmlElement line in page.GetElementsByTagName("line"))
                 {
                     XmlElement t = doc.CreateElement("Text");
-                    t.SetAttribute("left", px(word, "xMin"));
-                    t.SetAttribute("top", px(word, "yMin"));
-                    t.SetAttribute("right", px(word, "xMax"));
-                    t.SetAttribute("bottom", px(word, "yMax"));
-                    t.InnerText = word.InnerText;
+                    t.SetAttribute("left", px(line, "xMin"));
+                    t.SetAttribute("top", px(line, "yMin"));
+                    t.SetAttribute("right", px(line, "xMax"));
+                    t.SetAttribute("bottom", px(line, "yMax"));
+                    t.InnerText = string.Join(" ", line.GetElementsByTagName("word").Cast<XmlElement>().Select(w => w.InnerText));
                     p.AppendChild(t);
                 }
                 root.AppendChild(p);

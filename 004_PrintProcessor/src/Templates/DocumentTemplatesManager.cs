@@ -172,10 +172,9 @@ namespace PrintProcessor.Templates
 				}
 
 				HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
-				HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
-
 				XmlDocument doc = new XmlDocument();
-				doc.Load(response.GetResponseStream());
+				using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asynchronousResult))
+					doc.Load(response.GetResponseStream());
 				// resultCode falls back to 1, so a response without it is treated as a failure.
 				int resultCode = Commons.XmlUtils.GetElementValue<int>(doc.DocumentElement, "resultCode", 1);
 
