@@ -366,6 +366,11 @@ namespace FenraNex
                 try
                 {
                     m_Logger.Info("Check " + serviceType.Id + " for documents");
+                    QBOInvoicesProcessor qboProcessor = processor as QBOInvoicesProcessor;
+                    if (qboProcessor != null && qboProcessor.ServiceContext.ShouldRenewAccessToken())
+                    {
+                        m_Logger.Info("Renew the " + serviceType.Id + " access token: " + RenewToken(serviceType));
+                    }
                     changes = processor.QueryChangedInvoices(cancelToken);
                     setAvailable(serviceType);
                 }

@@ -3,7 +3,8 @@
  * Tastypie-style list with ApiKey auth) every NotificationsPeriodSecs and on demand, and raises
  * NewNotifications with the whole current list (OnStart for the first batch). Removing one
  * notification (DELETE NotificationsApiUrl<id>/) or all up to one (DELETE NotificationsApiUrl?id__lte=<id>)
- * deletes them on the server.
+ * deletes them on the server. A verb 10 notification is a service's hook relayed by the vendor service
+ * ("<service id>,<body>"): handed once to ServiceContext.EmitServiceNotificationEvent, then deleted.
  */
 using System;
 using System.Collections.Generic;
@@ -69,6 +70,14 @@ namespace FenraNex
                     var notifications = new List<Notification>();
                     foreach (var obj in result["objects"])
                     {
+                        if ((string)obj["verb"] == "10")
+                        {
+                            string[] hook = ((string)obj["description"]).Split(new[] { ',' }, 2);
+                            m_Logger.Info("Service notification " + obj["id"] + " of " + hook[0]);
+                            request("DELETE", m_Context.GetNotificationsApiUrl() + obj["id"] + "/?format=json");
+                            m_Context.EmitServiceNotificationEvent(ServiceType.FromId(hook[0]), hook.Length > 1 ? hook[1] : null);
+                            continue;
+                        }
                         notifications.Add(new Notification((int)obj["id"], (string)obj["description"], (string)obj["verb"], (DateTime)obj["timestamp"]));
                     }
                     m_Logger.Info("Notifications: " + notifications.Count);

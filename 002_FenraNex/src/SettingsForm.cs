@@ -253,6 +253,9 @@ namespace FenraNex
         {
             if (m_ServiceStateLoaded[ServiceType.QuickBooksOnline] && m_Context.GetServiceIntegrationValid(ServiceType.QuickBooksOnline)) {
                 m_Context.SetCheckInvoicesPeriodSecs(ServiceType.QuickBooksOnline, (int)m_QBPeriodUpDown.Value * 60);
+                QBOInvoicesProcessor processorQB = (QBOInvoicesProcessor)m_Context.GetInvoicesProcessor().GetServiceProcessor(ServiceType.QuickBooksOnline);
+                if (processorQB != null)
+                    processorQB.ServiceContext.PONumberFieldName = m_QBCustomFieldsList.SelectedItem as string;
             }
             m_Context.SetAutoPrintNewDocuments(ServiceType.QuickBooksOnline.RegId, "invoice", m_AutoPrintNewQBOInvoices.Checked);
             m_Context.SetAutoPrintUpdatedDocuments(ServiceType.QuickBooksOnline.RegId, "invoice", m_AutoPrintUpdatedQBOInvoices.Checked);

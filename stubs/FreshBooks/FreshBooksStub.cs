@@ -3,7 +3,9 @@
  * FBAuthForm.resx.cs call it: OAuth 1.0 PLAINTEXT (oauth_request.php, oauth_authorize.php, oauth_access.php)
  * and POST /api/2.1/xml-in with invoice.list/get/create/update, client.get, system.current and
  * callback.list/create/verify/delete. callback.create sends FreshBooks' verification notification
- * (name=callback.verify&object_id=..&verifier=..) to the callback uri when that uri is on this machine.
+ * (name=callback.verify&object_id=..&verifier=..) to the callback uri, and invoice.create/update send
+ * name=invoice.create|invoice.update&object_id=<invoice id> to each verified callback of that event,
+ * when the uri is on this machine.
  * xml-in needs the Authorization: OAuth header of an issued access token (else 401).
  * Plain HTTP on 127.0.0.1:8705; stubs/tls serves it as https://<shop>.freshbooks.com.
  * All state is the XML data file given as first argument; it is re-read when it changes and written on
@@ -443,6 +445,7 @@ namespace Stubs.FreshBooks
             computeAmounts(inv);
             save();
             r.Body = ok("<invoice_id>" + id + "</invoice_id>");
+            sendEvent("invoice.create", id.ToString());
         }
 
         static void invoiceUpdate(XmlElement req, Reply r)
@@ -469,6 +472,7 @@ namespace Stubs.FreshBooks
             computeAmounts(inv);
             save();
             r.Body = ok("");
+            sendEvent("invoice.update", val(inv, "invoice_id"));
         }
 
         static void callbackCreate(XmlElement req, Reply r)
@@ -496,33 +500,21 @@ namespace Stubs.FreshBooks
             set(cb, "verifier", verifier);
             save();
             r.Body = ok("<callback_id>" + id + "</callback_id>");
-            string system = "https://" + account() + ".freshbooks.com";
-            Task.Run(() => sendVerification(u, id, verifier, system));
+            post(uri, "callback.verify", id.ToString(), "&verifier=" + verifier);
         }
 
-        // FreshBooks posts the verifier to the new callback's uri; only uris on this machine are called here.
-        static void sendVerification(Uri uri, int id, string verifier, string system)
+        // FreshBooks sends an event to each verified callback of that event.
+        static void sendEvent(string ev, string objectId)
         {
-            Thread.Sleep(200);
-            if (!uri.IsLoopback)
-            {
-                Console.WriteLine("verification for callback " + id + " not sent: " + uri.Host + " is not on this machine");
-                return;
-            }
-            try
-            {
-                using (var wc = new WebClient())
-                {
-                    wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                    wc.UploadString(uri, "name=callback.verify&object_id=" + id + "&verifier=" + verifier
-                        + "&system=" + HttpUtility.UrlEncode(system) + "&user_id=1");
-                }
-                Console.WriteLine("verification for callback " + id + " sent to " + uri);
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("verification for callback " + id + " to " + uri + " failed: " + e.Message);
-            }
+            foreach (var c in root["callbacks"].ChildNodes.OfType<XmlElement>().Where(c => val(c, "event") == ev && val(c, "verified") == "1"))
+                post(val(c, "uri"), ev, objectId, "");
+        }
+
+        // What FreshBooks posts to a callback's uri.
+        static void post(string uri, string name, string objectId, string more)
+        {
+            Reply.PostHook(uri, "application/x-www-form-urlencoded", "name=" + name + "&object_id=" + objectId + more
+                + "&system=" + HttpUtility.UrlEncode("https://" + account() + ".freshbooks.com") + "&user_id=1", name + " " + objectId);
         }
     }
 }

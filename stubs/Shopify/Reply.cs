@@ -1,7 +1,9 @@
-// Part of the Shopify and FreshBooks stand-ins (linked into both): one HTTP reply and its sending.
+// Part of the Shopify and FreshBooks stand-ins (linked into both): one HTTP reply and its sending, and a hook's posting.
 using System;
 using System.Net;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Stubs
 {
@@ -36,6 +38,36 @@ namespace Stubs
             {
                 Console.WriteLine(e.Message);
             }
+        }
+
+        // The service posts a hook to its address after the reply that caused it; only addresses on this machine are called here.
+        public static void PostHook(string address, string type, string body, string what, params string[] headers)
+        {
+            Task.Run(() =>
+            {
+                Thread.Sleep(200);
+                Uri uri;
+                if (!Uri.TryCreate(address, UriKind.Absolute, out uri) || !uri.IsLoopback)
+                {
+                    Console.WriteLine(what + " not sent: " + address + " is not on this machine");
+                    return;
+                }
+                try
+                {
+                    using (var wc = new WebClient { Encoding = Encoding.UTF8 })
+                    {
+                        wc.Headers[HttpRequestHeader.ContentType] = type;
+                        for (int i = 0; i + 1 < headers.Length; i += 2)
+                            wc.Headers[headers[i]] = headers[i + 1];
+                        wc.UploadString(uri, body);
+                    }
+                    Console.WriteLine(what + " sent to " + address);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(what + " to " + address + " failed: " + e.Message);
+                }
+            });
         }
     }
 }

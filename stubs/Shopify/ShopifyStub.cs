@@ -3,7 +3,9 @@
  * 002_FenraNex/src/Shopify/ShopifyInvoicesProcessor.cs and ShopifyAuthForm.cs call it:
  * oauth authorize / access_token / revoke, shop.json, orders.xml (created_at_min, updated_at_min,
  * processed_at_min, limit, fields), orders/<id>.xml, customers/<id>.json, products/<id>.json,
- * webhooks.json (list, create), webhooks/<id>.json (check, delete), and orders.json (create an order).
+ * webhooks.json (list, create), webhooks/<id>.json (check, delete), orders.json (create an order) and
+ * orders/<id>.json (update one). A created or updated order is posted, as Shopify does, to the address of
+ * each orders/create or orders/updated webhook on this machine.
  * Every /admin call but oauth needs a valid X-Shopify-Access-Token (else 401).
  * Plain HTTP on 127.0.0.1:8704; stubs/tls serves it as https://<shop>.myshopify.com.
  * All state (app key/secret, codes, tokens, webhooks, shop, orders, customers, products) is the
@@ -210,6 +212,23 @@ namespace Stubs.Shopify
                 }
                 return;
             }
+            if (match(path, "/admin/orders/", ".json", out id) && method == "PUT")
+            {
+                var order = findById("orders", id);
+                var given = parse(body)["order"] as JObject;
+                if (order == null || given == null)
+                    error(r, 404, "Not Found");
+                else
+                {
+                    foreach (var p in given.Properties().Where(p => p.Name != "id"))
+                        order[p.Name] = p.Value;
+                    order["updated_at"] = DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
+                    save();
+                    single("order", order, r);
+                    sendHooks("orders/updated", order);
+                }
+                return;
+            }
             if (match(path, "/admin/customers/", ".json", out id) && method == "GET")
             {
                 single("customer", findById("customers", id), r);
@@ -403,6 +422,14 @@ namespace Stubs.Shopify
             save();
             r.Status = 201;
             r.Body = new JObject(new JProperty("order", o)).ToString();
+            sendHooks("orders/create", o);
+        }
+
+        static void sendHooks(string topic, JObject order)
+        {
+            foreach (var h in ((JArray)s_Data["webhooks"]).Where(h => (string)h["topic"] == topic))
+                Reply.PostHook((string)h["address"], "application/json", order.ToString(), topic + " " + order["id"],
+                    "X-Shopify-Topic", topic, "X-Shopify-Shop-Domain", shopName());
         }
 
         static void createWebhook(JObject hook, Reply r)

@@ -2,7 +2,8 @@
 // (api/1/... Tastypie-style JSON with "ApiKey <user>:<key>" auth, api/inv_analyze, the sign-in
 // endpoint api/1/user/login/), the printer API (api/uploadedPDFProcessor, api/barCodeTemplates,
 // api/checkVersion) and the files those replies point to (media, PDF task folders, the update,
-// report definitions, the help page, the shipments page a notification click opens).
+// report definitions, the help page, the shipments page a notification click opens) and the relay of the
+// services' hooks (hooks/<service id>?clientid=<user id>: queued for that user as a verb 10 notification).
 // It listens on 127.0.0.1 only (default port 8701), starts from the small data folder
 // (data/vendor.json: users with password and API key, groups, departments, products, shipments,
 // pictures, notifications, offered software version; data/barCodeTemplates.xml (label templates); data/media;
@@ -131,6 +132,8 @@ namespace VendorServer
                 return sendFile(ctx, "help.html", m_DataDir);
             if (method == "GET" && path == "shipments")
                 return shipmentsPage(ctx);
+            if (method == "POST" && seg.Length == 2 && seg[0] == "hooks")
+                return hook(ctx, seg[1]);
             throw new HttpError(404, "No such endpoint: " + method + " " + path);
         }
 
@@ -522,6 +525,15 @@ namespace VendorServer
                 System.Web.HttpUtility.HtmlEncode(q["d"]) + ", user " + System.Web.HttpUtility.HtmlEncode(q["u"]) + ", code " +
                 System.Web.HttpUtility.HtmlEncode(q["t"]) + "</p><pre>" + System.Web.HttpUtility.HtmlEncode(s == null ? "unknown shipment" : s.ToString()) + "</pre></body></html>";
             return send(ctx, 200, "text/html; charset=utf-8", Encoding.UTF8.GetBytes(html));
+        }
+
+        /// <summary>A service's hook for a user: the tray hears it as a verb 10 notification "<service id>,<body>".</summary>
+        private int hook(HttpListenerContext ctx, string service)
+        {
+            JToken userId = find("users", ctx.Request.QueryString["clientid"], 400)["id"];
+            string body = Encoding.UTF8.GetString(readBody(ctx.Request));
+            add("notifications", new JObject { ["user_id"] = userId, ["verb"] = "10", ["description"] = service + "," + body, ["timestamp"] = DateTime.Now.ToString("s") });
+            return send(ctx, 200, null, null);
         }
 
         #region helpers
