@@ -53,7 +53,7 @@ namespace VendorServer
         private readonly object m_Lock = new object();
         private readonly JObject m_Db;
         private readonly Dictionary<string, string> m_Sessions = new Dictionary<string, string>();
-        // The last id given per table: a removed record's id is never given again.
+        // The last id given per table (from the data at start): a removed record's id is never given again.
         private readonly Dictionary<string, int> m_LastIds = new Dictionary<string, int>();
 
         public Server(string dataDir, string storeDir, int port)
@@ -62,6 +62,8 @@ namespace VendorServer
             m_StoreDir = storeDir;
             Directory.CreateDirectory(m_StoreDir);
             m_Db = JObject.Parse(File.ReadAllText(Path.Combine(m_DataDir, "vendor.json")));
+            foreach (JProperty table in m_Db.Properties().Where(p => p.Value is JArray))
+                m_LastIds[table.Name] = table.Value.OfType<JObject>().Select(x => (int?)x["id"] ?? 0).DefaultIfEmpty(0).Max();
             m_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 
@@ -558,10 +560,7 @@ namespace VendorServer
             lock (m_Lock)
             {
                 var arr = (JArray)m_Db[table];
-                int last;
-                m_LastIds.TryGetValue(table, out last);
-                int id = Math.Max(last, arr.Select(x => (int)x["id"]).DefaultIfEmpty(0).Max()) + 1;
-                m_LastIds[table] = id;
+                int id = ++m_LastIds[table];
                 obj["id"] = id;
                 arr.Add(obj);
                 return obj;
