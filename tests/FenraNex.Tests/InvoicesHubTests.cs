@@ -28,7 +28,8 @@ namespace FenraNex.Tests
         private static readonly string[] Settings = {
             "QBQueryURL", "QBAuthRequestUrl", "QBAuthAccessUrl", "QBAuthUserAuthorizeUrl", "QBAuthCallBackUrl", "QBAuthReconnectUrl",
             "QBAuthDisconnectUrl", "QBConsumerKey", "QBConsumerSecret", "QBAccessToken", "QBAccessSecret", "QBAccessTokenDate", "QBCompanyId",
-            "QBCompanyName", "QBIntegrationEnabled", "QBCheckInvoicesDateTime", "QBCheckPurchaseOrdersDateTime", "InvoicesBaseFolder", "AuthToken" };
+            "QBCompanyName", "QBIntegrationEnabled", "QBCheckInvoicesDateTime", "QBCheckPurchaseOrdersDateTime", "InvoicesBaseFolder", "AuthToken",
+            "QBPONumberFieldName", "QBCheckInvoicesPeriodSecs" };
 
         private readonly Dictionary<string, string> m_Saved = new Dictionary<string, string>();
         private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "qbo-hub-tests-" + Guid.NewGuid().ToString("N")) + "/";
@@ -303,6 +304,59 @@ namespace FenraNex.Tests
             hub.CheckForInvoices(ServiceType.QuickBooksOnline, true);
             Assert.Equal(new[] { "unavailable False", "available" }, events);
             Assert.True(hub.IsServiceProcessorAvailable(ServiceType.QuickBooksOnline));
+        }
+
+        [Fact]
+        public void ACheckRenewsATokenPastItsRenewPeriodAndListsWithTheNewOne()
+        {
+            ServiceContext context;
+            var hub = startHub(out context);
+            new QBOContext(context).AccessTokenDate = DateTime.Now.AddDays(-160);
+
+            hub.CheckForInvoices(ServiceType.QuickBooksOnline, true);
+
+            Assert.NotEqual("qyprdStubAccessToken0001", context.ReadValue<string>("QBAccessToken", null));
+            Assert.False(new QBOContext(context).ShouldRenewAccessToken());
+            Assert.Equal(new[] { "QBO130", "QBO131" }, hub.GetInvoices(ServiceType.QuickBooksOnline).Select(i => i.Id).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void SettingsOkSavesThePONumberFieldChosenFromTheServicesList()
+        {
+            ServiceContext context;
+            startHub(out context);
+            Func<SettingsForm, string, object> control = (form, name) =>
+                typeof(SettingsForm).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+            Exception error = null;
+            var gui = new Thread(() =>
+            {
+                try
+                {
+                    using (var form = new SettingsForm(context))
+                    {
+                        form.Show();
+                        form.OpenServiceTab(ServiceType.QuickBooksOnline);
+                        var fields = (ComboBox)control(form, "m_QBCustomFieldsList");
+                        var watch = Stopwatch.StartNew();
+                        while (fields.Items.Count == 0 && watch.ElapsedMilliseconds < 20000)
+                        {
+                            Application.DoEvents();
+                            Thread.Sleep(20);
+                        }
+                        fields.SelectedItem = "Crew #";
+                        ((Button)control(form, "m_OKButton")).PerformClick();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            }) { Name = "MainGUI" };
+            gui.SetApartmentState(ApartmentState.STA);
+            gui.Start();
+            Assert.True(gui.Join(60000));
+            Assert.Null(error);
+            Assert.Equal("Crew #", context.ReadValue<string>("QBPONumberFieldName", null));
         }
 
         [Fact]

@@ -80,8 +80,11 @@ namespace FenraNex.Tests
         [Fact]
         public void ScreenshotSelectionBecomesATaskFolderForPrintProcessor()
         {
+            string copy = Path.Combine(m_Tray.Context.GetLogFolder(), "screenshot.png");
+            File.Delete(copy);
             new DroppedFilesProcessor(m_Tray.Context).ProcessScreenShot(new Rectangle(0, 0, 30, 10));
             assertTaskFolder(m_Tray.PrintProcessorArgs, 30, 10);
+            Assert.True(File.Exists(copy));
         }
 
         [Fact]

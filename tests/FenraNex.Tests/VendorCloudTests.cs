@@ -174,6 +174,33 @@ namespace FenraNex.Tests
         #region notifications
 
         [Fact]
+        public void ARelayedServiceHookIsHandedOnceToItsServiceAndRemovedFromTheServer()
+        {
+            string withHook = cNotifications.Replace("]}", ",{\"id\":33,\"description\":\"FB,name=invoice.create&object_id=7\",\"verb\":\"10\",\"timestamp\":\"2026-12-18T10:00:00\"}]}");
+            bool removed = false;
+            m_Server.Respond = r =>
+            {
+                if (r.Method != "DELETE")
+                    return TestServer.Reply(200, removed ? cNotifications : withHook);
+                removed = true;
+                return TestServer.Reply(204, "");
+            };
+            ServiceContext context = newContext();
+            var handed = new List<string>();
+            context.ServiceNotificationEvent += (s, e) => handed.Add(e.Source.Id + " " + e.Data);
+            var listener = new NotificationsListener(context);
+            var batches = new List<NotificationsListener.NewNotificationsEventArgs>();
+            listener.NewNotifications += (s, e) => batches.Add(e);
+
+            listener.CheckForNotifications();
+            listener.CheckForNotifications();
+
+            Assert.Equal(new[] { "FB name=invoice.create&object_id=7" }, handed);
+            Assert.Equal("DELETE /api/1/notify/33/?format=json", m_Server.Requests[1].Line);
+            Assert.All(batches, b => Assert.Equal(new[] { 31, 32 }, b.Notifications.Select(n => n.Id)));
+        }
+
+        [Fact]
         public void CheckForNotificationsRaisesTheServerList()
         {
             m_Server.Respond = r => TestServer.Reply(200, cNotifications);
@@ -349,6 +376,21 @@ namespace FenraNex.Tests
             processor.EnqueueTask(taskId);
             waitFor(() => { lock (events) return events.Any(e => e.TaskId == taskId && e.State > TaskProcessor.TaskState.Processing); }, ms);
             return events;
+        }
+
+        [Fact]
+        public void APictureBecomesATaskFolderWithItsOwnPageWithoutTheServer()
+        {
+            string picture = m_Tray.CreatePng(m_Dir);
+            File.Delete(Path.Combine(m_Tray.InstallDir, "PrintProcessor.args"));
+
+            runTask(new PdfUploadProcessor(newContext()), picture);
+
+            Assert.Empty(m_Server.Requests);
+            Assert.True(waitFor(() => m_Tray.PrintProcessorArgs != null));
+            using (var stream = File.OpenRead(Path.Combine(m_Dir, "tmp", m_Tray.PrintProcessorArgs, "page0.png")))
+            using (var page = Image.FromStream(stream))
+                Assert.Equal(new Size(40, 20), page.Size);
         }
 
         [Fact]

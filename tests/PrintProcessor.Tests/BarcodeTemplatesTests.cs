@@ -76,6 +76,7 @@ namespace PrintProcessor.Tests
                 {
                     byte[] body = Encoding.UTF8.GetBytes(Reply);
                     ctx.Response.ContentType = "text/xml";
+                    ctx.Response.ContentLength64 = body.Length;
                     ctx.Response.OutputStream.Write(body, 0, body.Length);
                     ctx.Response.Close();
                 }
@@ -349,6 +350,10 @@ namespace PrintProcessor.Tests
                 manager.LoadServerTemplates();
                 Assert.True(done.WaitOne(10000));
                 Assert.Equal("Templates loading failed: Server Error.", failure);
+
+                // Each reply is closed once read: a third request to the host does not wait for a free connection.
+                manager.LoadServerTemplates();
+                Assert.True(done.WaitOne(10000));
             }
             finally
             {
