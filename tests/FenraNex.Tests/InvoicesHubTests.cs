@@ -325,7 +325,7 @@ namespace FenraNex.Tests
         {
             ServiceContext context;
             startHub(out context);
-            Func<SettingsForm, string, object> control = (form, name) =>
+            Func<SettingsForm, string, object> member = (form, name) =>
                 typeof(SettingsForm).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
             Exception error = null;
             var gui = new Thread(() =>
@@ -336,15 +336,16 @@ namespace FenraNex.Tests
                     {
                         form.Show();
                         form.OpenServiceTab(ServiceType.QuickBooksOnline);
-                        var fields = (ComboBox)control(form, "m_QBCustomFieldsList");
+                        // the tab is marked loaded last, once the service's field list is filled and its choice made
+                        var loaded = (Dictionary<ServiceType, bool>)member(form, "m_ServiceStateLoaded");
                         var watch = Stopwatch.StartNew();
-                        while (fields.Items.Count == 0 && watch.ElapsedMilliseconds < 20000)
+                        while (!loaded[ServiceType.QuickBooksOnline] && watch.ElapsedMilliseconds < 20000)
                         {
                             Application.DoEvents();
                             Thread.Sleep(20);
                         }
-                        fields.SelectedItem = "Crew #";
-                        ((Button)control(form, "m_OKButton")).PerformClick();
+                        ((ComboBox)member(form, "m_QBCustomFieldsList")).SelectedItem = "Crew #";
+                        ((Button)member(form, "m_OKButton")).PerformClick();
                     }
                 }
                 catch (Exception ex)
