@@ -535,6 +535,17 @@ namespace FenraNex.Tests
             hub.GetAllUnseenDocumentsCounts(ServiceType.Shopify, out newInvoices, out updatedInvoices, out newPOs, out updatedPOs);
             Assert.True(newInvoices >= 1);
 
+            // Changed in the shop after a later check: the same order comes back updated, with its new total.
+            Thread.Sleep(1100);
+            hub.CheckForInvoices(ServiceType.Shopify, true);
+            changed.Clear();
+            int status;
+            shopify("PUT", "/orders/" + id + ".json", token, "{\"order\":{\"total_price\":\"55.00\"}}", out status);
+            Assert.Equal(200, status);
+            hub.CheckForInvoices(ServiceType.Shopify, true);
+            Assert.Equal(1, changed.Single().UpdatedInvoicesCount);
+            Assert.Equal("55.00", changed.Single().Invoices.Single().Value);
+
             // Disconnect: webhooks deleted and the token revoked on the shop, the key cleared.
             var hookIds = new[] { processor.ServiceContext.CreateWebHookId, processor.ServiceContext.UpdatedWebHookId };
             bool disconnected = false;
@@ -542,7 +553,6 @@ namespace FenraNex.Tests
             hub.Disconnect(ServiceType.Shopify);
             Assert.True(disconnected);
             Assert.False(hub.HasAccessKey(ServiceType.Shopify));
-            int status;
             shopify("GET", "/shop.json", token, null, out status);
             Assert.Equal(401, status);
             Assert.DoesNotContain(shopifyWebhooks("shpat_demo0000000000000000000000001"), h => hookIds.Contains((string)h["id"]));

@@ -380,7 +380,7 @@ namespace FenraNex.Shopify
             try
             {
                 string strDate = HttpUtility.UrlEncode(Context.GetLastCheckInvoicesDateTime(ServiceType.Shopify).ToString("yyyy-MM-ddTHH:mm:sszzz"));
-                string url = requestUrl + "/orders.xml?status=all&created_at_min=" + strDate + "&updated_at_min=" + strDate + "&processed_at_min=" + strDate 
+                string url = requestUrl + "/orders.xml?status=all&updated_at_min=" + strDate
                     + "&limit=250&fields=created_at,updated-at,id,name,total-price,customer,line-items";
                 m_Logger.Info("QueryChangedInvoices url: " + hideSecret(url));
 
