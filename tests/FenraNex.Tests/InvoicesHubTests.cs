@@ -327,36 +327,19 @@ namespace FenraNex.Tests
             startHub(out context);
             Func<SettingsForm, string, object> member = (form, name) =>
                 typeof(SettingsForm).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
-            Exception error = null;
-            var gui = new Thread(() =>
+            TestServer.OnGuiThread(() =>
             {
-                try
+                using (var form = new SettingsForm(context))
                 {
-                    using (var form = new SettingsForm(context))
-                    {
-                        form.Show();
-                        form.OpenServiceTab(ServiceType.QuickBooksOnline);
-                        // the tab is marked loaded last, once the service's field list is filled and its choice made
-                        var loaded = (Dictionary<ServiceType, bool>)member(form, "m_ServiceStateLoaded");
-                        var watch = Stopwatch.StartNew();
-                        while (!loaded[ServiceType.QuickBooksOnline] && watch.ElapsedMilliseconds < 20000)
-                        {
-                            Application.DoEvents();
-                            Thread.Sleep(20);
-                        }
-                        ((ComboBox)member(form, "m_QBCustomFieldsList")).SelectedItem = "Crew #";
-                        ((Button)member(form, "m_OKButton")).PerformClick();
-                    }
+                    form.Show();
+                    form.OpenServiceTab(ServiceType.QuickBooksOnline);
+                    // the tab is marked loaded last, once the service's field list is filled and its choice made
+                    var loaded = (Dictionary<ServiceType, bool>)member(form, "m_ServiceStateLoaded");
+                    TestServer.WaitFor(() => { Application.DoEvents(); return loaded[ServiceType.QuickBooksOnline]; }, 20000);
+                    ((ComboBox)member(form, "m_QBCustomFieldsList")).SelectedItem = "Crew #";
+                    ((Button)member(form, "m_OKButton")).PerformClick();
                 }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-            }) { Name = "MainGUI" };
-            gui.SetApartmentState(ApartmentState.STA);
-            gui.Start();
-            Assert.True(gui.Join(60000));
-            Assert.Null(error);
+            });
             Assert.Equal("Crew #", context.ReadValue<string>("QBPONumberFieldName", null));
         }
 

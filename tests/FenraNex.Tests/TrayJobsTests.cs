@@ -37,18 +37,6 @@ namespace FenraNex.Tests
             return TestServer.WaitFor(condition, ms);
         }
 
-        /// <summary>The forms check that they are built on the thread named "MainGUI", as Program names its thread.</summary>
-        private static void onGuiThread(Action action)
-        {
-            Exception error = null;
-            var thread = new Thread(() => { try { action(); } catch (Exception ex) { error = ex; } }) { Name = "MainGUI" };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(60000), "GUI thread hangs");
-            if (error != null)
-                throw new Exception(error.Message, error);
-        }
-
         private void assertTaskFolder(string taskId, int width, int height)
         {
             Assert.True(Guid.TryParse(taskId, out Guid id), "PrintProcessor started with " + taskId);
@@ -222,7 +210,7 @@ namespace FenraNex.Tests
         [Fact]
         public void NotificationsListShowsSignInWhenSignedOutAndNoNotificationsWhenSignedIn()
         {
-            onGuiThread(() =>
+            TestServer.OnGuiThread(() =>
             {
                 m_Tray.Set("AuthToken", "");
                 using (var form = new NotificationsListForm(m_Tray.Context, null, new Point(100, 100)))
@@ -238,7 +226,7 @@ namespace FenraNex.Tests
         [Fact]
         public void MenuWindowsOpen()
         {
-            onGuiThread(() =>
+            TestServer.OnGuiThread(() =>
             {
                 var dropped = new DroppedFilesProcessor(m_Tray.Context);
                 var forms = new Form[]

@@ -55,6 +55,18 @@ namespace FenraNex.Tests
             return condition();
         }
 
+        /// <summary>The forms check that they are built on the thread named "MainGUI", as Program names its thread.</summary>
+        public static void OnGuiThread(Action action)
+        {
+            Exception error = null;
+            var thread = new Thread(() => { try { action(); } catch (Exception ex) { error = ex; } }) { Name = "MainGUI" };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(60000), "GUI thread hangs");
+            if (error != null)
+                throw new Exception(error.Message, error);
+        }
+
         public static Tuple<int, byte[]> Reply(int status, string body)
         {
             return Tuple.Create(status, Encoding.UTF8.GetBytes(body));
