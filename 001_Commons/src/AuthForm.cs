@@ -72,7 +72,7 @@ namespace Commons
                     // from the original string; for example, in "a=1; SessionID=abc; b=2",
                     // "sessionid=" is found at 5, so the value starts at 15, the next ";" is at
                     // 18, and the length is 18-5-10=3, giving "abc".
-                    int indexStart = mWebBrowser.Document.Cookie.ToLower().IndexOf("sessionid=");
+                    int indexStart = (mWebBrowser.Document.Cookie ?? "").ToLower().IndexOf("sessionid=");
                     if (indexStart > -1)
                     {
                         int indexEnd = mWebBrowser.Document.Cookie.IndexOf(";",(indexStart+11));
