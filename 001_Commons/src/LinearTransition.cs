@@ -36,6 +36,10 @@ namespace Commons
             }
             else
             {
+                foreach (var i in mItems)
+                {
+                    i.invokeFinal();
+                }
                 TransitionCompletedEvent.Invoke(this, new EventArgs());
             }
         }
@@ -132,7 +136,7 @@ namespace Commons
                 {
                     mProperty.SetValue(mTarget, Convert.ChangeType(mCurrentValue + mStepValue, mProperty.PropertyType), null);
 
-                    mCurrentValue = (Double)Convert.ChangeType(mProperty.GetValue(mTarget, null), typeof(Double));
+                    mCurrentValue += mStepValue;
                     isDone = mIncrement ? mCurrentValue >= mDestinationValue : mCurrentValue <= mDestinationValue;
                     return !isDone;
                 }
