@@ -19,11 +19,13 @@ namespace Commons
 
 		public SortableBindingList()
 		{
+			this.ListChanged += FilteredListView_ListChanged;
 		}
 
 		public SortableBindingList(IList<T> list)
 			: base(list)
 		{
+			this.ListChanged += FilteredListView_ListChanged;
 		}
 
 		protected override bool SupportsSortingCore
@@ -63,6 +65,7 @@ namespace Commons
 		{
 			_sortDirection = ListSortDirection.Ascending;
 			_sortProperty = null;
+			_isSorted = false;
 		}
 
 		/// <summary>
@@ -189,6 +192,8 @@ namespace Commons
 				if (filterValue != value) //then a new filter has been spec'd
 				{
 					RaiseListChangedEvents = false; //suspend the Reset event
+					try
+					{
 					if (value == null) //remove the filter
 					{
 						this.ClearItems();
@@ -209,10 +214,19 @@ namespace Commons
 							// The items shown now become the unfiltered copy, so a second filter
 							// set without first clearing the filter is applied to the already
 							// filtered items.
+							string previousFilter = filterValue;
+							filterValue = value;
+							try
+							{
+								GetFilterParts();
+							}
+							catch
+							{
+								filterValue = previousFilter;
+								throw;
+							}
 							unfilteredListValue.Clear();
 							unfilteredListValue.AddRange(this.Items);
-							filterValue = value;
-							GetFilterParts();
 							ApplyFilter();
 						}
 						else if (matches > 1)
@@ -224,7 +238,11 @@ namespace Commons
 							throw new ArgumentException("Filter is notin the format: propName = 'value'.");
 						}
 					}
-					RaiseListChangedEvents = true;
+					}
+					finally
+					{
+						RaiseListChangedEvents = true;
+					}
 					OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
 				}
 			}
@@ -232,10 +250,17 @@ namespace Commons
 
 		void FilteredListView_ListChanged(object sender, ListChangedEventArgs e)
 		{
+			if (string.IsNullOrEmpty(filterValue))
+				return;
 			if (e.ListChangedType == ListChangedType.ItemAdded)
 				unfilteredListValue.Add(this[e.NewIndex]);
-			if (e.ListChangedType == ListChangedType.ItemDeleted)
-				unfilteredListValue.RemoveAt(e.NewIndex);
+		}
+
+		protected override void RemoveItem(int index)
+		{
+			if (!string.IsNullOrEmpty(filterValue))
+				unfilteredListValue.Remove(this[index]);
+			base.RemoveItem(index);
 		}
 
 		void ApplyFilter()
