@@ -620,7 +620,7 @@ namespace Commons
             float h = readCommonValue<float>("LastPrintedHeight");
             if (w > 0.0 && h > 0)
                 return new SizeF(w, h);
-            return new SizeF((float)8.27, (float)11.29);
+            return new SizeF((float)8.27, (float)11.69);
         }
 
         public void SetLastPrintedSize(SizeF size)
