@@ -154,7 +154,8 @@ namespace FenraNex
 				{
 					// Save page
                     
-					raster.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, i);
+					if (frames > 1)
+						raster.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, i);
                     
                     XmlElement pageElem = (XmlElement)rootElem.AppendChild( inDoc.CreateElement("Page") );
 					// Write bounds info
