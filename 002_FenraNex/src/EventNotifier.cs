@@ -179,6 +179,7 @@ namespace FenraNex
         public void ChangeMainIcon(Icon icon)
         {
             m_MainIcon = icon;
+            m_NotifyIcon.Icon = m_MainIcon;
         }
 
         public void ShowLastNotificationsAgain()
@@ -544,7 +545,7 @@ namespace FenraNex
                         case PopUpOperation.Type.Open:
                             // open popup forms
                             int freePlaces = Math.Max(0, cMaxNotificationsOnScreen - m_OpenedForms.Count);
-                            if (freePlaces > 0)
+                            if (freePlaces > 0 && !m_IsSuspended)
                             {
                                 if (operation.m_Notifications.Count <= freePlaces)
                                 {
@@ -693,6 +694,8 @@ namespace FenraNex
                         m_Transition = null;
 
                         performNextEnqueuedPopUpOperation();
+
+                        m_Context.LeaveGUIProcessing();
                     }
                 });
             }
@@ -849,6 +852,10 @@ namespace FenraNex
 		                {
 			                try
 			                {
+				                if (m_Mp3AliasNo > 0)
+				                {
+					                Win32Utils.MciSendString("close MediaFile" + (m_Mp3AliasNo - 1), null, 0, IntPtr.Zero);
+				                }
 				                string alias = "MediaFile" + m_Mp3AliasNo++;
 				                int state = Win32Utils.MciSendString(
 					                "open \"" + soundFilePath + "\" type mpegvideo alias " + alias, null, 0, IntPtr.Zero);
