@@ -149,14 +149,20 @@ namespace FenraNex.Forms
         // pointer is left of or above the anchor. Anchor (200, 100) and pointer (150, 180) give X
         // 150, Width 50, Y 100 and Height 80.
         if (e.X > mSelectionOrigin.X)
+        {
+          mSelection.X = mSelectionOrigin.X;
           mSelection.Width = e.X - mSelectionOrigin.X;
+        }
         else
         {
           mSelection.X = e.X;
           mSelection.Width = mSelectionOrigin.X - e.X;
         }
         if (e.Y > mSelectionOrigin.Y)
+        {
+          mSelection.Y = mSelectionOrigin.Y;
           mSelection.Height = e.Y - mSelectionOrigin.Y;
+        }
         else
         {
           mSelection.Y = e.Y;
