@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -607,6 +608,20 @@ namespace FenraNex.Tests
             Assert.Equal("105.30", XmlUtils.GetElementValue(XmlUtils.GetFirstElement(root, "TxnTaxDetail"), "TotalTax"));
             Assert.Equal("13", XmlUtils.GetElementValue(root, "TaxPercent"));
 
+            // a machine whose culture writes a comma for the decimal point maps the service's dot decimals alike
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var commaRoot = processor.QueryInvoiceData(invoice(ServiceType.FreshBooks, "100001"), null).DocumentElement;
+                Assert.Equal("105.30", XmlUtils.GetElementValue(XmlUtils.GetFirstElement(commaRoot, "TxnTaxDetail"), "TotalTax"));
+                Assert.Equal("900", commaRoot.GetElementsByTagName("Line").OfType<XmlElement>().Select(l => XmlUtils.GetElementValue(l, "Amount")).Last());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
             Assert.Throws<ObjectDeletedException>(() => processor.QueryInvoiceData(invoice(ServiceType.FreshBooks, "100003"), null));
         }
 
@@ -614,7 +629,7 @@ namespace FenraNex.Tests
         public void FreshBooks_Disconnect_DeletesCallbacksAndClearsKey()
         {
             var processor = connectFreshBooks();
-            var ids = new[] { processor.ServiceContext.CreateWebHookId, processor.ServiceContext.UpdatedWebHookId };
+            var ids = new[] { processor.ServiceContext.CreateWebHookId, processor.ServiceContext.UpdatedWebHookId, processor.ServiceContext.DeleteWebHookId };
             string token = m_Context.ReadValue<string>("FBAccessToken", null), secret = m_Context.ReadValue<string>("FBAccessSecret", null);
 
             processor.Disconnect();

@@ -241,9 +241,9 @@ namespace FenraNex.FreshBooks {
                             bool isTotalLine = string.IsNullOrWhiteSpace(XmlUtils.GetElementValue(lineItem1, "amount", null));
                             bool isBlankLine = string.IsNullOrWhiteSpace(XmlUtils.GetElementValue(lineItem1, "quantity", null));
                             bool isDiscountLine = string.IsNullOrWhiteSpace(XmlUtils.GetElementValue(lineItem1, "unit_cost", null));
-                            decimal itemAmount = decimal.Parse(XmlUtils.GetElementValue(lineItem1, "amount", "0"));
-                            decimal itemQty = decimal.Parse(XmlUtils.GetElementValue(lineItem1, "quantity", "0"));
-                            decimal itemPrice = decimal.Parse(XmlUtils.GetElementValue(lineItem1, "unit_cost", "0"));
+                            decimal itemAmount = decimal.Parse(XmlUtils.GetElementValue(lineItem1, "amount", "0"), CultureInfo.InvariantCulture);
+                            decimal itemQty = decimal.Parse(XmlUtils.GetElementValue(lineItem1, "quantity", "0"), CultureInfo.InvariantCulture);
+                            decimal itemPrice = decimal.Parse(XmlUtils.GetElementValue(lineItem1, "unit_cost", "0"), CultureInfo.InvariantCulture);
                             if (itemName != null || itemDesc != null || !(itemAmount == 0) || !(itemQty == 0) || !(itemPrice == 0))
                             {
                                 lineItem = (XmlElement)xmlInv.AppendChild(inDoc.CreateElement("Line"));
@@ -251,19 +251,19 @@ namespace FenraNex.FreshBooks {
                                 XmlUtils.SetElementValue(lineItem, "Description", itemDesc);
                                 subTotal += itemAmount;
                                 if (!isTotalLine)
-                                    XmlUtils.SetElementValue(lineItem, "Amount", itemAmount.ToString("0.00").Replace(".00", ""));
+                                    XmlUtils.SetElementValue(lineItem, "Amount", itemAmount.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                                 XmlUtils.SetElementValue(lineItem, "DetailType", "SalesItemLineDetail");
                                 var saleItemLineDetail = (XmlElement)lineItem.AppendChild(inDoc.CreateElement("SalesItemLineDetail"));
                                 if (!isBlankLine)
-                                    XmlUtils.SetElementValue(saleItemLineDetail, "Qty", itemQty.ToString("0.00").Replace(".00", ""));
+                                    XmlUtils.SetElementValue(saleItemLineDetail, "Qty", itemQty.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                                 if (!isDiscountLine)
-                                    XmlUtils.SetElementValue(saleItemLineDetail, "UnitPrice", itemPrice.ToString("0.00").Replace(".00", ""));
+                                    XmlUtils.SetElementValue(saleItemLineDetail, "UnitPrice", itemPrice.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                                 if (itemName != null)
                                     XmlUtils.SetElementValue(saleItemLineDetail, "ItemRef", "1").SetAttribute("name", itemName);
 
                                 var taxPctStr = getElementValue(lineItem1, "tax1_percent");
                                 if (taxPctStr != null) {
-                                    decimal taxPctVal = decimal.Parse(taxPctStr);
+                                    decimal taxPctVal = decimal.Parse(taxPctStr, CultureInfo.InvariantCulture);
                                     if (taxPctVal != 0) {
                                         discAmtBase += itemAmount;
                                         if (taxPct == 0)
@@ -280,15 +280,15 @@ namespace FenraNex.FreshBooks {
 
                     var discountStr = getElementValue(invoice, "discount");
                     if (discountStr != null) {
-                        discountPct = decimal.Parse(discountStr);
+                        discountPct = decimal.Parse(discountStr, CultureInfo.InvariantCulture);
                         if (discountPct != 0) {
                             discountAmt = subTotal * discountPct / 100;
                             lineItem = (XmlElement)xmlInv.AppendChild(inDoc.CreateElement("Line"));
-                            XmlUtils.SetElementValue(lineItem, "Amount", discountAmt.ToString("0.00").Replace(".00", ""));
+                            XmlUtils.SetElementValue(lineItem, "Amount", discountAmt.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                             XmlUtils.SetElementValue(lineItem, "DetailType", "DiscountLineDetail");
                             lines = (XmlElement)lineItem.AppendChild(inDoc.CreateElement("DiscountLineDetail"));
                             XmlUtils.SetElementValue(lines, "PercentBased", "true");
-                            XmlUtils.SetElementValue(lines, "DiscountPercent", discountPct.ToString("0.00").Replace(".00", ""));
+                            XmlUtils.SetElementValue(lines, "DiscountPercent", discountPct.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                         }
                     }
 
@@ -297,15 +297,15 @@ namespace FenraNex.FreshBooks {
                         taxAmt = (discAmtBase - discAmtBase * discountPct / 100) * taxPct / 100;
                     if (taxAmt != 0) {
                         lines = (XmlElement)xmlInv.AppendChild(inDoc.CreateElement("TxnTaxDetail"));
-                        XmlUtils.SetElementValue(lines, "TotalTax", taxAmt.ToString("0.00").Replace(".00", ""));
+                        XmlUtils.SetElementValue(lines, "TotalTax", taxAmt.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                         lines = (XmlElement)lines.AppendChild(inDoc.CreateElement("TaxLine"));
                         lines = (XmlElement)lines.AppendChild(inDoc.CreateElement("TaxLineDetail"));
                         XmlUtils.SetElementValue(lines, "PercentBased", "true");
-                        XmlUtils.SetElementValue(lines, "TaxPercent", taxPct.ToString("0.00").Replace(".00", ""));
+                        XmlUtils.SetElementValue(lines, "TaxPercent", taxPct.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                     }
                     // subtotal line
                     lineItem = (XmlElement)xmlInv.AppendChild(inDoc.CreateElement("Line"));
-                    XmlUtils.SetElementValue(lineItem, "Amount", subTotal.ToString("0.00").Replace(".00", ""));
+                    XmlUtils.SetElementValue(lineItem, "Amount", subTotal.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                     XmlUtils.SetElementValue(lineItem, "DetailType", "SubTotalLineDetail");
 
                     var companyInfo = queryCompanyInfo();
@@ -574,6 +574,7 @@ namespace FenraNex.FreshBooks {
             {
                 deleteWebHook(ServiceContext.CreateWebHookId);
                 deleteWebHook(ServiceContext.UpdatedWebHookId);
+                deleteWebHook(ServiceContext.DeleteWebHookId);
             }
             catch (Exception ex)
             {
@@ -1165,6 +1166,7 @@ namespace FenraNex.FreshBooks {
                                 result = reader.ReadToEnd();
                             }
                             m_Logger.Error("StatusCode: " + statusCode + " Response: " + result);
+                            break;
                         }
                     }
                     finally
