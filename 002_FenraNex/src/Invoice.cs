@@ -75,7 +75,7 @@ namespace FenraNex
 			{
 				try
 				{
-					return decimal.Parse(Value);
+					return decimal.Parse(Value, CultureInfo.InvariantCulture);
 				}
 				catch (Exception)
 				{
