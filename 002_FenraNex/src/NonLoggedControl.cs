@@ -50,6 +50,7 @@ namespace FenraNex
         {
           (m_Context as ServiceContext).EmitRefreshNotifications();
         }
+        form.Dispose();
 
         // Close the form.
         ParentForm.Close();
