@@ -48,6 +48,7 @@ namespace FenraNex
 
         private string m_UserId;
         private int m_InitialTextHeight;
+        private int m_InitialDateTimeTop;
         #endregion      // Private fields
 
         #region Private controls
@@ -63,6 +64,9 @@ namespace FenraNex
         [DllImport("gdiplus.dll")]
         private static extern uint GdipEmfToWmfBits(IntPtr _hEmf, uint _bufferSize, byte[] _buffer,
             int _mappingMode, EmfToWmfBitsFlags _flags);
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteEnhMetaFile(IntPtr _hEmf);
         #endregion      // Imports
 
         #region Constructors
@@ -87,6 +91,7 @@ namespace FenraNex
             m_CrossPictureBox.MouseEnter += onControlMouseEnter;
 
             m_InitialTextHeight = m_DescriptionLabel.Height;
+            m_InitialDateTimeTop = m_DateTimeLabel.Top;
         }
         #endregion      // Constructors
 
@@ -164,23 +169,23 @@ namespace FenraNex
                 var resources = new System.ComponentModel.ComponentResourceManager(typeof(NotificationControl));
 
                 var descriptionLower = notification.Description.ToLower();
-                var descriptionString = notification.Description;
+                var descriptionString = escapeRtf(notification.Description);
 
                 // Apply rule
                 if (descriptionLower.StartsWith("shipment of") ||
                     descriptionLower.StartsWith("a shipment"))
                 {
-                    descriptionString = Regex.Replace(notification.Description, @"\b(is now\s+)(.*$)",
+                    descriptionString = Regex.Replace(descriptionString, @"\b(is now\s+)(.*$)",
                         "$1\\b $2\\b0 ");
                 }
                 else if (descriptionLower.StartsWith("you received"))
                 {
-                    descriptionString = Regex.Replace(notification.Description, @"\b(totalling|for)\s+(\p{Sc}\s*\d*[.,]*\d*\s*\p{Sc}*)",
+                    descriptionString = Regex.Replace(descriptionString, @"\b(totalling|for)\s+(\p{Sc}\s*\d*[.,]*\d*\s*\p{Sc}*)",
                         "$1 \\b $2\\b0 ");
                 }
                 else if (descriptionLower.StartsWith("today's sales"))
                 {
-                    descriptionString = Regex.Replace(notification.Description, @"\b(totalling|for)\s+(\p{Sc}\s*\d*[.,]*\d*\s*\p{Sc}*)",
+                    descriptionString = Regex.Replace(descriptionString, @"\b(totalling|for)\s+(\p{Sc}\s*\d*[.,]*\d*\s*\p{Sc}*)",
                         "$1 \\b $2\\b0 ");
                 }
 
@@ -225,7 +230,7 @@ namespace FenraNex
                         Regex idPattern = new Regex(@"##(?<id>\d+)");
                         for (Match match = idPattern.Match(info.Comment); match != null && match.Success; match = match.NextMatch())
                         {
-                            builder.Append(info.Comment.Substring(start, match.Index - start));
+                            builder.Append(escapeRtf(info.Comment.Substring(start, match.Index - start)));
                             string id = match.Groups["id"].ToString();
                             start = match.Index + id.Length + 2;
 
@@ -267,7 +272,7 @@ namespace FenraNex
                                 builder.Append(id);
                             }
                         }
-                        builder.Append(info.Comment.Substring(start));
+                        builder.Append(escapeRtf(info.Comment.Substring(start)));
 
                         descriptionString += ": {\\b " + builder.ToString() + "}";
                     }
@@ -289,6 +294,11 @@ namespace FenraNex
         #endregion      // Protected methods
 
         #region Private methods
+        private static string escapeRtf(string _text)
+        {
+            return _text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
+        }
+
         // see KB311221 - Convert a Metafile Object to an Array of Bytes by Using Visual Basic .NET
         private string getRtfImage(Image _image)
         {
@@ -320,6 +330,7 @@ namespace FenraNex
                 byte[] buffer = new byte[bufferSize];
                 // convert emf to wmf and store in the buffer
                 GdipEmfToWmfBits(hEmf, bufferSize, buffer, MM_ANISOTROPIC, EmfToWmfBitsFlags.EmfToWmfBitsFlagsDefault);
+                DeleteEnhMetaFile(hEmf);
                 for (int i = 0; i < buffer.Length; ++i)
                 {
                     // The RTF specification calls for following the hex value of each byte with a space. 
@@ -502,8 +513,13 @@ namespace FenraNex
                     }
 
                     // Downsample it here if required
-                    return downsampleImage(bmp, Math.Max(m_IconPictureBox.Width, m_IconPictureBox.Height),
+                    Image result = downsampleImage(bmp, Math.Max(m_IconPictureBox.Width, m_IconPictureBox.Height),
                         PixelFormat.Format32bppArgb);
+                    if (result != bmp)
+                    {
+                        bmp.Dispose();
+                    }
+                    return result;
                 }
             }
             catch (Exception ex)
@@ -616,7 +632,7 @@ namespace FenraNex
             {
                 offset = 0;
             }
-            m_DateTimeLabel.Top += offset;
+            m_DateTimeLabel.Top = m_InitialDateTimeTop + offset;
             m_DateTimeLabel.Refresh();
 
             // resize the control as per the resized textbox
@@ -654,7 +670,9 @@ namespace FenraNex
             {
                 (Context as ServiceContext).submitAction(() =>
                 {
+                    var oldImage = m_IconPictureBox.Image;
                     m_IconPictureBox.Image = createAvatarImage();
+                    if (oldImage != null) oldImage.Dispose();
                 });
             }
         }
@@ -703,7 +721,9 @@ namespace FenraNex
                 Task.Factory.StartNew(() =>
                 {
                     return Process.Start(url);
-                }, TaskCreationOptions.LongRunning);
+                }, TaskCreationOptions.LongRunning).ContinueWith(
+                t => m_Logger.Error("Open URL failed.", t.Exception),
+                TaskContinuationOptions.OnlyOnFaulted);
             }
 
             (Context as ServiceContext).EmitNotificationClick(Notification as Notification);
