@@ -238,7 +238,9 @@ namespace FenraNex
         (Context as ServiceContext).submitAction(
           () =>
           {
+            var oldImage = m_IconPictureBox.Image;
             m_IconPictureBox.Image = createAvatarImage();
+            if (oldImage != null) oldImage.Dispose();
           });
       }
     }
@@ -289,7 +291,9 @@ namespace FenraNex
               var p = System.Diagnostics.Process.Start(str);
               return p;
             },
-            TaskCreationOptions.LongRunning);
+            TaskCreationOptions.LongRunning).ContinueWith(
+            t => m_Logger.Error("Open URL failed.", t.Exception),
+            TaskContinuationOptions.OnlyOnFaulted);
         }
         (Context as ServiceContext).EmitNotificationClick(Notification as Notification);
       }
