@@ -37,6 +37,11 @@ namespace FenraNex
                   parseData(grp);
                }
             }
+            else
+            {
+               m_Spans = null;
+               m_DataParsed = false;
+            }
          }
       }
 
