@@ -45,8 +45,15 @@ namespace FenraNex
                     m_Logger.Info("subDirectory.CreationTime " + subDirectory.CreationTime);
                     if (subDirectory.CreationTime < minDate)
                     {
-                        subDirectory.Delete(true);
-                        m_Logger.Info("deleted ");
+                        try
+                        {
+                            subDirectory.Delete(true);
+                            m_Logger.Info("deleted ");
+                        }
+                        catch (Exception ex)
+                        {
+                            m_Logger.Error("delete " + subDirectory.FullName + " failed.", ex);
+                        }
                     }
 
                 }
@@ -58,8 +65,15 @@ namespace FenraNex
                     m_Logger.Info("subDirectory.CreationTime " + subDirectory.CreationTime);
                     if (subDirectory.CreationTime < minDate)
                     {
-                        subDirectory.Delete(true);
-                        m_Logger.Info("deleted ");
+                        try
+                        {
+                            subDirectory.Delete(true);
+                            m_Logger.Info("deleted ");
+                        }
+                        catch (Exception ex)
+                        {
+                            m_Logger.Error("delete " + subDirectory.FullName + " failed.", ex);
+                        }
                     }
 
                 }
