@@ -252,7 +252,12 @@ namespace FenraNex
 						else if(viewItem.ButtonText == "Retry")
 						{
 							//Retry
-							this.m_DataSource.Remove(viewItem);
+							lock(this.m_DataSource)
+							{
+								this.m_DataSource.Remove(viewItem);
+								if(this.m_UploadItemsDataGridView.DataSource != null)
+									(this.m_UploadItemsDataGridView.DataSource as BindingSource).ResetBindings(false);
+							}
 							// Retry removes the row first. If the processor then reports on this
 							// id, the unknown-id branch adds it back as a fresh Cancel row.
 							this.m_UploadProcessor.EnqueueTask(viewItem.FileName);
@@ -305,6 +310,7 @@ namespace FenraNex
 				frmLogin.ShowDialog();
 				if(frmLogin.LoggedIn)
 					m_LoginButton.Visible = false;
+				frmLogin.Dispose();
 			}
 			catch (Exception ex)
 			{
