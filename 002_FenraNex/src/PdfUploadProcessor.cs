@@ -138,7 +138,10 @@ namespace FenraNex
                     }
                     for (int frame = 0; frame < frameCount; frame++)
                     {
-                        imgSource.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, frame);
+                        if (frameCount > 1)
+                        {
+                            imgSource.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, frame);
+                        }
                         XmlElement pageElem = (XmlElement)rootElem.AppendChild(pdfInfo.CreateElement("Page"));
                         pageElem.SetAttribute("width", imgSource.Width.ToString());
                         pageElem.SetAttribute("height", imgSource.Height.ToString());
