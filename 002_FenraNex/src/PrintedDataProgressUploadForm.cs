@@ -390,14 +390,16 @@ namespace FenraNex
                 // logged-out context.
                 m_UploadProcessor.Context.LogOut();
 
-                LoginForm dialog = new LoginForm(m_UploadProcessor.Context);
-                dialog.ShowDialog();
-
-                // If the dialog is closed without logging in, the button stays visible so the user
-                // can try again.
-                if (dialog.LoggedIn)
+                using (LoginForm dialog = new LoginForm(m_UploadProcessor.Context))
                 {
-                    m_LoginButton.Visible = false;
+                    dialog.ShowDialog();
+
+                    // If the dialog is closed without logging in, the button stays visible so the user
+                    // can try again.
+                    if (dialog.LoggedIn)
+                    {
+                        m_LoginButton.Visible = false;
+                    }
                 }
             }
             catch(Exception ex)
