@@ -74,7 +74,7 @@ namespace FenraNex.QuickBooksDesktop
         {
             try
             {
-                mLogger.Info($"Event #{counter}");
+                mLogger.Info($"Event #{System.Threading.Interlocked.Increment(ref counter)}");
                 if (m_Listener != null)
                 {
                     m_Listener.ProcessQBDEvent();
