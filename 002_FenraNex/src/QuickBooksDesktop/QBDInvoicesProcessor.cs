@@ -75,7 +75,7 @@ namespace FenraNex.QuickBooksDesktop
                 var s = XmlUtils.GetElementValue(elem, name, "0").Trim();
                 if (s == "")
                     return 0;
-                return decimal.Parse(s);
+                return decimal.Parse(s, CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -228,12 +228,12 @@ namespace FenraNex.QuickBooksDesktop
                                     if (A == 0)
                                         A = R * Q;
                                     if (!qANull)
-                                        XmlUtils.SetElementValue(line, "Amount", A.ToString());
+                                        XmlUtils.SetElementValue(line, "Amount", A.ToString(CultureInfo.InvariantCulture));
                                     var detail = (XmlElement)line.AppendChild(inv.CreateElement("SalesItemLineDetail"));
                                     if (!qQNull)
-                                        XmlUtils.SetElementValue(detail, "Qty", Q.ToString());
+                                        XmlUtils.SetElementValue(detail, "Qty", Q.ToString(CultureInfo.InvariantCulture));
                                     if (!qRNull)
-                                        XmlUtils.SetElementValue(detail, "UnitPrice", R.ToString());
+                                        XmlUtils.SetElementValue(detail, "UnitPrice", R.ToString(CultureInfo.InvariantCulture));
                                     fields = XmlUtils.GetFirstElement(transLine, "ItemRef");
                                     if (fields != null)
                                         XmlUtils.SetElementValue(detail, "ItemRef", XmlUtils.GetElementValue(fields, "ListID", "")).SetAttribute("name", XmlUtils.GetElementValue(fields, "FullName", ""));
@@ -412,12 +412,12 @@ namespace FenraNex.QuickBooksDesktop
                                     if (X2 == 0)
                                         X2 = V2 * Y2;
                                     if (!qXIsNull)
-                                        XmlUtils.SetElementValue(line, "Amount", X2.ToString());
+                                        XmlUtils.SetElementValue(line, "Amount", X2.ToString(CultureInfo.InvariantCulture));
                                     var detail = (XmlElement)line.AppendChild(inv.CreateElement("SalesItemLineDetail"));
                                     if (!qYIsNull)
-                                        XmlUtils.SetElementValue(detail, "Qty", Y2.ToString());
+                                        XmlUtils.SetElementValue(detail, "Qty", Y2.ToString(CultureInfo.InvariantCulture));
                                     if (!qVIsNull)
-                                        XmlUtils.SetElementValue(detail, "UnitPrice", V2.ToString());
+                                        XmlUtils.SetElementValue(detail, "UnitPrice", V2.ToString(CultureInfo.InvariantCulture));
                                     fields = XmlUtils.GetFirstElement(transLine, "ItemRef");
                                     if (fields != null)
                                         XmlUtils.SetElementValue(detail, "ItemRef", XmlUtils.GetElementValue(fields, "ListID", "")).SetAttribute("name", XmlUtils.GetElementValue(fields, "FullName", ""));
@@ -426,23 +426,23 @@ namespace FenraNex.QuickBooksDesktop
                             if (subTotal > 0)
                             {
                                 var line = (XmlElement)inp.AppendChild(inv.CreateElement("Line"));
-                                XmlUtils.SetElementValue(line, "Amount", subTotal.ToString());
+                                XmlUtils.SetElementValue(line, "Amount", subTotal.ToString(CultureInfo.InvariantCulture));
                                 XmlUtils.SetElementValue(line, "DetailType", "SubTotalLineDetail");
                             }
                             if (taxPercent > 0)
                             {
                                 var taxes = (XmlElement)inp.AppendChild(inv.CreateElement("TxnTaxDetail"));
-                                XmlUtils.SetElementValue(taxes, "TotalTax", taxTotal.ToString());
+                                XmlUtils.SetElementValue(taxes, "TotalTax", taxTotal.ToString(CultureInfo.InvariantCulture));
 
 
                                 var txLine = (XmlElement)taxes.AppendChild(inv.CreateElement("TaxLine"));
 
                                 var txInfo = (XmlElement)txLine.AppendChild(inv.CreateElement("TaxLineDetail"));
                                 XmlUtils.SetElementValue(txInfo, "PercentBased", "true");
-                                XmlUtils.SetElementValue(txInfo, "TaxPercent", taxPercent.ToString("0.00").Replace(".00", ""));
+                                XmlUtils.SetElementValue(txInfo, "TaxPercent", taxPercent.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                             }
-                            XmlUtils.SetElementValue(inp, "TotalAmt", (subTotal + taxTotal).ToString());
-                            XmlUtils.SetElementValue(inp, "Balance", (subTotal + taxTotal).ToString());
+                            XmlUtils.SetElementValue(inp, "TotalAmt", (subTotal + taxTotal).ToString(CultureInfo.InvariantCulture));
+                            XmlUtils.SetElementValue(inp, "Balance", balance.ToString(CultureInfo.InvariantCulture));
 
                             if (Context.GetSaveDocumentsSrcData())
                                 inv.Save(Context.GetLogFolder() + @"\qbd_invoice_out.xml");
@@ -510,7 +510,7 @@ namespace FenraNex.QuickBooksDesktop
                 else
                     throw new UnavailableException(ServiceType.QuickBooksDesktop, false);
             }
-            if ((DateTime.Now - mUnavailableTime).Minutes > 5)
+            if ((DateTime.Now - mUnavailableTime).TotalMinutes > 5)
             {
                 mUnavailableTime = DateTime.Now;
                 throw new UnavailableException(ServiceType.QuickBooksDesktop, true);
@@ -644,9 +644,9 @@ namespace FenraNex.QuickBooksDesktop
                                 XmlUtils.SetElementValue(row, "Id", XmlUtils.GetElementValue(po, "TxnID", null));
                                 XmlUtils.SetElementValue(row, "DocNumber", XmlUtils.GetElementValue(po, "RefNumber", null));
                                 XmlUtils.SetElementValue(row, "TxnDate", XmlUtils.GetElementValue(po, "TxnDate", null));
-                                decimal subTotal = decimal.Parse(XmlUtils.GetElementValue(po, "Subtotal", "0"));
-                                decimal taxTotal = decimal.Parse(XmlUtils.GetElementValue(po, "SalesTaxTotal", "0"));
-                                XmlUtils.SetElementValue(row, "TotalAmt", (subTotal + taxTotal).ToString());
+                                decimal subTotal = decimal.Parse(XmlUtils.GetElementValue(po, "Subtotal", "0"), CultureInfo.InvariantCulture);
+                                decimal taxTotal = decimal.Parse(XmlUtils.GetElementValue(po, "SalesTaxTotal", "0"), CultureInfo.InvariantCulture);
+                                XmlUtils.SetElementValue(row, "TotalAmt", (subTotal + taxTotal).ToString(CultureInfo.InvariantCulture));
                                 var metaData = (XmlElement)row.AppendChild(res.CreateElement("MetaData"));
                                 string s = XmlUtils.GetElementValue(po, "TimeCreated", null);
                                 if (s != null)
@@ -689,9 +689,9 @@ namespace FenraNex.QuickBooksDesktop
                 m_Logger.Warn("queryChangedInvoices() failed", ex);
                 processServiceUnavailable(ex);
             }
-            catch (UnauthorizedException ex)
+            catch (UnauthorizedException)
             {
-                processServiceUnavailable(ex);
+                throw;
             }
             catch (UnavailableException)
             {
