@@ -78,7 +78,7 @@ namespace FenraNex.Tests
             set(context, "QBCompanyId", Realm);
             set(context, "QBCompanyName", null);
             set(context, "QBIntegrationEnabled", "1");
-            set(context, "QBCheckInvoicesDateTime", null);
+            set(context, "QBCheckInvoicesDateTime", "2026-12-01T00:00:00"); // the last check came before the seed's invoices
             set(context, "QBCheckPurchaseOrdersDateTime", null);
             set(context, "InvoicesBaseFolder", m_Folder);
             set(context, "AuthToken", null);

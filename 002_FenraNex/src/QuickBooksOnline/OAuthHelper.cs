@@ -168,7 +168,7 @@ namespace FenraNex.QuickBooksOnline
 
                 string url = context.QuickBooksQueryURL + context.CompanyId 
                     + "/cdc?entities=Invoice&changedSince=" 
-                    + HttpUtility.UrlEncode(context.TAppContext.GetLastCheckInvoicesDateTime(ServiceType.QuickBooksOnline).AddYears(-2).ToString("yyyy-MM-ddTHH:mm:sszzz"));
+                    + HttpUtility.UrlEncode(context.TAppContext.GetLastCheckInvoicesDateTime(ServiceType.QuickBooksOnline).ToString("yyyy-MM-ddTHH:mm:sszzz"));
 
                 m_Logger.Info("Check QBO invoices after " + context.TAppContext.GetLastCheckInvoicesDateTime(ServiceType.QuickBooksOnline).ToString("yyyy-MM-ddTHH:mm:sszzz"));
                 XmlDocument responseDoc = callAPI(context, url, true);
@@ -575,7 +575,7 @@ namespace FenraNex.QuickBooksOnline
                 m_Cancelled = false;
                 m_InProgress = true;
 
-                XmlDocument responseDoc = callAPI(context, context.ReconnectUrl, true);
+                XmlDocument responseDoc = callAPI(context, context.ReconnectUrl, false);
                 XmlNode node = responseDoc.DocumentElement.SelectSingleNode("/ReconnectResponse/ErrorCode");
                 if (!m_Cancelled && node != null)
                 {
