@@ -132,9 +132,7 @@ namespace FenraNex.QuickBooksOnline
                     // "42".
                     NameValueCollection response = HttpUtility.ParseQueryString(mWebBrowser.Url.Query);
                     string oauthVerifier = response.Get("oauth_verifier");
-                    // Assigned before the verifier check, so CompanyId is overwritten, possibly
-                    // with null, even when the exchange is skipped.
-                    mOAuthContext.CompanyId = response.Get("realmId");
+                    // CompanyId is stored only once an access token has been obtained.
 
                     if (!string.IsNullOrEmpty(oauthVerifier))
                     {
@@ -142,6 +140,7 @@ namespace FenraNex.QuickBooksOnline
                         IToken accessToken = mSession.ExchangeRequestTokenForAccessToken(requestToken, oauthVerifier);
                         if (accessToken != null && !string.IsNullOrEmpty(accessToken.Token))
                         {
+                            mOAuthContext.CompanyId = response.Get("realmId");
                             mOAuthContext.SetAccessToken(accessToken.Token, accessToken.TokenSecret);
                             // The form closes only on success. A missing verifier or token leaves
                             // it open, and only the log records why.
@@ -168,6 +167,8 @@ namespace FenraNex.QuickBooksOnline
             catch (Exception ex)
             {
                 m_Logger.Error("mWebBrowser_DocumentCompleted() failed.", ex);
+                MessageBox.Show("Can't connect to QuickBooks. Please try again later.", "ZenvoRio: Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                this.Close();
             }
         }
 
