@@ -552,6 +552,12 @@ namespace FenraNex
         string url = m_UserImagesProvider.GetPictureUrl(pictureId);
         if (!String.IsNullOrEmpty(url))
         {
+          if (m_Client != null)
+          {
+            m_Client.DownloadDataCompleted -= onOriginalPictureDownloadCompleted;
+            m_Client.CancelAsync();
+            m_Client.Dispose();
+          }
           m_Client = new WebClient();
           m_OrigianPictureUrlReloaded = false;
           m_Client.DownloadDataCompleted += onOriginalPictureDownloadCompleted;
@@ -622,7 +628,7 @@ namespace FenraNex
       {
         if (e.Error != null)
         {
-          WebException webException = e.Error.InnerException as WebException;
+          WebException webException = (e.Error as WebException) ?? (e.Error.InnerException as WebException);
           if (!m_OrigianPictureUrlReloaded && webException != null && webException.Status == WebExceptionStatus.ProtocolError)
           {
             HttpWebResponse response = webException.Response as HttpWebResponse;
@@ -643,16 +649,15 @@ namespace FenraNex
           }
           m_Logger.Error("onOriginalPictureDownloadCompleted() failed.", e.Error);
           m_OrigianPictureUrlReloaded = false;
+          m_Client.Dispose();
+          m_Client = null;
         }
         else
         {
           Image picture = null;
           if (!e.Cancelled)
           {
-            using (MemoryStream stream = new MemoryStream(e.Result))
-            {
-              picture = Image.FromStream(stream);
-            }
+            picture = Image.FromStream(new MemoryStream(e.Result));
           }
           m_Client.Dispose();
           m_Client = null;
