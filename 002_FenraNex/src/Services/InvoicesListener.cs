@@ -87,6 +87,7 @@ namespace FenraNex.Services
                         m_Timer.Elapsed += onTimer;
                     }
 
+                    var timer = m_Timer;
                     Task.Factory.StartNew(() =>
                     {
                         try
@@ -103,13 +104,13 @@ namespace FenraNex.Services
                         }
                         // The timer is armed only after the first check ends, so the first timed
                         // check starts one full period after it.
-                        if (m_Timer != null)
+                        if (timer != null && timer == m_Timer)
                         {
                             // AutoReset is false so the timer fires once; onTimer restarts it
                             // after each check, which keeps a slow check from overlapping the next
                             // one.
-                            m_Timer.AutoReset = false;
-                            m_Timer.Enabled = true;
+                            timer.AutoReset = false;
+                            timer.Enabled = true;
                         }
                     }, TaskCreationOptions.LongRunning);
                 }
@@ -143,8 +144,12 @@ namespace FenraNex.Services
             finally
             {
                 // This runs after success and after failure, so a check that throws does not end
-                // later polling.
-                m_Timer.Start();
+                // later polling. Only the timer that is still current is restarted.
+                var timer = sender as Timer;
+                if (timer != null && timer == m_Timer)
+                {
+                    timer.Start();
+                }
             }
         }
     }
