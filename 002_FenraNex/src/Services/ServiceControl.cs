@@ -239,9 +239,9 @@ namespace FenraNex.Services
 
                     if (!string.IsNullOrWhiteSpace(logoPath))
                     {
-                        // The image is reloaded only when none is held yet or the path changed;
-                        // otherwise the else branch keeps the current image.
-                        if (m_Logo == null || !logoPath.Equals(m_LastLogoPath, StringComparison.CurrentCultureIgnoreCase))
+                        // The image is reloaded when none is held yet, the built-in logo is held or
+                        // the path changed; otherwise the else branch keeps the current image.
+                        if (m_Logo == null || m_StandardLogoSet || !logoPath.Equals(m_LastLogoPath, StringComparison.CurrentCultureIgnoreCase))
                         {
                             m_LastLogoPath = logoPath;
                             // The stored path is relative and is joined by plain concatenation, so
@@ -253,11 +253,15 @@ namespace FenraNex.Services
                                 {
                                     // The stream is closed as soon as CreateRoundedImage returns,
                                     // and only its result is kept.
+                                    Image previousLogo = m_Logo;
                                     using (FileStream stream = new FileStream(logoPath, FileMode.Open, FileAccess.Read))
+                                    using (Image source = Image.FromStream(stream))
                                     {
-                                        m_Logo = Commons.ImageUtils.CreateRoundedImage(Image.FromStream(stream), m_IconPictureBox.Width, m_IconPictureBox.Height);
+                                        m_Logo = Commons.ImageUtils.CreateRoundedImage(source, m_IconPictureBox.Width, m_IconPictureBox.Height);
                                     }
                                     m_IconPictureBox.Image = m_Logo;
+                                    if (previousLogo != null)
+                                        previousLogo.Dispose();
                                     m_StandardLogoSet = false;
                                     newLogoCreated = true;
                                 }
@@ -356,6 +360,7 @@ namespace FenraNex.Services
         void createAutoPrintMenu()
         {
             var menu = new ToolStripDropDownMenu();
+            menu.Closed += (s, ev) => menu.BeginInvoke(new Action(menu.Dispose));
 
             menu.Closing += (s, ev) =>
             {
