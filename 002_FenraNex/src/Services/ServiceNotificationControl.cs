@@ -41,6 +41,10 @@ namespace FenraNex.Services
     /// before use.
     /// </summary>
     private System.Timers.Timer m_AutoPrintTimer;
+    /// <summary>
+    /// Set to 1 by whichever of the timer thread or terminate() starts the auto-print first.
+    /// </summary>
+    private int m_AutoPrintStarted;
     private Button m_NoButton;
 
     public ServiceNotificationControl() : base()
@@ -267,9 +271,13 @@ namespace FenraNex.Services
         ServiceNotification notification = Notification as ServiceNotification;
         // With a counter of 3, the label shows 3, 2 and 1 on successive ticks, and printing starts
         // on the fourth tick, once the counter reaches 0.
-        if(notification.AutoPrintCounter == 0)
+        if(notification.AutoPrintCounter <= 0)
         {
           m_AutoPrintTimer.Enabled = false;
+          if(System.Threading.Interlocked.Exchange(ref m_AutoPrintStarted, 1) != 0)
+          {
+            return;
+          }
 
           // Marks the notification processed and closes it before printing, so it is not shown
           // again.
@@ -330,7 +338,7 @@ namespace FenraNex.Services
       {
         // A timer that is still enabled means the countdown was neither finished nor cancelled, so
         // closing the pop-up early prints the new invoices right away.
-        if (m_AutoPrintTimer.Enabled)
+        if (m_AutoPrintTimer.Enabled && System.Threading.Interlocked.Exchange(ref m_AutoPrintStarted, 1) == 0)
         {
           (Context as ServiceContext).GetInvoicesProcessor().AutoPrintInvoices((Notification as ServiceNotification).NewInvoices);
         }
