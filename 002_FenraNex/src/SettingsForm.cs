@@ -252,7 +252,7 @@ namespace FenraNex
         private void saveQBData()
         {
             if (m_ServiceStateLoaded[ServiceType.QuickBooksOnline] && m_Context.GetServiceIntegrationValid(ServiceType.QuickBooksOnline)) {
-                m_Context.SetCheckInvoicesPeriodSecs(ServiceType.QuickBooksOnline, (int)m_QBPeriodUpDown.Value * 60);
+                m_Context.SetCheckInvoicesPeriodSecs(ServiceType.QuickBooksOnline, m_AutoCheckQBInvoices.Checked ? (int)m_QBPeriodUpDown.Value * 60 : 0);
                 QBOInvoicesProcessor processorQB = (QBOInvoicesProcessor)m_Context.GetInvoicesProcessor().GetServiceProcessor(ServiceType.QuickBooksOnline);
                 if (processorQB != null)
                     processorQB.ServiceContext.PONumberFieldName = m_QBCustomFieldsList.SelectedItem as string;
@@ -333,8 +333,13 @@ namespace FenraNex
                     }, TaskCreationOptions.LongRunning);
                 } else {
                     m_IsInProgress = false;
+                    lockForm(false);
                     showState("Connecting QuickBooks Online failed!", true);
-                    updateQBState();
+                    if (m_Context.GetServiceIntegrationValid(ServiceType.QuickBooksOnline)) {
+                        enableQBFields(false);
+                    } else {
+                        updateQBState();
+                    }
                 }
             }));
         }
@@ -442,8 +447,13 @@ namespace FenraNex
                     }
                 } else {
                     m_IsInProgress = false;
+                    lockForm(false);
                     showState("Connecting QuickBooks Desktop failed!", true);
-                    updateQBDState();
+                    if (m_Context.GetServiceIntegrationValid(ServiceType.QuickBooksDesktop)) {
+                        enableQBDFields(false);
+                    } else {
+                        updateQBDState();
+                    }
                 }
             }));
         }
@@ -537,8 +547,11 @@ namespace FenraNex
                     }
                 } else {
                     m_IsInProgress = false;
+                    lockForm(false);
                     showState("Connecting ShipStation failed!", true);
-                    updateShipStationState();
+                    if (!m_Context.GetServiceIntegrationValid(ServiceType.ShipStation)) {
+                        updateShipStationState();
+                    }
                 }
             }));
         }
@@ -635,8 +648,11 @@ namespace FenraNex
                     }
                 } else {
                     m_IsInProgress = false;
+                    lockForm(false);
                     showState("Connecting Shopify failed!", true);
-                    updateShopifyState();
+                    if (!m_Context.GetServiceIntegrationValid(ServiceType.Shopify)) {
+                        updateShopifyState();
+                    }
                 }
             }));
         }
@@ -734,8 +750,11 @@ namespace FenraNex
                     }
                 } else {
                     m_IsInProgress = false;
+                    lockForm(false);
                     showState("Connecting FreshBooks failed!", true);
-                    updateFreshBooksState();
+                    if (!m_Context.GetServiceIntegrationValid(ServiceType.FreshBooks)) {
+                        updateFreshBooksState();
+                    }
                 }
             }));
         }
@@ -901,10 +920,11 @@ namespace FenraNex
                     m_StateLabel.Text = "Logging in ...";
                     m_Context.LogOut();
                 
-                    LoginForm loginForm = new LoginForm(m_Context);
-                    loginForm.ShowDialog();
-                    if (loginForm.LoggedIn) {
-                        m_Context.EmitRefreshNotifications();
+                    using (LoginForm loginForm = new LoginForm(m_Context)) {
+                        loginForm.ShowDialog();
+                        if (loginForm.LoggedIn) {
+                            m_Context.EmitRefreshNotifications();
+                        }
                     }
                 }
             } catch (Exception ex) {
@@ -986,8 +1006,9 @@ namespace FenraNex
                             m_ServiceCompanyLogoPictureBox[serviceType ?? ServiceType.Unknown].Image.Dispose();
                             m_ServiceCompanyLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = null;
                         }
-                        using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read)) {
-                            m_ServiceCompanyLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = Image.FromStream(fs);
+                        using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                        using (Image img = Image.FromStream(fs)) {
+                            m_ServiceCompanyLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = new Bitmap(img);
                         }
                         m_ServiceNoLogoLabel[serviceType ?? ServiceType.Unknown].Visible = false;
                         m_ServiceRemoveLogoButton[serviceType ?? ServiceType.Unknown].Enabled = true;
@@ -1008,8 +1029,9 @@ namespace FenraNex
                             m_ServiceCompanyNotLogoPictureBox[serviceType ?? ServiceType.Unknown].Image.Dispose();
                             m_ServiceCompanyNotLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = null;
                         }
-                        using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read)) {
-                            m_ServiceCompanyNotLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = Image.FromStream(fs);
+                        using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                        using (Image img = Image.FromStream(fs)) {
+                            m_ServiceCompanyNotLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = new Bitmap(img);
                         }
                         m_ServiceNoNotLogoLabel[serviceType ?? ServiceType.Unknown].Visible = false;
                         m_ServiceRemoveNotLogoButton[serviceType ?? ServiceType.Unknown].Enabled = true;
@@ -1041,6 +1063,7 @@ namespace FenraNex
                     return;
                 }
                 string fileName = Path.GetFileName(path);
+                bool existed = File.Exists(m_Context.InvoicesBaseFolder + fileName);
                 try {
                     var destinationFilename = m_Context.InvoicesBaseFolder + fileName;
                     if(!Path.GetFullPath(path).Equals(Path.GetFullPath(destinationFilename), StringComparison.OrdinalIgnoreCase))
@@ -1050,15 +1073,17 @@ namespace FenraNex
                         m_ServiceCompanyLogoPictureBox[serviceType ?? ServiceType.Unknown].Image.Dispose();
                         m_ServiceCompanyLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = null;
                     }
-                    using (FileStream fs = new FileStream(m_Context.InvoicesBaseFolder + fileName, FileMode.Open, FileAccess.Read)) {
-                        m_ServiceCompanyLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = Image.FromStream(fs);
+                    using (FileStream fs = new FileStream(m_Context.InvoicesBaseFolder + fileName, FileMode.Open, FileAccess.Read))
+                    using (Image img = Image.FromStream(fs)) {
+                        m_ServiceCompanyLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = new Bitmap(img);
                     }
                     m_Context.SetCompanyLogoFileName(serviceType, fileName);
                     m_ServiceNoLogoLabel[serviceType ?? ServiceType.Unknown].Visible = false;
                     m_ServiceRemoveLogoButton[serviceType ?? ServiceType.Unknown].Enabled = true;
                 } catch {
                     try  {
-                        File.Delete(m_Context.InvoicesBaseFolder + fileName);
+                        if (!existed)
+                            File.Delete(m_Context.InvoicesBaseFolder + fileName);
                     } catch{
                     }
                     MessageBox.Show("Invalid logo file !", "ZenvoRio: Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1087,6 +1112,7 @@ namespace FenraNex
                     return;
                 }
                 string fileName = Path.GetFileName(path);
+                bool existed = File.Exists(m_Context.InvoicesBaseFolder + fileName);
                 try {
                     var destinationFilename = m_Context.InvoicesBaseFolder + fileName;
                     if(!Path.GetFullPath(path).Equals(Path.GetFullPath(destinationFilename), StringComparison.OrdinalIgnoreCase))
@@ -1096,15 +1122,17 @@ namespace FenraNex
                         m_ServiceCompanyNotLogoPictureBox[serviceType ?? ServiceType.Unknown].Image.Dispose();
                         m_ServiceCompanyNotLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = null;
                     }
-                    using (FileStream fs = new FileStream(m_Context.InvoicesBaseFolder + fileName, FileMode.Open, FileAccess.Read)) {
-                        m_ServiceCompanyNotLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = Image.FromStream(fs);
+                    using (FileStream fs = new FileStream(m_Context.InvoicesBaseFolder + fileName, FileMode.Open, FileAccess.Read))
+                    using (Image img = Image.FromStream(fs)) {
+                        m_ServiceCompanyNotLogoPictureBox[serviceType ?? ServiceType.Unknown].Image = new Bitmap(img);
                     }
                     m_Context.SetCompanyNotificationLogoFileName(serviceType, fileName);
                     m_ServiceNoNotLogoLabel[serviceType ?? ServiceType.Unknown].Visible = false;
                     m_ServiceRemoveNotLogoButton[serviceType ?? ServiceType.Unknown].Enabled = true;
                 } catch {
                     try {
-                        File.Delete(m_Context.InvoicesBaseFolder + fileName);
+                        if (!existed)
+                            File.Delete(m_Context.InvoicesBaseFolder + fileName);
                     } catch {
                     }
                     MessageBox.Show("Invalid logo file !", "ZenvoRio: Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1120,7 +1148,7 @@ namespace FenraNex
             title += "Company Logo ?";
             if (MessageBox.Show(title, "ZenvoRio: Remove Logo", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No) return;
             string filePath = m_Context.InvoicesBaseFolder + m_Context.GetCompanyLogoFileName(serviceType);
-            if (File.Exists(filePath)) {
+            if (File.Exists(filePath) && !isLogoFileShared(serviceType, m_Context.GetCompanyLogoFileName(serviceType), false)) {
                 try {
                     File.Delete(filePath);
                 } catch {
@@ -1134,6 +1162,15 @@ namespace FenraNex
             m_ServiceNoLogoLabel[serviceType ?? ServiceType.Unknown].Visible = true;
             m_ServiceRemoveLogoButton[serviceType ?? ServiceType.Unknown].Enabled = false;
         }
+        private bool isLogoFileShared(ServiceType serviceType, string fileName, bool isNotificationLogo)
+        {
+            foreach (ServiceType key in m_ServiceCompanyLogoPictureBox.Keys) {
+                ServiceType other = (key == ServiceType.Unknown ? null : key);
+                if ((isNotificationLogo || other != serviceType) && String.Equals(m_Context.GetCompanyLogoFileName(other), fileName, StringComparison.OrdinalIgnoreCase)) return true;
+                if ((!isNotificationLogo || other != serviceType) && String.Equals(m_Context.GetCompanyNotificationLogoFileName(other), fileName, StringComparison.OrdinalIgnoreCase)) return true;
+            }
+            return false;
+        }
         private void removeCompanyNotLogo(ServiceType serviceType)
         {
             string title = "Do you really want to remove the ";
@@ -1143,7 +1180,7 @@ namespace FenraNex
             title += "Company Notification Logo ?";
             if (MessageBox.Show(title, "ZenvoRio: Remove Logo", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No) return;
             string filePath = m_Context.InvoicesBaseFolder + m_Context.GetCompanyNotificationLogoFileName(serviceType);
-            if (File.Exists(filePath)) {
+            if (File.Exists(filePath) && !isLogoFileShared(serviceType, m_Context.GetCompanyNotificationLogoFileName(serviceType), true)) {
                 try {
                     File.Delete(filePath);
                 } catch {
