@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Web;
@@ -96,8 +97,8 @@ namespace FenraNex.ShipStation
                     XmlUtils.SetElementValue(invElement, "Id", orderId.ToString());
                     XmlUtils.SetElementValue(invElement, "DocNumber", (string)obj["orderNumber"]);
                     decimal totalAmt = (decimal)obj["orderTotal"];
-                    XmlUtils.SetElementValue(invElement, "TotalAmt", totalAmt.ToString());
-                    XmlUtils.SetElementValue(invElement, "Balance", totalAmt.ToString());
+                    XmlUtils.SetElementValue(invElement, "TotalAmt", totalAmt.ToString(CultureInfo.InvariantCulture));
+                    XmlUtils.SetElementValue(invElement, "Balance", totalAmt.ToString(CultureInfo.InvariantCulture));
 
                     DateTime orderDate = (DateTime)obj.Property("orderDate");
                     DateTime createDate = (DateTime)obj.Property("createDate");
@@ -176,14 +177,14 @@ namespace FenraNex.ShipStation
                             XmlUtils.SetElementValue(line, "Description", (string)item["name"]);
                             XmlUtils.SetElementValue(line, "Id", ((int)item["orderItemId"]).ToString());
 
-                            bool qtyIsNull = item["quantity"] == null;
-                            bool priceIsNull = item["unitPrice"] == null;
+                            bool qtyIsNull = item["quantity"] == null || item["quantity"].Type == JTokenType.Null;
+                            bool priceIsNull = item["unitPrice"] == null || item["unitPrice"].Type == JTokenType.Null;
                             decimal qty = qtyIsNull ? 0 : (decimal)item["quantity"];
                             decimal price = priceIsNull ? 0 : (decimal)item["unitPrice"];
 
                             if (!qtyIsNull && !priceIsNull)
                             {
-                                XmlUtils.SetElementValue(line, "Amount", (price * qty).ToString());
+                                XmlUtils.SetElementValue(line, "Amount", (price * qty).ToString(CultureInfo.InvariantCulture));
                             }
                             XmlUtils.SetElementValue(line, "DetailType", "SalesItemLineDetail");
 
@@ -191,11 +192,11 @@ namespace FenraNex.ShipStation
 
                             if (!qtyIsNull)
                             {
-                                XmlUtils.SetElementValue(salesItemLineDetEl, "Qty", qty.ToString());
+                                XmlUtils.SetElementValue(salesItemLineDetEl, "Qty", qty.ToString(CultureInfo.InvariantCulture));
                             }
                             if (!priceIsNull)
                             {
-                                XmlUtils.SetElementValue(salesItemLineDetEl, "UnitPrice", price.ToString());
+                                XmlUtils.SetElementValue(salesItemLineDetEl, "UnitPrice", price.ToString(CultureInfo.InvariantCulture));
                             }
 
                             XmlUtils.SetElementValue(salesItemLineDetEl, "Sku", (string)item["sku"]);
@@ -208,13 +209,13 @@ namespace FenraNex.ShipStation
                     {
                         decimal taxAmount = (decimal)obj["taxAmount"];
                         XmlElement txnTaxDetailEl = (XmlElement)invElement.AppendChild(doc.CreateElement("TxnTaxDetail"));
-                        XmlUtils.SetElementValue(txnTaxDetailEl, "TotalTax", taxAmount.ToString());
+                        XmlUtils.SetElementValue(txnTaxDetailEl, "TotalTax", taxAmount.ToString(CultureInfo.InvariantCulture));
                     }
 
                     if (obj["shippingAmount"] != null && obj["shippingAmount"].Type != JTokenType.Null)
                     {
                         decimal shippingAmount = (decimal)obj["shippingAmount"];
-                        XmlUtils.SetElementValue(invElement, "ShippingCost", shippingAmount.ToString());
+                        XmlUtils.SetElementValue(invElement, "ShippingCost", shippingAmount.ToString(CultureInfo.InvariantCulture));
                     }
 
                     bool isCustomer = false;
@@ -371,7 +372,7 @@ namespace FenraNex.ShipStation
 
                 if (result != null)
                 {
-                    Context.SetLastCheckInvoicesDateTime(ServiceType.ShipStation, DateTime.Now);
+                    DateTime checkTime = DateTime.Now;
 
                     if (result.orders != null && result.orders is JArray)
                     {
@@ -386,7 +387,7 @@ namespace FenraNex.ShipStation
 
                             XmlUtils.SetElementValue(invoice, "Id", ((int)orderObj.Property("orderId")).ToString());
                             XmlUtils.SetElementValue(invoice, "DocNumber", (string)orderObj.Property("orderNumber"));
-                            XmlUtils.SetElementValue(invoice, "TotalAmt", ((decimal)orderObj.Property("orderTotal")).ToString());
+                            XmlUtils.SetElementValue(invoice, "TotalAmt", ((decimal)orderObj.Property("orderTotal")).ToString(CultureInfo.InvariantCulture));
 
 
                             DateTime orderDate = (DateTime)orderObj.Property("orderDate");
@@ -427,6 +428,7 @@ namespace FenraNex.ShipStation
                                 XmlUtils.SetElementValue(line, "Id", ((int)item["orderItemId"]).ToString());
                             }
                         }
+                        Context.SetLastCheckInvoicesDateTime(ServiceType.ShipStation, checkTime);
                         return invoices1;
                     }
                 }
@@ -828,6 +830,10 @@ namespace FenraNex.ShipStation
                         if (retryCnt++ < MaxRetryCnt)
                         {
                             System.Threading.Thread.Sleep(200);
+                            HttpWebRequest retryRequest = (HttpWebRequest)HttpWebRequest.Create(request.RequestUri);
+                            retryRequest.Method = request.Method;
+                            retryRequest.Headers.Set("Authorization", request.Headers["Authorization"]);
+                            request = retryRequest;
                         }
                         else
                         {
