@@ -113,6 +113,15 @@ namespace FenraNex.Shopify {
                     return;
                 }
 
+                int idx = Shop.IndexOf("//");
+                if (idx != -1) {
+                    Shop = Shop.Substring(idx + 2);
+                }
+                idx = Shop.IndexOf('/');
+                if (idx != -1) {
+                    Shop = Shop.Substring(0, idx);
+                }
+
                 // The domain suffix is added before the check. For example, "my shop" gives
                 // Unknown and is rejected, while "myshop" gives a Dns name.
                 if (Uri.CheckHostName(Shop + ".myshopify.com") == UriHostNameType.Unknown) {
@@ -129,15 +138,6 @@ namespace FenraNex.Shopify {
                 m_AddrLabel.Visible = false;
                 m_LoginButton.Visible = false;
 
-                int idx = Shop.IndexOf("//");
-                if (idx != -1) {
-                    Shop = Shop.Substring(idx + 2);
-                }
-                idx = Shop.IndexOf('/');
-                if (idx != -1) {
-                    Shop = Shop.Substring(0, idx);
-                }
-
                 // The shop name is stored before navigating because navigate() reads it back from
                 // ServiceContext.
                 m_Processor.ServiceContext.UserShop = Shop;
@@ -145,6 +145,10 @@ namespace FenraNex.Shopify {
             }
             catch (Exception x) {
                 m_ShopAddressTextBox.Enabled = true;
+                m_Label.Visible = true;
+                m_ShopAddressTextBox.Visible = true;
+                m_AddrLabel.Visible = true;
+                m_LoginButton.Visible = true;
                 m_Logger.Error("beginAuthentication() failed", x);
             }
         }
