@@ -50,7 +50,7 @@ namespace FenraNex
 					}
 					catch (WebException ex)
 					{
-						if (retryLimit > 0)
+						if (retryLimit > 0 && ex.Status != WebExceptionStatus.RequestCanceled)
 						{
 							// try again.
 							retryLimit--;
@@ -62,7 +62,8 @@ namespace FenraNex
                         if (m_Request != null) m_Request.Abort();
                         if (m_Logger != null)
                             m_Logger.Error("wrapApiRequest() failed", ex);
-                        emitProgressEvent(TaskState.Failed, 0, null);
+                        if (!m_Cancelled)
+                            emitProgressEvent(TaskState.Failed, 0, null);
 						throw;
 					}
 					catch (Exception ex)
@@ -70,7 +71,8 @@ namespace FenraNex
                         if (m_Request != null) m_Request.Abort();
                         if (m_Logger != null)
                             m_Logger.Error("wrapApiRequest() failed", ex);
-                        emitProgressEvent(TaskState.Failed, 0, null);
+                        if (!m_Cancelled)
+                            emitProgressEvent(TaskState.Failed, 0, null);
 						throw;
 					}
                     finally
