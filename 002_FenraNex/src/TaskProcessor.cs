@@ -133,7 +133,7 @@ namespace FenraNex
 
                             lock (m_Processor.m_Tasks) 
                             {
-                                if (m_Processor.m_Tasks.Count > 0)
+                                if (m_Processor.m_Tasks.Count > 0 && !m_Processor.m_IsSuspended)
                                     m_TaskId = m_Processor.dequeueItem();
                             }
 
@@ -446,7 +446,7 @@ namespace FenraNex
                 m_Tasks.RemoveAll(match);
             }
 
-            if (!enqueuedOnly)
+            if (!enqueuedOnly && m_Workers != null)
             {
                 lock (m_Workers)
                 {
@@ -466,7 +466,7 @@ namespace FenraNex
                 if (m_Tasks.Remove(taskId)) return;
             }
 
-            if (!enqueuedOnly)
+            if (!enqueuedOnly && m_Workers != null)
             {
                 lock (m_Workers)
                 {
