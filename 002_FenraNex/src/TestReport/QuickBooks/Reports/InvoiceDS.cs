@@ -181,19 +181,19 @@ namespace TestReport.QuickBooks.Reports
                 if (!String.IsNullOrEmpty(v))
                     DueDate = DateTime.ParseExact(v, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
-                // decimal.Parse uses the current culture, so the decimal separator in the XML must
-                // match the machine's culture.
+                // Amounts are parsed with the invariant culture, so the XML uses a dot as the
+                // decimal separator whatever the machine's culture.
                 v = XmlUtils.GetElementValue(elem, "TotalAmt", "");
                 if (!String.IsNullOrEmpty(v))
-                    this.Total = decimal.Parse(v);
+                    this.Total = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
 
                 v = XmlUtils.GetElementValue(elem, "Balance", "");
                 if (!String.IsNullOrEmpty(v))
-                    this.BalanceDue = decimal.Parse(v);
+                    this.BalanceDue = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
 
                 v = XmlUtils.GetElementValue(elem, "ShippingCost", "");
                 if (!String.IsNullOrEmpty(v))
-                    this.ShippingCost = decimal.Parse(v);
+                    this.ShippingCost = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
 
                 // Any non-empty value other than "true" (in any letter case) turns the flag off;
                 // "True" gives true, "yes" gives false.
@@ -472,7 +472,7 @@ namespace TestReport.QuickBooks.Reports
                     v = XmlUtils.GetElementValue(oTax, "TotalTax", "");
                     if (!String.IsNullOrEmpty(v))
                     {
-                        this.TaxSum = decimal.Parse(v);
+                        this.TaxSum = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
 
                         oTax = XmlUtils.GetFirstElement(oTax, "TaxLine");
                         if (oTax != null)
@@ -485,7 +485,7 @@ namespace TestReport.QuickBooks.Reports
                                 {
                                     v = XmlUtils.GetElementValue(oTax, "TaxPercent", "");
                                     if (!String.IsNullOrEmpty(v))
-                                        this.TaxPercent = decimal.Parse(v);
+                                        this.TaxPercent = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
                                 }
                             }
                         }
@@ -528,7 +528,7 @@ namespace TestReport.QuickBooks.Reports
                             {
                                 v = XmlUtils.GetElementValue((XmlElement)line, "Amount", "");
                                 if (!String.IsNullOrEmpty(v))
-                                    this.SubTotal = decimal.Parse(v);
+                                    this.SubTotal = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             else if (oDetailType.Equals("DiscountLineDetail", StringComparison.InvariantCultureIgnoreCase))
                             {
@@ -538,7 +538,7 @@ namespace TestReport.QuickBooks.Reports
                                 v = XmlUtils.GetElementValue((XmlElement)line, "Amount", "");
                                 if (!String.IsNullOrEmpty(v))
                                 {
-                                    this.DiscountSum = decimal.Parse(v);
+                                    this.DiscountSum = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
 
                                     XmlElement lineDet = XmlUtils.GetFirstElement((XmlElement)line, "DiscountLineDetail");
                                     if (lineDet != null)
@@ -548,7 +548,7 @@ namespace TestReport.QuickBooks.Reports
                                         {
                                             v = XmlUtils.GetElementValue(lineDet, "DiscountPercent", "");
                                             if (!String.IsNullOrEmpty(v))
-                                                this.DiscountPercent = decimal.Parse(v);
+                                                this.DiscountPercent = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
                                         }
                                     }
                                 }
@@ -717,7 +717,7 @@ namespace TestReport.QuickBooks.Reports
                     String v = XmlUtils.GetElementValue(elem, "Amount", "");
                     if (!String.IsNullOrEmpty(v))
                     {
-                        this.Amount = decimal.Parse(v);
+                        this.Amount = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
                         this.EmptyAmount = false;
                     }
                     else
@@ -732,7 +732,7 @@ namespace TestReport.QuickBooks.Reports
                         v = XmlUtils.GetElementValue(elem, "Qty", "");
                         if (!String.IsNullOrEmpty(v))
                         {
-                            this.Qty = decimal.Parse(v);
+                            this.Qty = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
                             this.EmptyQty = false;
                         }
                         else
@@ -744,7 +744,7 @@ namespace TestReport.QuickBooks.Reports
                         v = XmlUtils.GetElementValue(elem, "UnitPrice", "");
                         if (!String.IsNullOrWhiteSpace(v))
                         {
-                            this.Price = decimal.Parse(v);
+                            this.Price = decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
                             this.EmptyPrice = false;
                         }
                         else
