@@ -45,10 +45,11 @@ namespace FenraNex
 
     public void Cancel()
     {
-      if (m_Request != null)
+      var req = m_Request;
+      if (req != null)
       {
         m_Logger.Info("Abort upload request");
-        m_Request.HttpRequest.Abort();
+        req.HttpRequest.Abort();
       }
     }
 
