@@ -91,7 +91,10 @@ namespace FenraNex
                 var ids = new List<string>();
                 foreach(var id in m_Images.Keys)
                 {
-                    ids.Add(id);
+                    if (!id.StartsWith("##"))
+                    {
+                        ids.Add(id);
+                    }
                 }
                 queryAvatarsInfo( ids );
             }
@@ -266,7 +269,15 @@ namespace FenraNex
                     if (m_FreeDownloaders.TryPop(out webClient))
                     {
                         task.AttemptsCnt++;
-                        webClient.DownloadDataAsync(new Uri(task.Url), task);
+                        try
+                        {
+                            webClient.DownloadDataAsync(new Uri(task.Url), task);
+                        }
+                        catch
+                        {
+                            m_FreeDownloaders.Push(webClient);
+                            throw;
+                        }
                     }
                     else
                     {
@@ -341,16 +352,16 @@ namespace FenraNex
             {
                 try
                 {
-                    WebClient webClient = new WebClient();
-                    byte[] data = webClient.DownloadData(url);
+                    byte[] data;
+                    using (WebClient webClient = new WebClient())
+                    {
+                        data = webClient.DownloadData(url);
+                    }
                     m_Logger.Info("Picture url: " + url);
                     if (data != null)
                     {
                         Image image = null;
-                        using (var stream = new MemoryStream(data))
-                        {
-                            image = Image.FromStream(stream);
-                        }
+                        image = Image.FromStream(new MemoryStream(data));
                         return image;
                     }
                 }
@@ -482,10 +493,7 @@ namespace FenraNex
                     if (e.Error == null)
                     {
                         Image image = null;
-                        using (var stream = new MemoryStream(e.Result))
-                        {
-                            image = Image.FromStream(stream);
-                        }
+                        image = Image.FromStream(new MemoryStream(e.Result));
 
                         m_Images.AddOrUpdate(task.UserId, image, (k, v) => image);
                         UserImageReady(this, new UserImageReadyEventArgs { UserId = task.UserId });                        
