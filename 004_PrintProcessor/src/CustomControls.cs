@@ -143,7 +143,7 @@ namespace PrintProcessor
 			{
 				TextBox textCtrl = DataGridView.EditingControl as TextBox;
 				// Other rows are edited as plain text, seeded from the cell value's ToString.
-				textCtrl.Text = this.Value.ToString();
+				textCtrl.Text = Convert.ToString(this.Value);
 			}
 		}
 		#endregion
