@@ -738,8 +738,8 @@ namespace PrintProcessor.Document
                     {
                         TextRegEx textRegEx = this.m_NameMatchList[item1.RegExIdx];
                         TextRegEx textRegEx2 = this.m_NameMatchList[item2.RegExIdx];
-                        float num = (float)textRegEx.GetMatch().Length / (float)item1.Text.text.Length;
-                        float num2 = (float)textRegEx2.GetMatch().Length / (float)item2.Text.text.Length;
+                        float num = (float)(item1.Value ?? "").Length / (float)item1.Text.text.Length;
+                        float num2 = (float)(item2.Value ?? "").Length / (float)item2.Text.text.Length;
                         if (Math.Abs(num - num2) > 0.1f)
                         {
                             return num.CompareTo(num2);
