@@ -267,8 +267,6 @@ namespace PrintProcessor.Document
                 var definition = rectElem.GetAttribute("def");
                 if (!String.IsNullOrWhiteSpace(definition))
                 {
-                    var data = getCustomData(docType, true, false);
-
                     var split = definition.Split(new char[]{';'});
                     if (split.Length == 4)
                     {
@@ -280,10 +278,12 @@ namespace PrintProcessor.Document
                             width = float.Parse(split[2]);
                             height = float.Parse(split[3]);
                         }
-                        catch
+                        catch (Exception e)
                         {
+                            m_Logger.Warn("Cannot parse custom value rectangle [" + definition + "] in " + this.Id, e);
                             return;
                         }
+                        var data = getCustomData(docType, true, false);
                         if (rectElem.HasAttribute("ocr") && rectElem.GetAttribute("ocr") == "true")
                         {
                             data.CustomValueOcrRect = new RectangleF(x, y, width, height);
@@ -386,6 +386,10 @@ namespace PrintProcessor.Document
                         if (data.CustomValue != null)
                         {
                             XmlUtils.SetElementValue(element, "Pattern", data.CustomValue.text);
+                        }
+                        else
+                        {
+                            XmlUtils.SetElementValue(element, "Pattern", data.Pattern);
                         }
                     }
                 }
