@@ -44,6 +44,7 @@ namespace PrintProcessor {
 					mLoginButton.Visible = true;
 					mLoggedUser.Visible = false;
 				}
+				loginForm.Dispose();
 			}
 			catch (Exception e) {
 				m_Logger.Error("doLogIn() failed.", e);
@@ -374,6 +375,7 @@ namespace PrintProcessor {
 			}
 			return null;
 		}
+		private bool m_TopCentered;
 		/// <summary>
 		/// Scales the current page into the preview panel and lays out everything around it. It
 		/// does nothing in background mode. The fit scale is measured once per reset; after that,
@@ -393,7 +395,7 @@ namespace PrintProcessor {
 			int panelHeight = 0;
 
 			bool scrollsVisible = m_ZoomValue > 100;
-			bool topCentered = false;
+			bool topCentered = m_TopCentered && !scrollsVisible;
 			bool horzVisible = false;
 			bool vertVisible = false;
 
@@ -402,6 +404,7 @@ namespace PrintProcessor {
 			// is also taken off and the picture is centred vertically. Example: w 760, h 580 and a
 			// 1700 x 2200 page give scale min(0.447, 0.264), so the picture is 448 x 580.
 			if (!m_SizesDefined) {
+				topCentered = false;
 				int w = mLeftPreviewPanel.Width - mBarcodeSideLeftButton.Width - mBarcodeSideRightButton.Width - 2;
 				int h = mLeftPreviewPanel.Height - mBarcodeSideBottomButton.Height;
 				m_PictureScale = Math.Min((float)w / (float)imageWidth, (float)h / (float)imageHeight);
@@ -416,6 +419,7 @@ namespace PrintProcessor {
 				// 100%.
 				m_PictureWithScrollScale = Math.Min((float)(w - m_PreviewVScrollBar.Width) / (float)imageWidth, (float)(h - m_PreviewHScrollBar.Height) / (float)imageHeight);
 				m_PictureWithScrollSize = new Size(m_PictureSize.Width - m_PreviewVScrollBar.Width, m_PictureSize.Height - m_PreviewHScrollBar.Height);
+				m_TopCentered = topCentered;
 				m_SizesDefined = true;
 			}
 			m_PictureSize = new Size((int)(imageWidth * m_PictureScale + 0.5f), (int)(imageHeight * m_PictureScale + 0.5f));
@@ -575,7 +579,11 @@ namespace PrintProcessor {
 			m_FieldsSelectionPictureBox.Top = 0;
 			// The selection layer is a same-size clone of the preview cleared to transparent, so
 			// field highlights can be drawn over the page without touching it.
+			Image oldSelectionImage = m_FieldsSelectionPictureBox.Image;
 			m_FieldsSelectionPictureBox.Image = (Image)m_PreviewPictureBox.Image.Clone();
+			if (oldSelectionImage != null) {
+				oldSelectionImage.Dispose();
+			}
 			using (Graphics g = Graphics.FromImage(m_FieldsSelectionPictureBox.Image)) {
 				g.Clear(Color.Transparent);
 			}
@@ -611,6 +619,9 @@ namespace PrintProcessor {
 				if (mFilePreviewImage == null || reload) {
 					string pageFileName = string.Format(m_PagePreviewFilePattern, no);
 					m_Logger.Info("loadPreviewPage pageFileName " + pageFileName);
+					if (mOriginalFilePreviewImage != null) {
+						mOriginalFilePreviewImage.Dispose();
+					}
 					mOriginalFilePreviewImage = null;
 					if (mFilePreviewImage != null) {
 						mFilePreviewImage.Dispose();
