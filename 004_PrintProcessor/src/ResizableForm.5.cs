@@ -347,8 +347,13 @@ namespace PrintProcessor
                 {
                     if (m_SelectionMouseDown)
                     {
-                        m_SelectionMouseDown = false;
-                        m_OcrRectSelecting = true;
+                        Point movePoint = m_FieldsSelectionPictureBox.PointToClient(Cursor.Position);
+                        Size dragSize = SystemInformation.DragSize;
+                        if (Math.Abs(movePoint.X - m_SelectionBegin.X) > dragSize.Width / 2 || Math.Abs(movePoint.Y - m_SelectionBegin.Y) > dragSize.Height / 2)
+                        {
+                            m_SelectionMouseDown = false;
+                            m_OcrRectSelecting = true;
+                        }
                     }
 
                     if (m_OcrRectSelecting)
@@ -669,6 +674,7 @@ namespace PrintProcessor
             {
                 if (mExtractedDataFields.CurrentRow.Index > 0)
                 {
+                    e.Control.TextChanged -= new EventHandler(onExtractedDataFieldsTextChanged);
                     e.Control.TextChanged += new EventHandler(onExtractedDataFieldsTextChanged);
                     if (mExtractedDataFields.CurrentCell.ColumnIndex == 1)
                     {
@@ -763,7 +769,7 @@ namespace PrintProcessor
             try
             {
                 string key = (string)mExtractedDataFields.CurrentRow.Cells[0].Tag;
-                string value = (string)mExtractedDataFields.CurrentRow.Cells[1].Value;
+                string value = mExtractedDataFields.CurrentRow.Cells[1].Value as string;
                 if (value != null)
                 {
                     value = value.ToUpper();
