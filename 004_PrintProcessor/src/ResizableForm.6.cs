@@ -257,6 +257,7 @@ namespace PrintProcessor
                         if (0 > m_BarcodePrintersComboBox.SelectedIndex)
                         {
                             m_BarcodePrintersComboBox.SelectedIndex = 0;
+                            m_BarcodePrintersComboBox.SelectedIndexChanged -= onPrinterComboSelectionChanged;
                             m_BarcodePrintersComboBox.SelectedIndexChanged += onPrinterComboSelectionChanged;
                             m_BarcodePrinterName = (string)m_BarcodePrintersComboBox.Items[0];
                             m_Context.SetBarcodePrinterName(m_BarcodePrinterName);
@@ -310,6 +311,7 @@ namespace PrintProcessor
                         if (0 > m_SharedLabelPrintersComboBox.SelectedIndex)
                         {
                             m_SharedLabelPrintersComboBox.SelectedIndex = 0;
+                            m_SharedLabelPrintersComboBox.SelectedIndexChanged -= onPrinterComboSelectionChanged;
                             m_SharedLabelPrintersComboBox.SelectedIndexChanged += onPrinterComboSelectionChanged;
                             m_SharedLabelPrinterName = (string)m_SharedLabelPrintersComboBox.Items[0];
                             m_Context.SetSharedLabelPrinterName(m_SharedLabelPrinterName);
@@ -547,6 +549,7 @@ namespace PrintProcessor
             try
             {
                 m_PrintPageIdx = 0;
+                m_PrintImageFailed = false;
                 using (var pd = new PrintDocument())
                 {
                     pd.PrintPage += onPrintFilePage;
@@ -560,7 +563,7 @@ namespace PrintProcessor
                     GC.GetTotalMemory(true);
                     pd.Print();
                     string predefinedDocId = m_Resolver.GetPredefinedDocumentId();
-                    if (!string.IsNullOrWhiteSpace(predefinedDocId))
+                    if (!m_PrintImageFailed && !string.IsNullOrWhiteSpace(predefinedDocId))
                     {
                         try
                         {
@@ -578,7 +581,7 @@ namespace PrintProcessor
             {
                 m_Logger.Error("printFile failed", ex);
                 string message = null;
-                if (ex.Message.Contains("System.ComponentModel.Win32Exception (0x80004005)"))
+                if (ex.ToString().Contains("System.ComponentModel.Win32Exception (0x80004005)"))
                 {
                     message = "The printer you are trying to print to has been deleted from the system.";
                 }
@@ -591,18 +594,30 @@ namespace PrintProcessor
             }
         }
 
+        private bool m_PrintImageFailed;
+
         private void printImage(Image image, Graphics grp, float x, float y)
         {
             try
             {
                 int approxMemoryAllocate = (int)Math.Max(1, 1.1 * (image.Width * image.Height * (Image.GetPixelFormatSize(image.PixelFormat) >> 3) >> 20));
                 GC.AddMemoryPressure(approxMemoryAllocate << 20);
-                GC.Collect();
-                new MemoryFailPoint(approxMemoryAllocate);
-                grp.DrawImage(image, new PointF(x, y));
+                try
+                {
+                    GC.Collect();
+                    using (new MemoryFailPoint(approxMemoryAllocate))
+                    {
+                        grp.DrawImage(image, new PointF(x, y));
+                    }
+                }
+                finally
+                {
+                    GC.RemoveMemoryPressure(approxMemoryAllocate << 20);
+                }
             }
             catch (System.Exception ex)
             {
+                m_PrintImageFailed = true;
                 m_Logger.Error("printImage failed", ex);
                 emitPrintingError(ex.ToString(), "printFile failed");
             }
@@ -684,11 +699,12 @@ namespace PrintProcessor
                 }
                 else
                 {
-                    e.HasMorePages = ++m_PrintPageIdx < m_FilePagesCount;
+                    e.HasMorePages = !m_PrintImageFailed && ++m_PrintPageIdx < m_FilePagesCount;
                 }
             }
             catch (System.Exception ex)
             {
+                m_PrintImageFailed = true;
                 m_Logger.Error("onPrintFilePage failed", ex);
                 e.HasMorePages = false;
                 emitPrintingError(ex.ToString(), "printFile failed");
