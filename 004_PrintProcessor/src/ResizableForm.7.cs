@@ -52,7 +52,7 @@ namespace PrintProcessor
             {
                 m_Logger.Error("printBarcode failed", ex);
                 string message = null;
-                if (ex.Message.Contains("System.ComponentModel.Win32Exception (0x80004005)"))
+                if (ex.ToString().Contains("System.ComponentModel.Win32Exception (0x80004005)"))
                 {
                     message = "The printer you are trying to print to has been deleted from the system.";
                 }
@@ -72,10 +72,13 @@ namespace PrintProcessor
                 if (mIsBarcodeTemplateRotated)
                 {
                     m_Logger.Info("onPrintBarcode mBarcodePrinterBitmap before Rotate90FlipXY Width " + mBarcodePrinterBitmap.Width + " Height " + mBarcodePrinterBitmap.Height);
-                    mBarcodePrinterBitmap.RotateFlip(RotateFlipType.Rotate270FlipNone);
-                    m_Logger.Info("onPrintBarcode mBarcodePrinterBitmap after Rotate90FlipXY Width " + mBarcodePrinterBitmap.Width + " Height " + mBarcodePrinterBitmap.Height);
+                    using (Bitmap bitmap = (Bitmap)mBarcodePrinterBitmap.Clone())
+                    {
+                        bitmap.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                        m_Logger.Info("onPrintBarcode mBarcodePrinterBitmap after Rotate90FlipXY Width " + bitmap.Width + " Height " + bitmap.Height);
 
-                    printImage(mBarcodePrinterBitmap, ev.Graphics, 0, 0);
+                        printImage(bitmap, ev.Graphics, 0, 0);
+                    }
                 }
                 else
                 {
@@ -121,7 +124,7 @@ namespace PrintProcessor
             {
                 m_Logger.Error("printSharedLabel failed", ex);
                 string message = null;
-                if (ex.Message.Contains("System.ComponentModel.Win32Exception (0x80004005)"))
+                if (ex.ToString().Contains("System.ComponentModel.Win32Exception (0x80004005)"))
                 {
                     message = "The printer you are trying to print to has been deleted from the system.";
                 }
@@ -379,6 +382,7 @@ namespace PrintProcessor
             catch (System.Exception ex)
             {
                 m_Logger.Error("Data uploading failed", ex);
+                request.Abort();
                 emitError("Upload to ZenvoRio server has failed.", "ZenvoRio: Error");
                 SetUploadCompleted(false);
             }
@@ -394,10 +398,12 @@ namespace PrintProcessor
 
                 StreamReader streamReader1 = new StreamReader(response.GetResponseStream());
 
-                JObject jsonResult = JObject.Parse(streamReader1.ReadToEnd());
+                string responseText = streamReader1.ReadToEnd();
 
                 streamReader1.Close();
                 response.Close();
+
+                JObject jsonResult = JObject.Parse(responseText);
 
                 if ((string)jsonResult["status"] != "ok")
                 {
