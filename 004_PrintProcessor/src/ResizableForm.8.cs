@@ -154,7 +154,6 @@ namespace PrintProcessor
                 m_Logger.Info("Content: " + sb.ToString());
 
                 // Start the asynchronous operation to get the response
-                m_HaveVerifiedProductsSent = false;
                 webRequest.BeginGetResponse(new AsyncCallback(getSendTrackingNumberResponseCallback), webRequest);
             }
             catch (WebException we)
@@ -544,10 +543,14 @@ namespace PrintProcessor
 
         private void sendPdf()
         {
+            iTextSharp.text.pdf.PdfReader originalData = null;
+            FileStream stampedStream = null;
+            StreamWriter requestStreamData = null;
             try 
             { 
-                var originalData = new iTextSharp.text.pdf.PdfReader(m_BasePath + "output.pdf");
-                var stampedData = new iTextSharp.text.pdf.PdfStamper(originalData, new FileStream(m_BasePath + "output_stamped.pdf", FileMode.CreateNew));
+                originalData = new iTextSharp.text.pdf.PdfReader(m_BasePath + "output.pdf");
+                stampedStream = new FileStream(m_BasePath + "output_stamped.pdf", FileMode.CreateNew);
+                var stampedData = new iTextSharp.text.pdf.PdfStamper(originalData, stampedStream);
 
                 stampedData.Writer.PdfVersion = iTextSharp.text.pdf.PdfWriter.VERSION_1_4;
                 stampedData.Writer.SetPdfVersion(iTextSharp.text.pdf.PdfWriter.PDF_VERSION_1_4);
@@ -581,6 +584,7 @@ namespace PrintProcessor
                         m_Logger.Info("QRCode position " + mQRCodePosition);
 
                         stampingCanvas.AddImage(img);
+                        bitmapQRCode.Dispose();
                     }
 
                     if (mFirstDocumentBarcodeEnabled)
@@ -594,6 +598,7 @@ namespace PrintProcessor
                         img.SetAbsolutePosition(mFirstDocumentBarcodePosition.X * 72, origHeight - height - (mFirstDocumentBarcodePosition.Y * 72));
 
                         stampingCanvas.AddImage(img);
+                        bitmapBarcode.Dispose();
                     }
 
                     if (mSecondDocumentBarcodeEnabled)
@@ -607,6 +612,7 @@ namespace PrintProcessor
                         img.SetAbsolutePosition(mSecondDocumentBarcodePosition.X * 72, origHeight - height - (mSecondDocumentBarcodePosition.Y * 72));
 
                         stampingCanvas.AddImage(img);
+                        bitmapBarcode.Dispose();
                     }
                     stampingCanvas.RestoreState();
                 }
@@ -649,7 +655,7 @@ namespace PrintProcessor
                 DocumentType documentType = m_Resolver.GetDocumentType();
                 string folderName = m_FolderName;
 
-                var requestStreamData = new StreamWriter(m_Context.GetDataFolder() + "\\" + m_FolderName + "\\output_pdf.txt");
+                requestStreamData = new StreamWriter(m_Context.GetDataFolder() + "\\" + m_FolderName + "\\output_pdf.txt");
                 string mimeBoundary = "--" + folderName;
 
                 m_Logger.Info("Begin payload creating");
@@ -657,7 +663,7 @@ namespace PrintProcessor
 
                 requestStreamData.WriteLine("Content-Disposition: form-data; name=\"created_on\"");
                 requestStreamData.WriteLine();
-                requestStreamData.WriteLine(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+                requestStreamData.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
                 requestStreamData.WriteLine(mimeBoundary); // same here
                 requestStreamData.WriteLine("Content-Disposition: form-data; name=\"creator_email\"");
@@ -732,11 +738,29 @@ namespace PrintProcessor
                 m_Logger.Error("sendPdf failed", ex);
                 throw;
             }
+            finally
+            {
+                if (requestStreamData != null)
+                {
+                    requestStreamData.Close();
+                }
+                if (stampedStream != null)
+                {
+                    stampedStream.Close();
+                }
+                if (originalData != null)
+                {
+                    originalData.Close();
+                }
+            }
         }
 
         // ----------------------------------------------------------------------------------------
         private void sendImage()
         {
+            StreamWriter requestStreamData = null;
+            Bitmap bitmapResized = null;
+            Bitmap bitmapThumbnail = null;
             try
             {
 
@@ -752,7 +776,7 @@ namespace PrintProcessor
                     Rectangle source = new Rectangle(0, 0, image.Width, image.Height); // source file
                     Rectangle dest = new Rectangle(0, 0, (int)(resizeDpi * image.Width / image.HorizontalResolution), (int)(resizeDpi * image.Height / image.VerticalResolution)); // dest file
 
-                    Bitmap bitmapResized = buildGrayBitmap(image, source, dest, resizeDpi);
+                    bitmapResized = buildGrayBitmap(image, source, dest, resizeDpi);
                     Rectangle thumbnailDest = new Rectangle(0, 0, 300, 300); // thumbnail
 
                     m_Logger.Info("Image resized");
@@ -767,10 +791,10 @@ namespace PrintProcessor
                         thumbnailSource = new Rectangle(0, (image.Height - image.Width) / 2, image.Width, image.Width);
                     }
 
-                    Bitmap bitmapThumbnail = buildGrayBitmap(image, thumbnailSource, thumbnailDest, 72);
+                    bitmapThumbnail = buildGrayBitmap(image, thumbnailSource, thumbnailDest, 72);
                     m_Logger.Info("Thumbnail created");
 
-                    var requestStreamData = new StreamWriter(m_Context.GetDataFolder() + "\\" + m_FolderName + "\\output.txt");
+                    requestStreamData = new StreamWriter(m_Context.GetDataFolder() + "\\" + m_FolderName + "\\output.txt");
                     string mimeBoundary = "--" + folderName;
                     m_Logger.Info("Begin payload creating");
                     requestStreamData.WriteLine(mimeBoundary);
@@ -840,6 +864,21 @@ namespace PrintProcessor
             {
                 m_Logger.Error("sendImage failed", ex);
                 throw;
+            }
+            finally
+            {
+                if (requestStreamData != null)
+                {
+                    requestStreamData.Close();
+                }
+                if (bitmapResized != null)
+                {
+                    bitmapResized.Dispose();
+                }
+                if (bitmapThumbnail != null)
+                {
+                    bitmapThumbnail.Dispose();
+                }
             }
         }
 

@@ -35,6 +35,11 @@ namespace iTextSharp.text.pdf
             PdfPage page = Document.Pages[index - 1];
             return new Rectangle((float)page.Width.Point, (float)page.Height.Point);
         }
+
+        public void Close()
+        {
+            Document.Dispose();
+        }
     }
 
     public class PdfWriter
