@@ -121,7 +121,7 @@ namespace PrintProcessor
                     {
                         if(m_RequestCommentEMailAttemptsCount > 2)
                         {
-                            m_PrintSharedLabelToCheckBox.Checked = false;
+                            BeginInvoke( (System.Action) delegate() { m_PrintSharedLabelToCheckBox.Checked = false; } );
                             m_Logger.Warn("Can't obtain comment_email");
                             emitWarning("Failed to obtain the Comment Email address.", "ZenvoRio: Warning");
                         }
@@ -207,6 +207,10 @@ namespace PrintProcessor
             {
                 mWasUploadSuccessfullyCompleted = true;
                 SetUploadCompleted(true);
+            }
+            else
+            {
+                SetUploadCompleted(false);
             }
         }
 
