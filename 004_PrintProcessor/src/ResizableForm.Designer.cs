@@ -1814,7 +1814,7 @@ namespace PrintProcessor {
             this.mProducts.Size = new System.Drawing.Size(502, 133);
             this.mProducts.TabIndex = 4;
             this.mProducts.Visible = false;
-            this.mProducts.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.mProducts_CellContentDoubleClick);
+            this.mProducts.CellContentDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.mProducts_CellContentDoubleClick);
             this.mProducts.SelectionChanged += new System.EventHandler(this.mProducts_SelectionChanged);
             // 
             // mPosColumn
