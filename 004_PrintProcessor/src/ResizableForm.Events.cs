@@ -301,6 +301,7 @@ namespace PrintProcessor
               if(m_DocumentTypeComboBox != null)
               {
                 mExtractedDataFields.Controls.Remove(m_DocumentTypeComboBox);
+                m_DocumentTypeComboBox.Dispose();
                 m_DocumentTypeComboBox = null;
               }
 
@@ -524,7 +525,9 @@ namespace PrintProcessor
               var resources = new ComponentResourceManager(typeof(ResizableForm));
               for(int i = 0; i < mProducts.RowCount; i++)
               {
-                mProducts.Rows[i].Cells[5].Value = products[i].IsVerified ? Properties.Resources.accept : Properties.Resources.cross;
+                var rowProduct = mProducts.Rows[i].DataBoundItem as Document.Resolver.Product;
+                if(rowProduct != null)
+                  mProducts.Rows[i].Cells[5].Value = rowProduct.IsVerified ? Properties.Resources.accept : Properties.Resources.cross;
               }
             }));
           });
