@@ -337,6 +337,10 @@ namespace PrintProcessor
                         }
                         if (mSharedLabelPreviewBitmap != null)
                         {
+                            if (mBarcodePreviewPictureBox.Image == mSharedLabelPreviewBitmap)
+                            {
+                                mBarcodePreviewPictureBox.Image = null;
+                            }
                             mSharedLabelPreviewBitmap.Dispose();
                             mSharedLabelPreviewBitmap = null;
                         }
@@ -485,11 +489,13 @@ namespace PrintProcessor
                                 // outside the rounding and leaves the label alone. The outer
                                 // rectangle's outline lies outside the bitmap, so only the rounded
                                 // outline in dark green is visible.
-                                GraphicsPath roundedRect = createRoundedRectangle(1, 1, mSharedLabelPreviewBitmap.Width - 2, mSharedLabelPreviewBitmap.Height - 2, cornerRadius);
+                                using (GraphicsPath roundedRect = createRoundedRectangle(1, 1, mSharedLabelPreviewBitmap.Width - 2, mSharedLabelPreviewBitmap.Height - 2, cornerRadius))
+                                {
                                 roundedRect.AddRectangle(new Rectangle(-1, -1, mSharedLabelPreviewBitmap.Width + 1, mSharedLabelPreviewBitmap.Height + 1));
 
                                 previewGraphics.FillPath(Brushes.White, roundedRect);
                                 previewGraphics.DrawPath(Pens.DarkGreen, roundedRect);
+                                }
 
                                 m_Logger.Info("buildSharedLabelPrinterPreview after previewGraphics.DrawPath");
                             }
