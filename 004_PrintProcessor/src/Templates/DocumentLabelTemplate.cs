@@ -309,6 +309,7 @@ namespace PrintProcessor.Templates
 					bmp.SetResolution(dpi, dpi);
 					g = Graphics.FromImage(bmp);
 					g.DrawImage(barcode, new RectangleF(resultXOffset, yOffset, barcode.Width, barcode.Height));
+					barcode.Dispose();
 				}
 				catch(Exception ex)
 				{
@@ -319,6 +320,7 @@ namespace PrintProcessor.Templates
 						m_Logger.Error("Document Barcode too long for its width. text [" + barCodeText + "] template [" + m_Barcode.Content + "]");
 						throw (new Exception("EGENERATE_IMAGE-3: Document Barcode too long for its width. text [" + barCodeText + "] template [" + m_Barcode.Content + "]"));
 					}
+					throw;
 				}
 
 
