@@ -258,6 +258,11 @@ namespace PrintProcessor.Tests
                 Assert.Equal(number.Replace("-", ""), decode(get<Bitmap>(form, "mBarcodePrinterBitmap"), ZXing.BarcodeFormat.CODE_39));
             }
 
+            // the label's text around its style tags, a plain "<" and a short tail included, is kept whole
+            object template = barcodeTemplates.SelectedItem.GetType().GetField("Template").GetValue(barcodeTemplates.SelectedItem);
+            var spans = (System.Collections.IEnumerable)call(template, "splitLineForSpans", "PRICE < 5 <H1>INVOICE</H1> 12");
+            Assert.Equal("PRICE < 5 INVOICE 12", string.Concat(spans.Cast<object>().Select(span => span.GetType().GetField("Text").GetValue(span))));
+
             // the stand-in down: the lists loaded so far stay
             string url = m_Context.GetPrinterApiUrl();
             setPrinterApiUrl("http://127.0.0.1:1/api/");

@@ -97,7 +97,7 @@ namespace PrintProcessor.Templates
                 s_StyleStack.Push(0);
 
                 int s_Index = 0;
-                while (s_Index < (s_Count - 4)) {
+                while (s_Index < s_Count) {
                     int s_TagStart = lineText.IndexOf('<', s_Index);
                     if ((s_TagStart >= 0) && (s_TagStart < (s_Count - 3))) {
                         char s_Char = Char.ToLower(lineText[s_TagStart + 1]);
@@ -121,10 +121,12 @@ namespace PrintProcessor.Templates
                                     s_Index = (s_TagEnd + 1);
                                 } else {
                                     // invalid tag format
+                                    r_Spans.Add(new TextSpan(s_StyleStack.Peek(), lineText.Substring(s_Index, (s_TagStart + 2 - s_Index))));
                                     s_Index = (s_TagStart + 2);
                                 }
                             } else {
                                 // invalid tag format
+                                r_Spans.Add(new TextSpan(s_StyleStack.Peek(), lineText.Substring(s_Index, (s_TagEnd + 1 - s_Index))));
                                 s_Index = (s_TagEnd + 1);
                             }
                         } else if (s_Char == '/') {
@@ -142,7 +144,7 @@ namespace PrintProcessor.Templates
                                     // closing style tag
                                     r_Spans.Add(new TextSpan(s_StyleStack.Peek(), lineText.Substring(s_Index, (s_TagStart - s_Index))));
 
-                                    int s_StackItem = s_StyleStack.Pop();
+                                    int s_StackItem = (s_StyleStack.Count > 1) ? s_StyleStack.Pop() : s_StyleStack.Peek();
                                     if (s_StyleId != s_StackItem) {
                                         m_Logger.Warn("Invalid closing style id " + s_StackItem);
                                     }
@@ -150,14 +152,17 @@ namespace PrintProcessor.Templates
                                     s_Index = (s_TagEnd + 1);
                                 } else {
                                     // invalid tag format
+                                    r_Spans.Add(new TextSpan(s_StyleStack.Peek(), lineText.Substring(s_Index, (s_TagStart + 2 - s_Index))));
                                     s_Index = (s_TagStart + 2);
                                 }
                             } else {
                                 // invalid tag format
+                                r_Spans.Add(new TextSpan(s_StyleStack.Peek(), lineText.Substring(s_Index, (s_TagStart + 2 - s_Index))));
                                 s_Index = (s_TagStart + 2);
                             }
                         } else {
                             // invalid tag format
+                            r_Spans.Add(new TextSpan(s_StyleStack.Peek(), lineText.Substring(s_Index, (s_TagStart + 1 - s_Index))));
                             s_Index = (s_TagStart + 1);
                         }
                     } else {
