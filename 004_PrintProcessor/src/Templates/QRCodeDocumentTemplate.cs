@@ -85,8 +85,12 @@ namespace PrintProcessor.Templates
                 }
                 else
                 {
-                    bitmap = new Bitmap(w, h, PixelFormat.Format24bppRgb);
+                    bitmap = new Bitmap(x + w + 2, y + h + 2, PixelFormat.Format24bppRgb);
                     bitmap.SetResolution(dpi, dpi);
+                    using (Graphics gWhite = Graphics.FromImage(bitmap))
+                    {
+                        gWhite.Clear(Color.White);
+                    }
                 }
 	            using (Graphics gBitmap = Graphics.FromImage(bitmap))
                 {
@@ -111,7 +115,7 @@ namespace PrintProcessor.Templates
                     if (this.Id == "large")
                     {
                         string email = data.ContainsKey("comment_email") ? data["comment_email"] : null;
-                        qrString = "mailto:" + (email ?? "test@mail.example");
+                        qrString = "mailto:" + (email ?? "");
                     }
                     else
                     {
