@@ -2,6 +2,7 @@ using Commons;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -148,7 +149,7 @@ namespace FenraNex.Shopify
                     }
 
                     string val = XmlUtils.GetElementValue(rootElement, "total-price");
-                    decimal totalPrice = decimal.Parse(val);
+                    decimal totalPrice = decimal.Parse(val, CultureInfo.InvariantCulture);
 
                     XmlUtils.SetElementValue(invElement, "TotalAmt", val);
                     XmlUtils.SetElementValue(invElement, "Balance", val);
@@ -251,18 +252,18 @@ namespace FenraNex.Shopify
                             bool bQty = String.IsNullOrWhiteSpace(XmlUtils.GetElementValue(lineItemElement, "quantity"));
                             bool bPrice = String.IsNullOrWhiteSpace(XmlUtils.GetElementValue(lineItemElement, "price"));
 
-                            decimal price = decimal.Parse(XmlUtils.GetElementValue(lineItemElement, "price", "0"));
-                            decimal qty = decimal.Parse(XmlUtils.GetElementValue(lineItemElement, "quantity", "0"));
+                            decimal price = decimal.Parse(XmlUtils.GetElementValue(lineItemElement, "price", "0"), CultureInfo.InvariantCulture);
+                            decimal qty = decimal.Parse(XmlUtils.GetElementValue(lineItemElement, "quantity", "0"), CultureInfo.InvariantCulture);
 
                             if (!bQty && !bPrice)
-                                XmlUtils.SetElementValue(lineElement, "Amount", (price * qty).ToString());
+                                XmlUtils.SetElementValue(lineElement, "Amount", (price * qty).ToString(CultureInfo.InvariantCulture));
                             XmlUtils.SetElementValue(lineElement, "DetailType", "SalesItemLineDetail");
 
                             XmlElement salesItemLineDetail = (XmlElement)lineElement.AppendChild(xmlDocument.CreateElement("SalesItemLineDetail"));
                             if (!bQty)
-                                XmlUtils.SetElementValue(salesItemLineDetail, "Qty", qty.ToString());
+                                XmlUtils.SetElementValue(salesItemLineDetail, "Qty", qty.ToString(CultureInfo.InvariantCulture));
                             if (!bPrice)
-                                XmlUtils.SetElementValue(salesItemLineDetail, "UnitPrice", price.ToString());
+                                XmlUtils.SetElementValue(salesItemLineDetail, "UnitPrice", price.ToString(CultureInfo.InvariantCulture));
 
                             string productId = XmlUtils.GetElementValue(lineItemElement, "product-id");
                             string variantId = XmlUtils.GetElementValue(lineItemElement, "variant-id");
@@ -298,7 +299,7 @@ namespace FenraNex.Shopify
                     val = XmlUtils.GetElementValue(rootElement, "total-tax");
                     if (!string.IsNullOrEmpty(val))
                     {
-                        decimal taxVal = decimal.Parse(val);
+                        decimal taxVal = decimal.Parse(val, CultureInfo.InvariantCulture);
 
                         XmlElement txnTaxDetail = (XmlElement)invElement.AppendChild(xmlDocument.CreateElement("TxnTaxDetail"));
 
@@ -320,8 +321,8 @@ namespace FenraNex.Shopify
                                 val = XmlUtils.GetElementValue(lineItemsElement, "rate");
                                 if (val != null)
                                 {
-                                    decimal rate = decimal.Parse(val);
-                                    XmlUtils.SetElementValue(taxLineDetail, "TaxPercent", (rate * 100).ToString("0.00").Replace(".00", ""));
+                                    decimal rate = decimal.Parse(val, CultureInfo.InvariantCulture);
+                                    XmlUtils.SetElementValue(taxLineDetail, "TaxPercent", (rate * 100).ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                                     bDone = true;
                                 }
                             }
@@ -330,7 +331,7 @@ namespace FenraNex.Shopify
                         if(!bDone && totalPrice > taxVal)
                         {
                             decimal rate = taxVal * 100 / (totalPrice - taxVal);
-                            XmlUtils.SetElementValue(taxLineDetail, "TaxPercent", rate.ToString("0.00").Replace(".00", ""));
+                            XmlUtils.SetElementValue(taxLineDetail, "TaxPercent", rate.ToString("0.00", CultureInfo.InvariantCulture).Replace(".00", ""));
                         }
                     }
 
