@@ -294,6 +294,10 @@ namespace PrintProcessor
                     }
                     if (mBarcodePreviewBitmap != null)
                     {
+                        if (mBarcodePreviewPictureBox.Image == mBarcodePreviewBitmap)
+                        {
+                            mBarcodePreviewPictureBox.Image = null;
+                        }
                         mBarcodePreviewBitmap.Dispose();
                         mBarcodePreviewBitmap = null;
                     }
