@@ -98,7 +98,7 @@ namespace PrintProcessor.Templates
                     };
 
                     // construct mailto address for the QR code
-                    string urlAddress = (data.ContainsKey("comment_email") ? data["comment_email"] : null) ?? "test@mail.example";
+                    string urlAddress = (data.ContainsKey("comment_email") ? data["comment_email"] : null) ?? "";
                     string urlstr = "mailto:" + urlAddress;
 
                     m_Logger.Info("Data to encode: " + urlstr);
