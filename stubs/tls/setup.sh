@@ -1,5 +1,5 @@
 #!/bin/bash
-# TLS front for the Shopify and FreshBooks stand-ins (issue 8), run as root by scripts/setup.sh.
+# TLS front for the Shopify and FreshBooks stand-ins, run as root by scripts/setup.sh.
 # The code calls fixed hosts https://<shop>.myshopify.com and https://<shop>.freshbooks.com; as DNS and
 # certificates do on a user's machine, this maps the stand-ins' shop host names to 127.0.0.1 (/etc/hosts),
 # makes a local certificate authority trusted by the machine and by Mono (update-ca-certificates, cert-sync),

@@ -102,7 +102,7 @@ namespace PrintProcessor.Tests
     }
 
     /// <summary>
-    /// Issue 11's jobs through the window's own builders and templates: placing the document
+    /// The barcode and label template jobs through the window's own builders and templates: placing the document
     /// barcodes and the QR code, the label template lists, the stamped output pages and labels.
     /// </summary>
     public class BarcodeTemplatesTests : IClassFixture<BarcodeTemplatesFixture>, IDisposable

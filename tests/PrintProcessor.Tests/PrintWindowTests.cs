@@ -16,7 +16,7 @@ using Xunit;
 namespace PrintProcessor.Tests
 {
     /// <summary>
-    /// Issue 9's jobs through ResizableForm as Program creates it: a task folder (or none) in, the
+    /// The print window's jobs through ResizableForm as Program creates it: a task folder (or none) in, the
     /// window's state and the registry out.
     /// </summary>
     public class PrintWindowTests : IDisposable

@@ -214,7 +214,7 @@ class Program {
     }
 
     /// <summary>
-    /// Issue 12's jobs through ResizableForm as Program creates it, against the vendor stand-in and
+    /// The upload jobs through ResizableForm as Program creates it, against the vendor stand-in and
     /// a tray in another process: the signed-in user's departments, product verification, Apply's
     /// upload chain and the payload queued to the tray, the service document's marks, background
     /// mode, log-out, and the error paths the code checks (401, an inv_analyze reply without "ok",
