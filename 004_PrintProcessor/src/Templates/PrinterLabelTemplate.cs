@@ -62,7 +62,7 @@ namespace PrintProcessor.Templates
 
                 int qrcodeSize = 0;
                 int qrcodeOffset = 0;
-                int qrcodeArea = 0;
+                int barcodeWidthPx = 0;
 
                 float qrcodeWidthRatio = 0.2f;
                 float qrcodeOffsetFixed = 5.0f;
@@ -80,9 +80,9 @@ namespace PrintProcessor.Templates
                 }
 
                 SizeF textSize = new SizeF(size.Width, 0.0f);
-                SizeF lowerBarcodeSize = new SizeF(size.Width, 0.0f);
+                SizeF upperBarcodeSize = new SizeF(size.Width, 0.0f);
                 
-                SizeF separatorSize = (m_LowerBarcode != null && drawLowerBarcode)
+                SizeF lowerBarcodeSize = (m_LowerBarcode != null && drawLowerBarcode)
                     ? new SizeF(size.Width, size.Width * m_LowerBarcode.HeightToWidthCoef)
                     : SizeF.Empty;
 
@@ -111,11 +111,11 @@ namespace PrintProcessor.Templates
                     textSize.Height *= 72.0f / dpi;
 
 
-                    lowerBarcodeSize.Height = size.Height - (separatorSize.Height + textSize.Height);
+                    upperBarcodeSize.Height = size.Height - (lowerBarcodeSize.Height + textSize.Height);
 
                     float textScale = 1.0f;
-                    if ((textSize.Height > 0) && (lowerBarcodeSize.Height < m_UpperBarcode.MinHeight)) {
-                        float smallerHeight = size.Height - (separatorSize.Height + m_UpperBarcode.MinHeight);
+                    if ((textSize.Height > 0) && (upperBarcodeSize.Height < m_UpperBarcode.MinHeight)) {
+                        float smallerHeight = size.Height - (lowerBarcodeSize.Height + m_UpperBarcode.MinHeight);
                         if (smallerHeight <= 0) {
                             throw new Exception("Not space to draw the text.");
                         }
@@ -132,23 +132,23 @@ namespace PrintProcessor.Templates
 
                     string barcodeContent = processDataForBarcode(m_UpperBarcode.Content, data);
 
-                    int uBarcodeHeight = (int)(lowerBarcodeSize.Height * dpi / 72.0f + 0.5f);
+                    int uBarcodeHeight = (int)(upperBarcodeSize.Height * dpi / 72.0f + 0.5f);
 
                     if (qrcodeAreaWidth > 0) {
                         if (qrcodeSize > uBarcodeHeight) {
                             qrcodeSize = uBarcodeHeight;
-                            qrcodeAreaWidth = lowerBarcodeSize.Height;
+                            qrcodeAreaWidth = upperBarcodeSize.Height;
                         }
-                        lowerBarcodeSize.Width = lowerBarcodeSize.Width - (qrcodeAreaWidth + 2*qrcodeOffsetFixed);
+                        upperBarcodeSize.Width = upperBarcodeSize.Width - (qrcodeAreaWidth + 2*qrcodeOffsetFixed);
                     }
-                    qrcodeArea = (int)(lowerBarcodeSize.Width * dpi / 72.0f + 0.5f);
+                    barcodeWidthPx = (int)(upperBarcodeSize.Width * dpi / 72.0f + 0.5f);
 
                     if (barcodeContent.Length > 0) {
                         try {
                             using (Image uBarcode = barcode.Encode(
-                                m_UpperBarcode.Type, barcodeContent, Color.Black, Color.White, qrcodeArea, uBarcodeHeight)){
+                                m_UpperBarcode.Type, barcodeContent, Color.Black, Color.White, barcodeWidthPx, uBarcodeHeight)){
 
-                                grp.DrawImage(uBarcode, new RectangleF(qrcodeSize + 2*qrcodeOffset, 0, qrcodeArea, uBarcodeHeight));
+                                grp.DrawImage(uBarcode, new RectangleF(qrcodeSize + 2*qrcodeOffset, 0, barcodeWidthPx, uBarcodeHeight));
                             }
                             
 
@@ -212,17 +212,17 @@ namespace PrintProcessor.Templates
 
                     if ((m_LowerBarcode != null && drawLowerBarcode)) {
 
-                        qrcodeArea = (int)(separatorSize.Width * dpi / 72.0f + 0.5f);
-                        uBarcodeHeight = (int)(separatorSize.Height * dpi / 72.0f + 0.5f);
+                        barcodeWidthPx = (int)(lowerBarcodeSize.Width * dpi / 72.0f + 0.5f);
+                        uBarcodeHeight = (int)(lowerBarcodeSize.Height * dpi / 72.0f + 0.5f);
 
                         barcodeContent = processDataForBarcode(m_LowerBarcode.Content, data);
 
                         if (barcodeContent.Length > 0) {
                             try {
                                 using (Image lBarcode = barcode.Encode(
-                                    m_LowerBarcode.Type, barcodeContent, Color.Black, Color.White, qrcodeArea, uBarcodeHeight)) {
+                                    m_LowerBarcode.Type, barcodeContent, Color.Black, Color.White, barcodeWidthPx, uBarcodeHeight)) {
 
-                                    grp.DrawImage(lBarcode, new Rectangle(0, uContentsHeight, qrcodeArea, uBarcodeHeight));
+                                    grp.DrawImage(lBarcode, new Rectangle(0, uContentsHeight, barcodeWidthPx, uBarcodeHeight));
                                 }
                             }
                             catch (Exception ex)
@@ -258,7 +258,7 @@ namespace PrintProcessor.Templates
                         m_Logger.Info("Data to encode: " + contentRefId);
 
                         using (Bitmap qrcode = writer.Write(contentRefId)) {
-                            uBarcodeHeight = (int)(lowerBarcodeSize.Height * dpi / 72.0f + 0.5f);
+                            uBarcodeHeight = (int)(upperBarcodeSize.Height * dpi / 72.0f + 0.5f);
                             grp.DrawImage(qrcode, new RectangleF(qrcodeOffset, (uBarcodeHeight - qrcode.Height) / 2, qrcode.Width, qrcode.Height));
                         }
                     }
