@@ -719,10 +719,10 @@ namespace PrintProcessor
 
                       if(!ptRect.IsEmpty)
                       {
-                        using(Pen dashedPen = new Pen(Color.FromArgb(0, 162, 255), 1f))
+                        using(Pen selectionPen = new Pen(Color.FromArgb(0, 162, 255), 1f))
                         {
-                          dashedPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
-                          g.DrawRectangle(dashedPen, ptRect);
+                          selectionPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
+                          g.DrawRectangle(selectionPen, ptRect);
                           m_SelectedStringIdx = -1;
                         }
                       }
@@ -732,10 +732,10 @@ namespace PrintProcessor
                       PrintedText selectedPrintedText = ditem.GetValuePrintedText(m_Resolver.GetDocumentType());
                       if(selectedPrintedText != null)
                       {
-                        using(Pen dashedPen = new Pen(Color.Blue, 1f))
+                        using(Pen selectionPen = new Pen(Color.Blue, 1f))
                         {
-                          dashedPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
-                          g.DrawRectangle(dashedPen, selectedPrintedText.onScreenRect);
+                          selectionPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
+                          g.DrawRectangle(selectionPen, selectedPrintedText.onScreenRect);
                           m_SelectedStringIdx = mPrintedStrings.IndexOf(selectedPrintedText);
                         }
                       }

@@ -371,10 +371,10 @@ namespace PrintProcessor
                         using (Graphics g = Graphics.FromImage(m_FieldsSelectionPictureBox.Image))
                         {
                             g.Clear(Color.Transparent);
-                            using (Pen redPen = new Pen(Color.Blue, 1))
+                            using (Pen selectionPen = new Pen(Color.Blue, 1))
                             {
-                                redPen.DashStyle = DashStyle.Solid;
-                                g.DrawRectangle(redPen, selectRect);
+                                selectionPen.DashStyle = DashStyle.Solid;
+                                g.DrawRectangle(selectionPen, selectRect);
 
                                 using (SolidBrush brush = new SolidBrush(Color.FromArgb(50, Color.Blue)))
                                 {
@@ -419,12 +419,12 @@ namespace PrintProcessor
                                         using (Graphics g = Graphics.FromImage(m_FieldsSelectionPictureBox.Image))
                                         {
                                             g.Clear(Color.Transparent);
-                                            using (Pen redPen = new Pen(Color.Blue, 1))
+                                            using (Pen selectionPen = new Pen(Color.Blue, 1))
                                             {
                                                 if (i == m_SelectedStringIdx)
                                                 {
-                                                    redPen.DashStyle = DashStyle.Solid;
-                                                    g.DrawRectangle(redPen, printedText.onScreenRect);
+                                                    selectionPen.DashStyle = DashStyle.Solid;
+                                                    g.DrawRectangle(selectionPen, printedText.onScreenRect);
                                                 }
                                                 else
                                                 {
@@ -435,8 +435,8 @@ namespace PrintProcessor
 
                                                     if (m_SelectedStringIdx >= 0)
                                                     {
-                                                        redPen.DashStyle = DashStyle.Solid;
-                                                        g.DrawRectangle(redPen, mPrintedStrings[m_SelectedStringIdx].onScreenRect);
+                                                        selectionPen.DashStyle = DashStyle.Solid;
+                                                        g.DrawRectangle(selectionPen, mPrintedStrings[m_SelectedStringIdx].onScreenRect);
                                                     }
                                                 }
                                             }
@@ -484,10 +484,10 @@ namespace PrintProcessor
 
                                                 if (!ocrRect.IsEmpty)
                                                 {
-                                                    using (Pen redPen = new Pen(Color.FromArgb(0, 162, 255), 1))
+                                                    using (Pen selectionPen = new Pen(Color.FromArgb(0, 162, 255), 1))
                                                     {
-                                                        redPen.DashStyle = DashStyle.Solid;
-                                                        g.DrawRectangle(redPen, ocrRect);
+                                                        selectionPen.DashStyle = DashStyle.Solid;
+                                                        g.DrawRectangle(selectionPen, ocrRect);
                                                         m_SelectedStringIdx = -1;
                                                     }
                                                 }
@@ -512,10 +512,10 @@ namespace PrintProcessor
                                         g.Clear(Color.Transparent);
                                         if (m_SelectedStringIdx >= 0)
                                         {
-                                            using (Pen redPen = new Pen(Color.Blue, 1))
+                                            using (Pen selectionPen = new Pen(Color.Blue, 1))
                                             {
-                                                redPen.DashStyle = DashStyle.Solid;
-                                                g.DrawRectangle(redPen, mPrintedStrings[m_SelectedStringIdx].onScreenRect);
+                                                selectionPen.DashStyle = DashStyle.Solid;
+                                                g.DrawRectangle(selectionPen, mPrintedStrings[m_SelectedStringIdx].onScreenRect);
                                             }
                                         }
 
@@ -561,10 +561,10 @@ namespace PrintProcessor
 
                                             if (!ocrRect.IsEmpty)
                                             {
-                                                using (Pen redPen = new Pen(Color.FromArgb(0, 162, 255), 1))
+                                                using (Pen selectionPen = new Pen(Color.FromArgb(0, 162, 255), 1))
                                                 {
-                                                    redPen.DashStyle = DashStyle.Solid;
-                                                    g.DrawRectangle(redPen, ocrRect);
+                                                    selectionPen.DashStyle = DashStyle.Solid;
+                                                    g.DrawRectangle(selectionPen, ocrRect);
                                                     m_SelectedStringIdx = -1;
                                                 }
                                             }
