@@ -60,18 +60,18 @@ namespace FenraNex
                 m_FreeDownloaders.Push(webClient);
             }
 
-            double secs = m_Context.UpdateAvatarsPeriodSecs;
-            if (secs > 0)
+            double period = m_Context.UpdateAvatarsPeriodSecs;
+            if (period > 0)
             {
-                secs *= 1000;
+                period *= 1000;
                 if (m_Timer == null)
                 {
-                    m_Timer = new System.Timers.Timer(secs);
+                    m_Timer = new System.Timers.Timer(period);
                     m_Timer.Elapsed += onTimer;
                 }
-                else if (secs != m_Timer.Interval)
+                else if (period != m_Timer.Interval)
                 {
-                    m_Timer.Interval = secs;
+                    m_Timer.Interval = period;
                 }
                 m_Timer.Start();
             }

@@ -72,18 +72,18 @@ namespace FenraNex.Services
 
             // The period is zero when integration for this service type is disabled, so a disabled
             // service is treated like a period of zero.
-            double frequency = m_Context.GetServiceIntegrationEnabled(m_ServiceType) ? m_Context.GetCheckInvoicesPeriodSecs(m_ServiceType) : 0;
-            if (frequency > 0 || m_SingleCallListener)
+            double period = m_Context.GetServiceIntegrationEnabled(m_ServiceType) ? m_Context.GetCheckInvoicesPeriodSecs(m_ServiceType) : 0;
+            if (period > 0 || m_SingleCallListener)
             {
                 // Timer intervals are in milliseconds, so a period of 30 seconds becomes 30000.
-                frequency *= 1000;
+                period *= 1000;
                 // A first check runs only when no timer exists yet; with an existing timer, only
                 // its interval is updated.
                 if (m_Timer == null)
                 {
-                    if (frequency > 0)
+                    if (period > 0)
                     {
-                        m_Timer = new Timer(frequency);
+                        m_Timer = new Timer(period);
                         m_Timer.Elapsed += onTimer;
                     }
 
@@ -114,9 +114,9 @@ namespace FenraNex.Services
                         }
                     }, TaskCreationOptions.LongRunning);
                 }
-                else if (frequency != m_Timer.Interval)
+                else if (period != m_Timer.Interval)
                 {
-                    m_Timer.Interval = frequency;
+                    m_Timer.Interval = period;
                 }
             }
             else if (m_Timer != null)
