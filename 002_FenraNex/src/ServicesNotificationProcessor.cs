@@ -88,7 +88,7 @@ namespace FenraNex
                         int totalCount = iceArg.NewInvoicesCount + iceArg.UpdatedInvoicesCount +
                                          iceArg.NewPurchaseOrdersCount + iceArg.UpdatedPurchaseOrdersCount;
 
-                        List<Invoice> printeInvsList = null;
+                        List<Invoice> invoicesToPrint = null;
 
                         if (totalCount == 1)
                         {
@@ -111,7 +111,7 @@ namespace FenraNex
                                         message = string.Format("New {5} {4} #{3} for {0} to {1} for ${2}",
                                             inv.ItemName, inv.CompanyName, inv.Value, inv.No, docCaption, inv.Source.Id);
                                     }
-                                    printeInvsList = new List<Invoice>() { inv };
+                                    invoicesToPrint = new List<Invoice>() { inv };
                                 }
                                 else
                                 {
@@ -134,7 +134,7 @@ namespace FenraNex
                                         message = string.Format("{5} {4} #{3} for {0} to {1} for ${2} has been updated",
                                             inv.ItemName, inv.CompanyName, inv.Value, inv.No, docCaption, inv.Source.Id);
                                     }
-                                    printeInvsList = new List<Invoice>() { inv };
+                                    invoicesToPrint = new List<Invoice>() { inv };
                                 }
                                 else
                                 {
@@ -143,49 +143,49 @@ namespace FenraNex
                                             inv.ItemName, inv.CompanyName, inv.Value, inv.No, docCaption, inv.Source.Id);
                                 }
                             }
-                            var singleNotification = new ServiceNotification(iceArg.Source, message, inv, printeInvsList, iceArg.Missed);
+                            var singleNotification = new ServiceNotification(iceArg.Source, message, inv, invoicesToPrint, iceArg.Missed);
                             m_Logger.Info("Set single notification missed=" + iceArg.Missed);
                             Notifier.AddNotification(singleNotification, true);
                         }
                         else if (totalCount > 1)
                         {
-                            string newCounter = "";
-                            string updCounter = "";
+                            string invoicesSummary = "";
+                            string purchaseOrdersSummary = "";
                             if (iceArg.NewInvoicesCount > 0)
                             {
-                                newCounter += iceArg.NewInvoicesCount + " new";
+                                invoicesSummary += iceArg.NewInvoicesCount + " new";
                             }
                             if (iceArg.UpdatedInvoicesCount > 0)
                             {
-                                if (newCounter.Length > 0)
+                                if (invoicesSummary.Length > 0)
                                 {
-                                    newCounter += ", ";
+                                    invoicesSummary += ", ";
                                 }
-                                newCounter += iceArg.UpdatedInvoicesCount + " updated";
+                                invoicesSummary += iceArg.UpdatedInvoicesCount + " updated";
                             }
-                            if (newCounter.Length > 0)
+                            if (invoicesSummary.Length > 0)
                             {
-                                newCounter += " Invoice(s)";
+                                invoicesSummary += " Invoice(s)";
                             }
 
                             if (iceArg.NewPurchaseOrdersCount > 0)
                             {
-                                updCounter += iceArg.NewPurchaseOrdersCount + " new";
+                                purchaseOrdersSummary += iceArg.NewPurchaseOrdersCount + " new";
                             }
                             if (iceArg.UpdatedPurchaseOrdersCount > 0)
                             {
-                                if (updCounter.Length > 0)
+                                if (purchaseOrdersSummary.Length > 0)
                                 {
-                                    updCounter += ", ";
+                                    purchaseOrdersSummary += ", ";
                                 }
-                                updCounter += iceArg.UpdatedPurchaseOrdersCount + " updated";
+                                purchaseOrdersSummary += iceArg.UpdatedPurchaseOrdersCount + " updated";
                             }
-                            if (updCounter.Length > 0)
+                            if (purchaseOrdersSummary.Length > 0)
                             {
-                                updCounter += " PO(s)";
+                                purchaseOrdersSummary += " PO(s)";
                             }
 
-                            printeInvsList = new List<Invoice>();
+                            invoicesToPrint = new List<Invoice>();
                             if (iceArg.NewInvoicesCount > 0 || iceArg.NewPurchaseOrdersCount > 0)
                             {
                                 foreach (var inv in iceArg.Invoices)
@@ -195,7 +195,7 @@ namespace FenraNex
                                         var docType = "purchase_order".Equals(inv.DocType, StringComparison.InvariantCultureIgnoreCase) ? "purchase_order" : "invoice";
                                         if (Context.GetAutoPrintNewDocuments(inv.Source.RegId, docType))
                                         {
-                                            printeInvsList.Add(inv);
+                                            invoicesToPrint.Add(inv);
                                         }
                                     }
                                 }
@@ -209,45 +209,45 @@ namespace FenraNex
                                         var docType = "purchase_order".Equals(inv.DocType, StringComparison.InvariantCultureIgnoreCase) ? "purchase_order" : "invoice";
                                         if (Context.GetAutoPrintUpdatedDocuments(inv.Source.RegId, docType))
                                         {
-                                            printeInvsList.Add(inv);
+                                            invoicesToPrint.Add(inv);
                                         }
                                     }
                                 }
                             }
-                            if (printeInvsList.Count == 0)
+                            if (invoicesToPrint.Count == 0)
                             {
-                                printeInvsList = null;
+                                invoicesToPrint = null;
                             }
 
                             String missedMessage = null;
-                            if (printeInvsList != null && printeInvsList.Count > 0 && iceArg.Missed)
+                            if (invoicesToPrint != null && invoicesToPrint.Count > 0 && iceArg.Missed)
                             {
-                                missedMessage = "You have " + newCounter;
-                                if (updCounter.Length > 0)
+                                missedMessage = "You have " + invoicesSummary;
+                                if (purchaseOrdersSummary.Length > 0)
                                 {
-                                    if (newCounter.Length > 0)
+                                    if (invoicesSummary.Length > 0)
                                     {
                                         missedMessage += " and ";
                                     }
-                                    missedMessage += updCounter;
+                                    missedMessage += purchaseOrdersSummary;
                                 }
                                 missedMessage += " in " + iceArg.Source.Name + ". Do you want to print them?";
                             }
                             else
                             {
-                                missedMessage = "You have " + newCounter;
-                                if (updCounter.Length > 0)
+                                missedMessage = "You have " + invoicesSummary;
+                                if (purchaseOrdersSummary.Length > 0)
                                 {
-                                    if (newCounter.Length > 0)
+                                    if (invoicesSummary.Length > 0)
                                     {
                                         missedMessage += " and ";
                                     }
-                                    missedMessage += updCounter;
+                                    missedMessage += purchaseOrdersSummary;
                                 }
                                 missedMessage += " in " + iceArg.Source.Name;
                                 iceArg.Missed = false;
                             }
-                            var groupNotification = new ServiceNotification(iceArg.Source, missedMessage, null, printeInvsList, iceArg.Missed);
+                            var groupNotification = new ServiceNotification(iceArg.Source, missedMessage, null, invoicesToPrint, iceArg.Missed);
                             m_Logger.Info("Set group notification");
                             Notifier.AddNotification(groupNotification, true);
                         }
