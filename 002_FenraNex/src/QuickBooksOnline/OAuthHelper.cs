@@ -219,13 +219,13 @@ namespace FenraNex.QuickBooksOnline
                 m_Cancelled = false;
                 m_InProgress = true;
 
-                string url1;
-                string url2;
+                string queryUrl;
+                string orderUrl;
 
-                url1 = context.QuickBooksQueryURL + context.CompanyId + "/query?query=";
+                queryUrl = context.QuickBooksQueryURL + context.CompanyId + "/query?query=";
 
-                url2 = url1 + HttpUtility.UrlEncode("select * from PurchaseOrder where Id='" + escapeQueryValue(orderID) + "'");
-                XmlDocument orderDoc = callAPI(context, url2, true);
+                orderUrl = queryUrl + HttpUtility.UrlEncode("select * from PurchaseOrder where Id='" + escapeQueryValue(orderID) + "'");
+                XmlDocument orderDoc = callAPI(context, orderUrl, true);
                 if (m_Cancelled)
                     return null;
 
@@ -261,8 +261,8 @@ namespace FenraNex.QuickBooksOnline
                     if ( metaDataNode != null )
                         invoiceNode.AppendChild( tOrderDoc.ImportNode( metaDataNode, true ) );
 
-                    string url3 = url1 + HttpUtility.UrlEncode("select * from CompanyInfo");
-                    XmlDocument companyInfoDoc = callAPI(context, url3, true);
+                    string companyInfoUrl = queryUrl + HttpUtility.UrlEncode("select * from CompanyInfo");
+                    XmlDocument companyInfoDoc = callAPI(context, companyInfoUrl, true);
                     if (m_Cancelled)
                         return null;
 
@@ -291,8 +291,8 @@ namespace FenraNex.QuickBooksOnline
                         return null;
                     }
 
-                    string url4 = url1 + HttpUtility.UrlEncode("select * from Vendor where Id='" + escapeQueryValue(vendorRefNode.InnerText) + "'");
-                    XmlDocument vendorInfoDoc = callAPI(context, url4, true);
+                    string vendorUrl = queryUrl + HttpUtility.UrlEncode("select * from Vendor where Id='" + escapeQueryValue(vendorRefNode.InnerText) + "'");
+                    XmlDocument vendorInfoDoc = callAPI(context, vendorUrl, true);
                     if (m_Cancelled)
                         return null;
 
@@ -360,8 +360,8 @@ namespace FenraNex.QuickBooksOnline
 
                             if (itemId != null)
                             {
-                                string url5 = url1 + HttpUtility.UrlEncode(string.Format("select * from Item where id='{0}'", escapeQueryValue(itemId))) + "&minorversion=4";
-                                XmlDocument itemDoc = callAPI(context, url5, true);
+                                string itemUrl = queryUrl + HttpUtility.UrlEncode(string.Format("select * from Item where id='{0}'", escapeQueryValue(itemId))) + "&minorversion=4";
+                                XmlDocument itemDoc = callAPI(context, itemUrl, true);
                                 XmlElement itemInfoNode = (XmlElement)itemDoc.DocumentElement.SelectSingleNode("x:QueryResponse/x:Item", nsmgr);
                                 if (itemInfoNode != null)
                                 {
@@ -414,13 +414,13 @@ namespace FenraNex.QuickBooksOnline
                 m_Cancelled = false;
                 m_InProgress = true;
 
-                string url1;
-                string url2;
+                string queryUrl;
+                string invoiceUrl;
 
-                url1 = context.QuickBooksQueryURL + context.CompanyId + "/query?query=";
+                queryUrl = context.QuickBooksQueryURL + context.CompanyId + "/query?query=";
 
-                url2 = url1 + HttpUtility.UrlEncode( "select * from Invoice where Id='" + escapeQueryValue( invoiceID ) + "'" );
-                XmlDocument invoiceDoc = callAPI( context, url2, true );
+                invoiceUrl = queryUrl + HttpUtility.UrlEncode( "select * from Invoice where Id='" + escapeQueryValue( invoiceID ) + "'" );
+                XmlDocument invoiceDoc = callAPI( context, invoiceUrl, true );
                 if (m_Cancelled)
                     return null;
 
@@ -448,8 +448,8 @@ namespace FenraNex.QuickBooksOnline
                         return null;
                     }
            
-                    string url3 = url1 + HttpUtility.UrlEncode("select * from Term where Id='" + escapeQueryValue(salesTermRefNode.InnerText) + "'");
-                    XmlDocument termsResDoc = callAPI(context, url3, true);
+                    string termUrl = queryUrl + HttpUtility.UrlEncode("select * from Term where Id='" + escapeQueryValue(salesTermRefNode.InnerText) + "'");
+                    XmlDocument termsResDoc = callAPI(context, termUrl, true);
                     if (m_Cancelled)
                         return null;
 
@@ -461,8 +461,8 @@ namespace FenraNex.QuickBooksOnline
                         return null;
                     }
 
-                    string url4 = url1 + HttpUtility.UrlEncode("select * from CompanyInfo");
-                    XmlDocument companyInfoDoc = callAPI(context, url4, true);
+                    string companyInfoUrl = queryUrl + HttpUtility.UrlEncode("select * from CompanyInfo");
+                    XmlDocument companyInfoDoc = callAPI(context, companyInfoUrl, true);
                     if (m_Cancelled)
                         return null;
 
@@ -491,8 +491,8 @@ namespace FenraNex.QuickBooksOnline
                         return null;
                     }
 
-                    string url5 = url1 + HttpUtility.UrlEncode("select * from Customer where Id='" + escapeQueryValue(customerRefNode.InnerText) + "'");
-                    XmlDocument customerInfoDoc = callAPI(context, url5, true);
+                    string customerUrl = queryUrl + HttpUtility.UrlEncode("select * from Customer where Id='" + escapeQueryValue(customerRefNode.InnerText) + "'");
+                    XmlDocument customerInfoDoc = callAPI(context, customerUrl, true);
                     if (m_Cancelled)
                         return null;
 
@@ -516,8 +516,8 @@ namespace FenraNex.QuickBooksOnline
                             {
                                 string itemId = XmlUtils.GetElementValue( itemDetail, "ItemRef", "" );
                                 m_Logger.Info( "Query info by item " + itemId );
-                                string url6 = url1 + HttpUtility.UrlEncode( string.Format( "select * from Item where id='{0}'", escapeQueryValue( itemId ) ) ) + "&minorversion=4";
-                                XmlDocument itemInfoDoc = callAPI( context, url6, true );
+                                string itemUrl = queryUrl + HttpUtility.UrlEncode( string.Format( "select * from Item where id='{0}'", escapeQueryValue( itemId ) ) ) + "&minorversion=4";
+                                XmlDocument itemInfoDoc = callAPI( context, itemUrl, true );
                                 XmlElement itemInfoNode = (XmlElement)itemInfoDoc.DocumentElement.SelectSingleNode("x:QueryResponse/x:Item", nsmgr);
                                 if ( itemInfoNode != null )
                                 {
