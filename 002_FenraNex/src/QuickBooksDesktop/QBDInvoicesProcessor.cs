@@ -219,21 +219,21 @@ namespace FenraNex.QuickBooksDesktop
                                     var line = (XmlElement)inp.AppendChild(inv.CreateElement("Line"));
                                     XmlUtils.SetElementValue(line, "Id", XmlUtils.GetElementValue(transLine, "TxnLineID", null));
                                     XmlUtils.SetElementValue(line, "Description", XmlUtils.GetElementValue(transLine, "Desc", null));
-                                    bool qANull = string.IsNullOrWhiteSpace(XmlUtils.GetElementValue(transLine, "Amount", null));
-                                    bool qQNull = string.IsNullOrWhiteSpace(XmlUtils.GetElementValue(transLine, "Quantity", null));
-                                    bool qRNull = string.IsNullOrWhiteSpace(XmlUtils.GetElementValue(transLine, "Rate", null));
-                                    decimal A = getDecimalValue(transLine, "Amount");
-                                    decimal Q = getDecimalValue(transLine, "Quantity");
-                                    decimal R = getDecimalValue(transLine, "Rate");
-                                    if (A == 0)
-                                        A = R * Q;
-                                    if (!qANull)
-                                        XmlUtils.SetElementValue(line, "Amount", A.ToString(CultureInfo.InvariantCulture));
+                                    bool amountMissing = string.IsNullOrWhiteSpace(XmlUtils.GetElementValue(transLine, "Amount", null));
+                                    bool quantityMissing = string.IsNullOrWhiteSpace(XmlUtils.GetElementValue(transLine, "Quantity", null));
+                                    bool rateMissing = string.IsNullOrWhiteSpace(XmlUtils.GetElementValue(transLine, "Rate", null));
+                                    decimal amount = getDecimalValue(transLine, "Amount");
+                                    decimal quantity = getDecimalValue(transLine, "Quantity");
+                                    decimal rate = getDecimalValue(transLine, "Rate");
+                                    if (amount == 0)
+                                        amount = rate * quantity;
+                                    if (!amountMissing)
+                                        XmlUtils.SetElementValue(line, "Amount", amount.ToString(CultureInfo.InvariantCulture));
                                     var detail = (XmlElement)line.AppendChild(inv.CreateElement("SalesItemLineDetail"));
-                                    if (!qQNull)
-                                        XmlUtils.SetElementValue(detail, "Qty", Q.ToString(CultureInfo.InvariantCulture));
-                                    if (!qRNull)
-                                        XmlUtils.SetElementValue(detail, "UnitPrice", R.ToString(CultureInfo.InvariantCulture));
+                                    if (!quantityMissing)
+                                        XmlUtils.SetElementValue(detail, "Qty", quantity.ToString(CultureInfo.InvariantCulture));
+                                    if (!rateMissing)
+                                        XmlUtils.SetElementValue(detail, "UnitPrice", rate.ToString(CultureInfo.InvariantCulture));
                                     fields = XmlUtils.GetFirstElement(transLine, "ItemRef");
                                     if (fields != null)
                                         XmlUtils.SetElementValue(detail, "ItemRef", XmlUtils.GetElementValue(fields, "ListID", "")).SetAttribute("name", XmlUtils.GetElementValue(fields, "FullName", ""));
@@ -400,24 +400,24 @@ namespace FenraNex.QuickBooksDesktop
                                     var line = (XmlElement)inp.AppendChild(inv.CreateElement("Line"));
                                     XmlUtils.SetElementValue(line, "Id", XmlUtils.GetElementValue(transLine, "TxnLineID", null));
                                     XmlUtils.SetElementValue(line, "Description", XmlUtils.GetElementValue(transLine, "Desc", null));
-                                    var V = XmlUtils.GetElementValue(transLine, "Rate", null);
-                                    var X = XmlUtils.GetElementValue(transLine, "Amount", null);
-                                    var Y = XmlUtils.GetElementValue(transLine, "Quantity", null);
-                                    bool qVIsNull = string.IsNullOrWhiteSpace(V);
-                                    bool qXIsNull = string.IsNullOrWhiteSpace(X);
-                                    bool qYIsNull = string.IsNullOrWhiteSpace(Y);
-                                    decimal X2 = qXIsNull ? 0 : getDecimalValue(transLine, "Amount");
-                                    decimal Y2 = qYIsNull ? 0 : getDecimalValue(transLine, "Quantity");
-                                    decimal V2 = qVIsNull ? 0 : getDecimalValue(transLine, "Rate");
-                                    if (X2 == 0)
-                                        X2 = V2 * Y2;
-                                    if (!qXIsNull)
-                                        XmlUtils.SetElementValue(line, "Amount", X2.ToString(CultureInfo.InvariantCulture));
+                                    var rateText = XmlUtils.GetElementValue(transLine, "Rate", null);
+                                    var amountText = XmlUtils.GetElementValue(transLine, "Amount", null);
+                                    var quantityText = XmlUtils.GetElementValue(transLine, "Quantity", null);
+                                    bool rateMissing = string.IsNullOrWhiteSpace(rateText);
+                                    bool amountMissing = string.IsNullOrWhiteSpace(amountText);
+                                    bool quantityMissing = string.IsNullOrWhiteSpace(quantityText);
+                                    decimal amount = amountMissing ? 0 : getDecimalValue(transLine, "Amount");
+                                    decimal quantity = quantityMissing ? 0 : getDecimalValue(transLine, "Quantity");
+                                    decimal rate = rateMissing ? 0 : getDecimalValue(transLine, "Rate");
+                                    if (amount == 0)
+                                        amount = rate * quantity;
+                                    if (!amountMissing)
+                                        XmlUtils.SetElementValue(line, "Amount", amount.ToString(CultureInfo.InvariantCulture));
                                     var detail = (XmlElement)line.AppendChild(inv.CreateElement("SalesItemLineDetail"));
-                                    if (!qYIsNull)
-                                        XmlUtils.SetElementValue(detail, "Qty", Y2.ToString(CultureInfo.InvariantCulture));
-                                    if (!qVIsNull)
-                                        XmlUtils.SetElementValue(detail, "UnitPrice", V2.ToString(CultureInfo.InvariantCulture));
+                                    if (!quantityMissing)
+                                        XmlUtils.SetElementValue(detail, "Qty", quantity.ToString(CultureInfo.InvariantCulture));
+                                    if (!rateMissing)
+                                        XmlUtils.SetElementValue(detail, "UnitPrice", rate.ToString(CultureInfo.InvariantCulture));
                                     fields = XmlUtils.GetFirstElement(transLine, "ItemRef");
                                     if (fields != null)
                                         XmlUtils.SetElementValue(detail, "ItemRef", XmlUtils.GetElementValue(fields, "ListID", "")).SetAttribute("name", XmlUtils.GetElementValue(fields, "FullName", ""));
