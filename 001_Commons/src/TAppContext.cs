@@ -873,8 +873,7 @@ namespace Commons
 
         public int GetHotFolderDelay()
         {
-            int ret = readCommonValue<int>("HotFolderDelay", 2);
-            return ret;
+            return readCommonValue<int>("HotFolderDelay", 2);
         }
 
         public void SetHotFolderDelay(int secs)

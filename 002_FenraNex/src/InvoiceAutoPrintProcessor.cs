@@ -25,10 +25,10 @@ namespace FenraNex
 				{
 					m_Logger.Info("process task " + m_TaskId);
 
-					(base.Processor as InvoiceAutoPrintProcessor).updateReports();
+					processor.updateReports();
 					m_Logger.Info("process task " + m_TaskId + " reports updated");
 
-					(base.Processor as InvoiceAutoPrintProcessor).checkLoggedIn(m_TaskId);
+					processor.checkLoggedIn(m_TaskId);
 					m_Logger.Info("process task " + m_TaskId + " login checked");
 
 					Invoice task = processor.m_InvoicesProcessor.GetInvoice(m_TaskId);

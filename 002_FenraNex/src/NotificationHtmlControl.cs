@@ -387,8 +387,7 @@ namespace FenraNex
       try
       {
         RichTextBox rtb = sender as RichTextBox;
-        RichTextBox control = sender as RichTextBox;
-        control.ClientSize = new Size(control.ClientSize.Width, e.NewRectangle.Height + 5);
+        rtb.ClientSize = new Size(rtb.ClientSize.Width, e.NewRectangle.Height + 5);
 
         int d = rtb.Height - m_InitialTextHeight;
         if (d < 0) d = 0;

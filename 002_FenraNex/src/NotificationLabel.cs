@@ -169,7 +169,7 @@ namespace FenraNex
             m_Spans = new List<Span>();
             string[] parts = Data.Split(' ');
 
-            System.Drawing.Font font = (System.Drawing.Font)Font;
+            System.Drawing.Font font = Font;
 
             foreach (string part in parts)
             {
@@ -290,7 +290,7 @@ namespace FenraNex
                {
                   if ((data.Length > index + 1) && (data[index + 1] == '0'))
                   { // Is it \b0 ?
-                     currentFont = (System.Drawing.Font)Font;
+                     currentFont = Font;
                      index += 2;
                      continue;
                   }
@@ -399,8 +399,8 @@ namespace FenraNex
                }
 
                int requiredSpaceWidth = measureText(grp, " ", format).Width;
-               BaselineOffset = (int)((((float)Font.SizeInPoints) * Font.FontFamily.GetCellAscent(Font.Style) * grp.DpiY) / (Font.FontFamily.GetEmHeight(Font.Style) * 72.0F) + 0.5F);
-               Height = (int)((((float)Font.SizeInPoints) * Font.FontFamily.GetLineSpacing(Font.Style) * grp.DpiY) / (Font.FontFamily.GetEmHeight(Font.Style) * 72.0F) + 0.5F);
+               BaselineOffset = (int)((Font.SizeInPoints * Font.FontFamily.GetCellAscent(Font.Style) * grp.DpiY) / (Font.FontFamily.GetEmHeight(Font.Style) * 72.0F) + 0.5F);
+               Height = (int)((Font.SizeInPoints * Font.FontFamily.GetLineSpacing(Font.Style) * grp.DpiY) / (Font.FontFamily.GetEmHeight(Font.Style) * 72.0F) + 0.5F);
                Width = ContentSize.Width + requiredSpaceWidth;
             }
             catch (Exception x)

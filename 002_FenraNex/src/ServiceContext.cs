@@ -279,8 +279,7 @@ namespace FenraNex
 
     public Boolean GetSaveDocumentsSrcData()
     {
-      int value = readCommonValue<int>("SaveDocumentsSrcData", 0);
-      return value != 0;
+      return readCommonValue<int>("SaveDocumentsSrcData", 0) != 0;
     }
 
     public void SetSaveDocumentsSrcData(Boolean value)
@@ -290,8 +289,7 @@ namespace FenraNex
 
     public Boolean GetServicePrintLineNumbers(string serviceType, string docType)
     {
-      int value = readCommonValue<int>(serviceType + "PrintLineNumbers" + docType, 0);
-      return value != 0;
+      return readCommonValue<int>(serviceType + "PrintLineNumbers" + docType, 0) != 0;
     }
 
     public void SetServicePrintLineNumbers(string serviceType, string docType, Boolean value)
@@ -301,8 +299,7 @@ namespace FenraNex
 
     public Boolean GetServicePrintSecondItemLine(string serviceType, string docType)
     {
-      int value = readCommonValue<int>(serviceType + "PrintSecondItemLine" + docType, 1);
-      return value != 0;
+      return readCommonValue<int>(serviceType + "PrintSecondItemLine" + docType, 1) != 0;
     }
 
     public void SetServicePrintSecondItemLine(string serviceType, string docType, Boolean value)
@@ -312,8 +309,7 @@ namespace FenraNex
 
     public bool GetServiceIntegrationShown(ServiceType serviceType)
     {
-      int value = readCommonValue<int>(serviceType.RegId + "IntegrationShown", 0);
-      return value != 0;
+      return readCommonValue<int>(serviceType.RegId + "IntegrationShown", 0) != 0;
     }
 
     public void SetServiceIntegrationShown(ServiceType serviceType, Boolean value)
@@ -425,8 +421,7 @@ namespace FenraNex
 
     public bool GetShowServiceDocuments(ServiceType serviceType)
     {
-      int value = readCommonValue<int>("ShowDocs" + serviceType.RegId, 1);
-      return value != 0;
+      return readCommonValue<int>("ShowDocs" + serviceType.RegId, 1) != 0;
     }
 
     public void SetShowServiceDocuments(ServiceType serviceType, bool value)
@@ -436,8 +431,7 @@ namespace FenraNex
 
     public bool GetShowDocumentType(String docType)
     {
-      int value = readCommonValue<int>("Show" + docType, 1);
-      return value != 0;
+      return readCommonValue<int>("Show" + docType, 1) != 0;
     }
 
     public void SetShowDocumentType(String docType, bool value)
@@ -447,8 +441,7 @@ namespace FenraNex
 
     public bool GetShowNotifications()
     {
-      int value = readCommonValue<int>("ShowNotifications", 0);
-      return value != 0;
+      return readCommonValue<int>("ShowNotifications", 0) != 0;
     }
 
     public void SetShowNotifications(bool value)
@@ -458,8 +451,7 @@ namespace FenraNex
 
     public bool GetShowNotificationsUntilClicked()
     {
-      int value = readCommonValue<int>("ShowNotificationsUntilClicked", 0);
-      return value != 0;
+      return readCommonValue<int>("ShowNotificationsUntilClicked", 0) != 0;
     }
 
     public void SetShowNotificationsUntilClicked(bool value)
@@ -480,8 +472,7 @@ namespace FenraNex
     public string GetCompanyLogoFileName(ServiceType serviceType)
     {
       var serviceTypeId = serviceType != null ? serviceType.RegId : "";
-      string value = readCommonValue<string>(serviceTypeId + "CompanyLogoFileName", null);
-      return value;
+      return readCommonValue<string>(serviceTypeId + "CompanyLogoFileName", null);
     }
 
     public void SetCompanyLogoFileName(ServiceType serviceType, string value)
@@ -494,8 +485,7 @@ namespace FenraNex
     public string GetCompanyNotificationLogoFileName(ServiceType serviceType)
     {
       var serviceTypeId = serviceType != null ? serviceType.RegId : "";
-      string value = readCommonValue<string>(serviceTypeId + "CompanyNotificationLogoFileName", null);
-      return value;
+      return readCommonValue<string>(serviceTypeId + "CompanyNotificationLogoFileName", null);
     }
 
     public void SetCompanyNotificationLogoFileName(ServiceType serviceType, string value)

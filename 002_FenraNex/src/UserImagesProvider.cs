@@ -597,7 +597,7 @@ namespace FenraNex
                                 foreach (dynamic obj in resultJSON.objects)
                                 {
                                     var processor = Processor as QuetyAvatarInfoTaskProcessor;
-                                    processor.EmitAvatarInfoReady((string)obj.avatar, m_TaskId as string);
+                                    processor.EmitAvatarInfoReady((string)obj.avatar, m_TaskId);
                                     return;
                                 }
                             }

@@ -329,8 +329,7 @@ namespace PrintProcessor
                 dSize /= 1024;
             }
 
-            String result = String.Format("{0:0.##} {1}", dSize, sizes[order]);
-            return result;
+            return String.Format("{0:0.##} {1}", dSize, sizes[order]);
         }
         #endregion
 

@@ -893,7 +893,7 @@ namespace FenraNex.FreshBooks {
                     if (Context.GetSaveDocumentsSrcData())
                         customerElem.OwnerDocument.Save(Context.GetLogFolder() + @"\fb_customer_in.xml");
                     var outDoc = new XmlDocument();
-                    var customer = (XmlElement)outDoc.CreateElement("Customer");
+                    var customer = outDoc.CreateElement("Customer");
                     outDoc.AppendChild(customer);
                     XmlElement elm = null;
 
@@ -1000,7 +1000,7 @@ namespace FenraNex.FreshBooks {
 
                     outElem = XmlUtils.GetFirstElement(outElem, "system");
                     var outDoc = new XmlDocument();
-                    var compInfo = (XmlElement)outDoc.CreateElement("CompanyInfo");
+                    var compInfo = outDoc.CreateElement("CompanyInfo");
                     outDoc.AppendChild(compInfo);
                     XmlUtils.SetElementValue(compInfo, "CompanyName", XmlUtils.GetElementValue(outElem, "company_name", null));
 

@@ -292,7 +292,7 @@ namespace FenraNex.Services
           // Printing runs on the timer's thread; only the close and the label reset go through
           // submitAction.
           m_Logger.Info("Begin autoprinting");
-          (Context as ServiceContext).GetInvoicesProcessor().AutoPrintInvoices(notification.NewInvoices);
+          ctx.GetInvoicesProcessor().AutoPrintInvoices(notification.NewInvoices);
         }
         else
         {

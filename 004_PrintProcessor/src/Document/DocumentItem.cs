@@ -478,8 +478,7 @@ namespace PrintProcessor.Document
                         {
                             this.m_ExactItem = new TextItem(text, current.GetMatch(), this.m_ExactMatchList.IndexOf(current));
                             this.m_State = DocumentItem.State.Resolved;
-                            bool result = true;
-                            return result;
+                            return true;
                         }
                     }
                 }
@@ -496,8 +495,7 @@ namespace PrintProcessor.Document
                             TextItem item = new TextItem(text, current2.GetMatch(), this.m_NameMatchList.IndexOf(current2));
                             this.m_NameItems.Add(item);
                             this.m_State = DocumentItem.State.NameFound;
-                            bool result = true;
-                            return result;
+                            return true;
                         }
                     }
                 }
@@ -574,8 +572,7 @@ namespace PrintProcessor.Document
                             " <- ",
                             current.m_RegEx
                         }));
-                        bool result = true;
-                        return result;
+                        return true;
                     }
                 }
             }
@@ -595,8 +592,7 @@ namespace PrintProcessor.Document
                         {
                             this.m_ExactItem = new TextItem(text, current.GetMatch(), this.m_ValueMatchList.IndexOf(current));
                             this.m_State = DocumentItem.State.Resolved;
-                            bool result = true;
-                            return result;
+                            return true;
                         }
                     }
                 }
