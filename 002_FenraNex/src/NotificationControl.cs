@@ -196,16 +196,16 @@ namespace FenraNex
                 {
                     switch (info.Code)
                     {
-                        case 0:
+                        case FenraNex.Notification.NotificationCode.ShipmentStatusChange:
                             m_IconPictureBox.Image = ((global::System.Drawing.Image)(resources.GetObject("StatusIcon")));
                             break;
-                        case 1:
+                        case FenraNex.Notification.NotificationCode.ShipmentOrder:
                             m_IconPictureBox.Image = ((global::System.Drawing.Image)(resources.GetObject("OrderIcon")));
                             break;
-                        case 2:
+                        case FenraNex.Notification.NotificationCode.EndOfDaySystemCheck:
                             m_IconPictureBox.Image = ((global::System.Drawing.Image)(resources.GetObject("EndOfDayIcon")));
                             break;
-                        case 3:
+                        case FenraNex.Notification.NotificationCode.ShipmentComment:
                             if (descriptionLower.StartsWith("customer commented on"))
                             {
                                 m_IconPictureBox.Image = ((global::System.Drawing.Image)(resources.GetObject("CustomerIcon")));
