@@ -24,8 +24,8 @@ namespace FenraNex.QuickBooksDesktop
         private IQBDEventListener m_Listener;
 
         /// <summary>
-        /// The RegisterAttribute marks this method so that it is automatically called when
-        /// Regasm.exe processes an assembly marked with the ProvideClassAttribute.
+        /// The ComRegisterFunctionAttribute marks this method so that it is automatically called when
+        /// Regasm.exe registers the assembly's COM-visible classes.
         /// </summary>
         /// <param name="t">The class to be registered.</param>
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -36,8 +36,8 @@ namespace FenraNex.QuickBooksDesktop
         }
 
         /// <summary>
-        /// The UnregisterAttribute marks this method so that it is automatically called when
-        /// Regasm.exe processes an assembly marked with the ProvideClassAttribute.
+        /// The ComUnregisterFunctionAttribute marks this method so that it is automatically called when
+        /// Regasm.exe /unregister removes the assembly's COM-visible classes.
         /// </summary>
         /// <param name="t">The class to be unregistered.</param>
         [EditorBrowsable(EditorBrowsableState.Never)]
