@@ -449,22 +449,22 @@ namespace PrintProcessor.Document
                 DocumentItem.CustomData customData = this.getCustomData(docType, false, false);
                 if (customData != null && !customData.CustomValueRect.IsEmpty)
                 {
-                    float num = customData.CustomValueRect.Left * dpi / 72f;
-                    float num2 = customData.CustomValueRect.Top * dpi / 72f;
-                    float num3 = customData.CustomValueRect.Width * dpi / 72f;
-                    float num4 = customData.CustomValueRect.Height * dpi / 72f;
-                    RectangleF rect = new RectangleF(num, num2, num3, num4);
-                    rect.Inflate(dpi / 16f, dpi / 16f);
-                    num = (float)text.left;
-                    num2 = (float)text.top;
-                    num3 = (float)(text.right - text.left);
-                    num4 = (float)(text.bottom - text.top);
-                    RectangleF rect2 = new RectangleF(num, num2, num3, num4);
-                    rect2.Intersect(rect);
-                    if (!rect2.IsEmpty)
+                    float left = customData.CustomValueRect.Left * dpi / 72f;
+                    float top = customData.CustomValueRect.Top * dpi / 72f;
+                    float width = customData.CustomValueRect.Width * dpi / 72f;
+                    float height = customData.CustomValueRect.Height * dpi / 72f;
+                    RectangleF customRect = new RectangleF(left, top, width, height);
+                    customRect.Inflate(dpi / 16f, dpi / 16f);
+                    left = (float)text.left;
+                    top = (float)text.top;
+                    width = (float)(text.right - text.left);
+                    height = (float)(text.bottom - text.top);
+                    RectangleF textRect = new RectangleF(left, top, width, height);
+                    textRect.Intersect(customRect);
+                    if (!textRect.IsEmpty)
                     {
-                        float val = Math.Min(num3 * num4, rect.Width * rect.Height);
-                        if (rect2.Width * rect2.Height >= 0.7 * val)
+                        float smallerArea = Math.Min(width * height, customRect.Width * customRect.Height);
+                        if (textRect.Width * textRect.Height >= 0.7 * smallerArea)
                         {
                             customData.CustomValue = text;
                         }
@@ -609,44 +609,44 @@ namespace PrintProcessor.Document
             {
                 if (this.m_ValueMatchList != null)
                 {
-                    foreach (TextItem current in this.m_NameItems)
+                    foreach (TextItem nameItem in this.m_NameItems)
                     {
-                        if (text.pageNo == current.Text.pageNo)
+                        if (text.pageNo == nameItem.Text.pageNo)
                         {
-                            bool flag = false;
+                            bool inZone = false;
                             if (this.m_Zones != null && this.m_Zones.Count > 0)
                             {
-                                foreach (DocumentItem.DocumentZone current2 in this.m_Zones)
+                                foreach (DocumentItem.DocumentZone zone in this.m_Zones)
                                 {
-                                    current2.Set(current.Text);
-                                    if (current2.Contains(text))
+                                    zone.Set(nameItem.Text);
+                                    if (zone.Contains(text))
                                     {
-                                        flag = true;
+                                        inZone = true;
                                         break;
                                     }
                                 }
                             }
                             else
                             {
-                                flag = true;
+                                inZone = true;
                             }
-                            if (flag)
+                            if (inZone)
                             {
-                                float num = Math.Max(0f, this.dist(text, current.Text));
-                                if (num < maxD)
+                                float distance = Math.Max(0f, this.dist(text, nameItem.Text));
+                                if (distance < maxD)
                                 {
-                                    int num2 = 0;
-                                    string text2 = (this.m_MaxLength <= 0 || text.text.Length <= this.m_MaxLength) ? text.text : text.text.Substring(0, this.m_MaxLength);
-                                    foreach (TextRegEx current3 in this.m_ValueMatchList)
+                                    int patternIndex = 0;
+                                    string limitedText = (this.m_MaxLength <= 0 || text.text.Length <= this.m_MaxLength) ? text.text : text.text.Substring(0, this.m_MaxLength);
+                                    foreach (TextRegEx pattern in this.m_ValueMatchList)
                                     {
-                                        if ((current3.m_MaxDist <= 0f || current3.m_MaxDist * dpi / 72f > num) && current3.Match(text2))
+                                        if ((pattern.m_MaxDist <= 0f || pattern.m_MaxDist * dpi / 72f > distance) && pattern.Match(limitedText))
                                         {
-                                            TextItem textItem = new TextItem(text, current3.GetMatch(), num2);
-                                            textItem.Weight = (int)num;
-                                            current.AddValueItem(textItem);
+                                            TextItem textItem = new TextItem(text, pattern.GetMatch(), patternIndex);
+                                            textItem.Weight = (int)distance;
+                                            nameItem.AddValueItem(textItem);
                                             this.m_State = DocumentItem.State.Resolved;
                                         }
-                                        num2++;
+                                        patternIndex++;
                                     }
                                 }
                             }
@@ -734,19 +734,19 @@ namespace PrintProcessor.Document
                     {
                         TextRegEx textRegEx = this.m_NameMatchList[item1.RegExIdx];
                         TextRegEx textRegEx2 = this.m_NameMatchList[item2.RegExIdx];
-                        float num = (float)(item1.Value ?? "").Length / (float)item1.Text.text.Length;
-                        float num2 = (float)(item2.Value ?? "").Length / (float)item2.Text.text.Length;
-                        if (Math.Abs(num - num2) > 0.1f)
+                        float matchRatio1 = (float)(item1.Value ?? "").Length / (float)item1.Text.text.Length;
+                        float matchRatio2 = (float)(item2.Value ?? "").Length / (float)item2.Text.text.Length;
+                        if (Math.Abs(matchRatio1 - matchRatio2) > 0.1f)
                         {
-                            return num.CompareTo(num2);
+                            return matchRatio1.CompareTo(matchRatio2);
                         }
                     }
-                    int num3 = item1.Text.centerY.CompareTo(item2.Text.centerY);
+                    int yOrder = item1.Text.centerY.CompareTo(item2.Text.centerY);
                     if (this.m_YSortAscending)
                     {
-                        return num3;
+                        return yOrder;
                     }
-                    return -num3;
+                    return -yOrder;
                 });
             }
         }
