@@ -111,10 +111,10 @@ namespace FenraNex
 
 		private void checkLoggedIn(string id)
 		{
+			m_LoginEvent.Reset();
 			if (!Context.IsLoggedIn())
 			{
 				m_InvoicesProcessor.SetInvoiceSendingWarning(id, "Please Log in to ZenvoRio");
-				m_LoginEvent.Reset();
 				m_LoginEvent.WaitOne();
 			}
 		}
