@@ -14,7 +14,7 @@ mkdir -p "$ZR_DATA/Log" "$ZR_DATA/Tmp" "$ZR_DATA/toUpload" "$ZR_DATA/sent"
 cp "$repo"/004_PrintProcessor/templates/* "$ZR_DATA"
 
 hkcu="$HOME/.mono/registry/CurrentUser/software/zenvorio/cloudprinter"
-hklm_ndp="${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine/software/microsoft/net framework setup/ndp/v4/client/1033"
+hklm_ndp="${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine/software/microsoft/net framework setup/ndp/v4/full"
 
 # name=value lines: the install folders first, then every area's file (later lines win).
 {

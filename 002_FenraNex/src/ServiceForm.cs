@@ -267,7 +267,7 @@ namespace FenraNex
                     {
                         if (subKey == "v4")
                         {
-                            using (var rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + subKey + @"\Client\1033"))
+                            using (var rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + subKey + @"\Full"))
                             {
                                 var version = (int)rk.GetValue("Release");
                                 if (version < 394200)
