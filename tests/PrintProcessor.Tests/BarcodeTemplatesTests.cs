@@ -316,6 +316,21 @@ namespace PrintProcessor.Tests
                 Assert.Equal("mailto:c7001@comments.example", decode(label, ZXing.BarcodeFormat.QR_CODE));
         }
 
+        [Fact]
+        public void TextTooTallForTheLabelIsScaledAndTheBarcodeKeepsItsMinimumHeight()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<template><width>51</width><height>25</height><style id=\"1\" font-size=\"8\" font-family=\"DejaVu Sans\" font-style=\"bold\"/>"
+                + "<text min-font-size=\"1\">" + string.Join("<br/>", Enumerable.Repeat("<h1>INVOICE $invoice$</h1>", 8)) + "</text>"
+                + "<upper-barcode min-height=\"20\">$invoice$</upper-barcode></template>");
+            PrinterLabelTemplate template = new PrinterLabelTemplate(m_Context);
+            template.Deserialize(doc.DocumentElement);
+
+            Dictionary<string, string> fields = new Dictionary<string, string> { { "invoice", "INV-7002" } };
+            using (Bitmap label = template.BuildBitmap(fields, new SizeF(144, 72), 203))
+                Assert.Equal("INV7002", decode(label, ZXing.BarcodeFormat.CODE_39));
+        }
+
         [Theory]
         [InlineData("<template><text>a</text><text>b</text><upper-barcode>x</upper-barcode></template>", "Invalid text elements count")]
         [InlineData("<template><width>-1</width><text>a</text><upper-barcode>x</upper-barcode></template>", "Invalid width attribute value")]

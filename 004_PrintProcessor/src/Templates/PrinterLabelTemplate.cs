@@ -121,6 +121,7 @@ namespace PrintProcessor.Templates
                         }
 
                         textScale = smallerHeight / textSize.Height;
+                        upperBarcodeSize.Height = m_UpperBarcode.MinHeight;
 
                         if (m_Text.MinFontSize > 0) {
                             foreach (List<TextSpan> spans in textLines) {
@@ -160,6 +161,7 @@ namespace PrintProcessor.Templates
                                 m_Logger.Error("UpperBarcode too long for its width. text [" + barcodeContent + "]" + " template [" + m_UpperBarcode.Content + "]");
                                 throw new Exception("EGENERATE_IMAGE-3: UpperBarcode too long for its width. text [" + barcodeContent + "]" + " template [" + m_UpperBarcode.Content + "]");
                             }
+                            throw;
                         }
                     }
                     
@@ -233,6 +235,7 @@ namespace PrintProcessor.Templates
                                     m_Logger.Error("LowerBarcode too long for its width. text [" + barcodeContent + "]" + " template [" + m_LowerBarcode.Content + "]");
                                     throw new Exception("EGENERATE_IMAGE-3: LowerBarcode too long for its width. text [" + barcodeContent + "]" + " template [" + m_LowerBarcode.Content + "]");
                                 }
+                                throw;
                             }
 
                         }
