@@ -227,7 +227,7 @@ namespace PrintProcessor
             }
             else
             {
-                if(m_OnDataSuccessfullySent != null)
+                if(value && m_OnDataSuccessfullySent != null)
                     m_OnDataSuccessfullySent.Invoke();
 
                 mCurrentRequest = null;

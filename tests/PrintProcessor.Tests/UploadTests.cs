@@ -493,7 +493,7 @@ class Program {
                 Assert.True(pump(applied), "apply did not finish");
                 Assert.Equal("Data upload failed", progress());
                 Assert.Contains("Data uploading failed: Response [duplicate invoice]", m_Dialogs);
-                Assert.DoesNotContain(m_Fixture.TrayCalls, c => c.StartsWith("EnqueueTask"));
+                Assert.DoesNotContain(m_Fixture.TrayCalls, c => c.StartsWith("EnqueueTask") || c.StartsWith("SetInvoiceSent"));
             }
             finally
             {
