@@ -11,6 +11,7 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace FenraNex
@@ -105,7 +106,9 @@ namespace FenraNex
                 if (c is NotificationControlBase)
                     (c as NotificationControlBase).Terminate();
             }
+            var serviceControls = new List<ServiceControl>(m_Panel.Controls.OfType<ServiceControl>());
             m_Panel.Controls.Clear();
+            serviceControls.ForEach(c => c.Dispose());
 
             if (!m_Context.IsLoggedIn())
             {

@@ -219,6 +219,19 @@ namespace FenraNex.Tests
                 m_Tray.Set("AuthToken", "token");
                 using (var form = new NotificationsListForm(m_Tray.Context, null, new Point(100, 100)))
                     Assert.IsType<NoNotificationsLoggedControl>(form.Controls[0].Controls.Cast<Control>().Single());
+
+                // A connected service's panel follows the logo events until its list is refreshed or closed.
+                m_Tray.Set("SSTIntegrationEnabled", 1);
+                FieldInfo logoChanged = typeof(ServiceContext).GetField("LogoChanged", BindingFlags.Instance | BindingFlags.NonPublic);
+                Func<int> panels = () => ((Delegate)logoChanged.GetValue(m_Tray.Context)).GetInvocationList().Length;
+                int before = panels();
+                using (var form = new NotificationsListForm(m_Tray.Context, null, new Point(100, 100)))
+                {
+                    form.RefreshList(new List<EventNotifier.EventNotification>());
+                    Assert.Equal(before + 1, panels());
+                }
+                Assert.Equal(before, panels());
+                m_Tray.Set("SSTIntegrationEnabled", 0);
                 m_Tray.Set("AuthToken", "");
             });
         }

@@ -72,18 +72,16 @@ namespace FenraNex.Services
             m_ServiceType = serviceType;
             BorderStyle = BorderStyle.None;
 
-            m_Context.LogoChanged += (s, e) =>
-            {
-                // Events for other service types are ignored, while Unknown acts as a broadcast to
-                // every panel.
-                if (e.Source == m_ServiceType || e.Source == Commons.ServiceType.Unknown)
-                    UpdateInfo();
-            };
-            m_Context.NotificationLogoChanged += (s, e) =>
-            {
-                if (e.Source == m_ServiceType || e.Source == Commons.ServiceType.Unknown)
-                    UpdateInfo();
-            };
+            m_Context.LogoChanged += onLogoChanged;
+            m_Context.NotificationLogoChanged += onLogoChanged;
+        }
+
+        private void onLogoChanged(object sender, ServiceContext.LogoChangedEventArgs e)
+        {
+            // Events for other service types are ignored, while Unknown acts as a broadcast to
+            // every panel.
+            if (e.Source == m_ServiceType || e.Source == Commons.ServiceType.Unknown)
+                UpdateInfo();
         }
         
         
@@ -453,6 +451,12 @@ namespace FenraNex.Services
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            // The context outlives the panel: its logo events no longer reach it.
+            if (disposing && m_Context != null)
+            {
+                m_Context.LogoChanged -= onLogoChanged;
+                m_Context.NotificationLogoChanged -= onLogoChanged;
             }
             base.Dispose(disposing);
         }
