@@ -2,7 +2,7 @@
  * Stand-in for the Shopify Admin API (legacy: XML order endpoints, JSON for the rest) as
  * 002_FenraNex/src/Shopify/ShopifyInvoicesProcessor.cs and ShopifyAuthForm.cs call it:
  * oauth authorize / access_token / revoke, shop.json, orders.xml (created_at_min, updated_at_min,
- * processed_at_min, limit, fields), orders/<id>.xml, customers/<id>.json, products/<id>.json,
+ * processed_at_min, limit, page, fields), orders/<id>.xml, customers/<id>.json, products/<id>.json,
  * webhooks.json (list, create), webhooks/<id>.json (check, delete), orders.json (create an order) and
  * orders/<id>.json (update one). A created or updated order is posted, as Shopify does, to the address of
  * each orders/create or orders/updated webhook on this machine.
@@ -360,11 +360,12 @@ namespace Stubs.Shopify
             int limit = string.IsNullOrEmpty(q["limit"]) ? 50 : int.Parse(q["limit"]);
             HashSet<string> fields = null;
             if (!string.IsNullOrEmpty(q["fields"]))
-                fields = new HashSet<string>(q["fields"].Split(',').Select(s => s.Trim().Replace('-', '_')));
+                fields = new HashSet<string>(q["fields"].Split(',').Select(s => s.Trim()));
             var doc = new XmlDocument();
             var root = doc.AppendChild(doc.CreateElement("orders")) as XmlElement;
             root.SetAttribute("type", "array");
-            foreach (var o in orders.Take(limit))
+            int page = string.IsNullOrEmpty(q["page"]) ? 1 : int.Parse(q["page"]);
+            foreach (var o in orders.Skip((page - 1) * limit).Take(limit))
                 appendValue(root, "order", o, fields);
             r.Type = "application/xml; charset=utf-8";
             r.Body = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" + root.OuterXml;

@@ -386,6 +386,32 @@ namespace FenraNex.Tests
         }
 
         [Fact]
+        public void Shopify_ChangedInvoices_EveryPageAndNamesWithoutAnAddress()
+        {
+            var processor = connectShopify();
+            string token = processor.ServiceContext.AccessToken;
+            processor.QueryChangedInvoices(null);
+            Thread.Sleep(1100);
+
+            // More orders than the query's page of 250, the last for a customer with no default address.
+            for (int i = 0; i < 250; i++)
+                newShopifyOrder(token, "Page item " + i);
+            int status;
+            string id = (string)JObject.Parse(shopify("POST", "/orders.json", token, "{\"order\":{\"customer\":{\"first_name\":\"Cleo\",\"last_name\":\"Park\"},"
+                + "\"line_items\":[{\"title\":\"Lamp\",\"quantity\":1,\"price\":\"12.00\"}]}}", out status))["order"]["id"];
+            Assert.Equal(201, status);
+
+            var changed = processor.QueryChangedInvoices(null).GetElementsByTagName("Invoice").OfType<XmlElement>().ToList();
+            Assert.Equal(251, changed.Count);
+            var last = changed.Single(e => XmlUtils.GetElementValue(e, "Id") == id);
+            Assert.Equal("Cleo Park", XmlUtils.GetFirstElement(last, "CustomerRef").GetAttribute("name"));
+            Assert.Equal("12.00", XmlUtils.GetElementValue(last, "TotalAmt"));
+            Assert.Equal("Lamp", XmlUtils.GetElementValue(XmlUtils.GetFirstElement(last, "Line"), "Description"));
+            var printed = processor.QueryInvoiceData(invoice(ServiceType.Shopify, id), null).DocumentElement;
+            Assert.Equal("Cleo Park", XmlUtils.GetFirstElement(printed, "CustomerRef").GetAttribute("name"));
+        }
+
+        [Fact]
         public void SignOut_ClearsBothKeys()
         {
             var shop = connectShopify();

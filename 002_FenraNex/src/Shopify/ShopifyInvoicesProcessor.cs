@@ -180,7 +180,7 @@ namespace FenraNex.Shopify
                     {
                         string customerId = XmlUtils.GetElementValue(customerElement, "id", "").Trim();
 
-                        string customerName = null;
+                        string customerName = "";
 
                         var addressElement = XmlUtils.GetFirstElement(customerElement, "default-address");
                         if (addressElement != null)
@@ -382,7 +382,7 @@ namespace FenraNex.Shopify
             {
                 string strDate = HttpUtility.UrlEncode(Context.GetLastCheckInvoicesDateTime(ServiceType.Shopify).ToString("yyyy-MM-ddTHH:mm:sszzz"));
                 string url = requestUrl + "/orders.xml?status=all&updated_at_min=" + strDate
-                    + "&limit=250&fields=created_at,updated-at,id,name,total-price,customer,line-items";
+                    + "&limit=250&fields=created_at,updated_at,id,name,total_price,customer,line_items";
                 m_Logger.Info("QueryChangedInvoices url: " + hideSecret(url));
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -403,6 +403,18 @@ namespace FenraNex.Shopify
                     xmlReader.XmlResolver = null;
                     XmlDocument hooksSrc = new XmlDocument();
                     hooksSrc.Load(xmlReader);
+
+                    // A full page (250 orders) is followed by the next ones, so the new check time skips none.
+                    for (int page = 2; hooksSrc.GetElementsByTagName("order").Count == 250 * (page - 1); page++)
+                    {
+                        request = (HttpWebRequest)WebRequest.Create(url + "&page=" + page);
+                        request.UserAgent = "Darwin";
+                        request.Headers.Set("X-Shopify-Access-Token", ServiceContext.AccessToken);
+                        XmlDocument nextPage = new XmlDocument();
+                        nextPage.Load(new XmlTextReader(new StringReader(getResponseString(request))) { XmlResolver = null });
+                        foreach (XmlNode order in nextPage.DocumentElement.ChildNodes)
+                            hooksSrc.DocumentElement.AppendChild(hooksSrc.ImportNode(order, true));
+                    }
 
                     XmlDocument hooksDoc = new XmlDocument();
 
@@ -447,7 +459,7 @@ namespace FenraNex.Shopify
                         XmlElement customerElement = XmlUtils.GetFirstElement(rootElement, "customer");
                         if (customerElement != null)
                         {
-                            string customerName = null;
+                            string customerName = "";
 
                             var addressElement = XmlUtils.GetFirstElement(customerElement, "default-address");
                             if (addressElement != null)
