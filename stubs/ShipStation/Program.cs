@@ -2,7 +2,7 @@
  * Stands in for the ShipStation web API (REST/JSON, Basic auth) that FenraNex's ShipstationOrdersProcessor calls.
  * Serves, from its data file (re-read on every request), the GET endpoints the processor uses:
  *   /accounts/listtags, /orders?modifyDateStart=&modifyDateEnd=, /orders/{id}, /customers/{id}, /warehouses,
- *   /warehouses/{id}, /shipments?orderId=
+ *   /warehouses/{id}, /shipments?orderId= (lists a page at a time: page, pageSize, default 100)
  * Every request needs "Authorization: Basic base64(apiKey:apiSecret)" with the key and secret of the data file,
  * else 401. Times are Pacific time without offset, as ShipStation gives them; an order added or changed in the data
  * file gets modifyDate = now when the stand-in next reads it.
@@ -10,6 +10,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -87,7 +88,7 @@ namespace ShipStationStandIn
                     var end = parseTime(query["modifyDateEnd"]);
                     found = found.Where(o => parseTime((string)o["modifyDate"]) <= end);
                 }
-                reply(ctx, 200, page("orders", found.ToList()));
+                reply(ctx, 200, page("orders", found.ToList(), query));
             }
             else if (parts.Length == 2 && parts[0] == "orders")
                 replyOne(ctx, orders, "orderId", parts[1], "Order");
@@ -102,15 +103,16 @@ namespace ShipStationStandIn
                 IEnumerable<JToken> found = (JArray)data["shipments"];
                 if (query["orderId"] != null)
                     found = found.Where(s => (string)s["orderId"] == query["orderId"]);
-                reply(ctx, 200, page("shipments", found.ToList()));
+                reply(ctx, 200, page("shipments", found.ToList(), query));
             }
             else
                 reply(ctx, 404, new JObject { ["Message"] = "No HTTP resource was found that matches the request URI '" + ctx.Request.Url + "'." });
         }
 
-        static JObject page(string name, List<JToken> items)
+        static JObject page(string name, List<JToken> items, NameValueCollection query)
         {
-            return new JObject { [name] = new JArray(items), ["total"] = items.Count, ["page"] = 1, ["pages"] = items.Count == 0 ? 0 : 1 };
+            int size = int.Parse(query["pageSize"] ?? "100"), number = int.Parse(query["page"] ?? "1");
+            return new JObject { [name] = new JArray(items.Skip((number - 1) * size).Take(size)), ["total"] = items.Count, ["page"] = number, ["pages"] = (items.Count + size - 1) / size };
         }
 
         static void replyOne(HttpListenerContext ctx, JArray list, string idName, string id, string what)

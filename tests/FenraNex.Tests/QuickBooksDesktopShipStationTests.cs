@@ -351,6 +351,37 @@ namespace FenraNex.Tests
         }
 
         [Fact]
+        public void SstChangedOrdersComeFromEveryPage()
+        {
+            // 101 changed orders: more than the stand-in's page of 100, as ShipStation's
+            f.ConnectSst(QbdSstFixture.SstKey, QbdSstFixture.SstSecret);
+            DateTime lastCheck = f.Context.GetLastCheckInvoicesDateTime(ServiceType.ShipStation);
+            f.Context.SetLastCheckInvoicesDateTime(ServiceType.ShipStation, DateTime.Now.AddMinutes(-1));
+            string pacificNow = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById("America/Los_Angeles")).ToString("yyyy-MM-dd'T'HH:mm:ss");
+            f.EditSstData(d =>
+            {
+                for (int i = 0; i < 101; i++)
+                {
+                    var order = (JObject)d["orders"][0].DeepClone();
+                    order["orderId"] = 960000 + i;
+                    order["orderNumber"] = "SS-P" + i;
+                    order["modifyDate"] = pacificNow;
+                    ((JArray)d["orders"]).Add(order);
+                }
+            });
+            try
+            {
+                XmlElement changes = f.Sst.QueryChangedInvoices(null);
+                Assert.Equal(101, changes.ChildNodes.OfType<XmlElement>().Count(e => int.Parse(XmlUtils.GetElementValue(e, "Id", null)) >= 960000));
+            }
+            finally
+            {
+                f.EditSstData(d => ((JArray)d["orders"]).Where(o => (int)o["orderId"] >= 960000).ToList().ForEach(o => o.Remove()));
+                f.Context.SetLastCheckInvoicesDateTime(ServiceType.ShipStation, lastCheck);
+            }
+        }
+
+        [Fact]
         public void SstRevokedKeyIsUnauthorized()
         {
             f.ConnectSst(QbdSstFixture.SstKey, QbdSstFixture.SstSecret);
