@@ -369,12 +369,13 @@ namespace FenraNex.ShipStation
 
                 HttpWebRequest request = createRequest(path);
                 dynamic result = JsonConvert.DeserializeObject<object>(getResponseString(request));
-                // The orders come a page at a time: the next pages are added, so the new check time skips none.
-                for (int page = 2; result != null && page <= (int?)result.pages; page++)
-                    ((JArray)result.orders).Merge(JObject.Parse(getResponseString(createRequest(path + "&page=" + page)))["orders"]);
 
                 if (result != null)
                 {
+                    // The orders come a page at a time: the next pages are added, so the new check time skips none.
+                    for (int page = 2; page <= (int?)result.pages; page++)
+                        ((JArray)result.orders).Merge(JObject.Parse(getResponseString(createRequest(path + "&page=" + page)))["orders"]);
+
                     DateTime checkTime = DateTime.Now;
 
                     if (result.orders != null && result.orders is JArray)
